@@ -1,0 +1,17 @@
+using UnityEngine;
+
+/// <summary>
+/// Spins at a constant local rate. A value of (0, 90, 0) makes a quarter turn per second.
+/// </summary>
+public class EulerRotation : MonoBehaviour 
+{
+	public Vector3 DegreesPerSecond = new Vector3(0, 0, 0);
+
+	// Update is called once per frame
+	void Update () 
+	{
+		Vector3 euler = transform.localEulerAngles;
+		euler += DegreesPerSecond * Time.deltaTime;
+		transform.localEulerAngles = euler;
+	}
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class PlayerButton : MonoBehaviour {
+    void Start ()
+    {
+
+    }
+
+    private void OnClick ()
+    {
+    }
+}

@@ -1,0 +1,46 @@
+using UnityEngine;
+
+public class WindowBase
+{
+	protected GameObject mRootGO;
+	protected UIManager.OnWindowClose mCloseCallback = null;
+	
+	public virtual void Show()
+	{
+		if (mRootGO != null)
+		{
+			mRootGO.SetActive(true);
+		}
+	}
+	
+	public virtual void Hide()
+	{
+		if (mRootGO != null)
+		{
+			mRootGO.SetActive(false);
+		}
+	}
+	
+	public virtual bool DisableGameInput()
+	{
+		return false;
+	}
+	
+	public virtual bool ClosePreviousWindow()
+	{
+		return true;
+	}
+
+    public virtual void Enable(bool toggle)
+    {
+    }
+
+    /// <summary>
+    /// Unlike Show and Hide, this reads mRootGO without a null check, so it must be set first; an
+    /// inactive parent also counts as hidden.
+    /// </summary>
+    public bool IsHidden()
+    {
+        return !mRootGO.activeInHierarchy;
+    }
+}
