@@ -1,0 +1,388 @@
+// Stand-in for the Unity engine: Object, the base of every engine object, with Unity's == for destroyed objects,
+// Instantiate as a deep copy of a hierarchy, Destroy at the end of the frame and the Find functions.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+
+namespace UnityEngine
+{
+    public class Object
+    {
+        static int sNextInstanceId = 1;
+
+        internal int mInstanceId;
+        internal bool mDestroyed;
+        internal string mName = "";
+
+        public Object()
+        {
+            mInstanceId = sNextInstanceId++;
+        }
+
+        public string name
+        {
+            get { return GetName(); }
+            set { SetName(value); }
+        }
+
+        internal virtual string GetName()
+        {
+            return mName;
+        }
+
+        internal virtual void SetName(string value)
+        {
+            mName = value;
+        }
+
+        public int GetInstanceID()
+        {
+            return mInstanceId;
+        }
+
+        public override string ToString()
+        {
+            return mName + " (" + GetType().FullName + ")";
+        }
+
+        public override int GetHashCode()
+        {
+            return mInstanceId;
+        }
+
+        public override bool Equals(object other)
+        {
+            Object o = other as Object;
+            if (o == null && other != null)
+            {
+                return false;
+            }
+            return this == o;
+        }
+
+        static bool IsNull(Object o)
+        {
+            return ReferenceEquals(o, null) || o.mDestroyed;
+        }
+
+        public static bool operator ==(Object a, Object b)
+        {
+            bool aNull = IsNull(a);
+            bool bNull = IsNull(b);
+            if (aNull || bNull)
+            {
+                return aNull && bNull;
+            }
+            return ReferenceEquals(a, b);
+        }
+
+        public static bool operator !=(Object a, Object b)
+        {
+            return !(a == b);
+        }
+
+        public static implicit operator bool(Object o)
+        {
+            return !IsNull(o);
+        }
+
+        // ---- Destroy ----
+
+        public static void Destroy(Object obj)
+        {
+            Destroy(obj, 0.0f);
+        }
+
+        public static void Destroy(Object obj, float t)
+        {
+            if (IsNull(obj))
+            {
+                return;
+            }
+            EngineLoop.ScheduleDestroy(obj, t);
+        }
+
+        public static void DestroyObject(Object obj)
+        {
+            Destroy(obj, 0.0f);
+        }
+
+        public static void DestroyObject(Object obj, float t)
+        {
+            Destroy(obj, t);
+        }
+
+        public static void DestroyImmediate(Object obj)
+        {
+            if (IsNull(obj))
+            {
+                return;
+            }
+            EngineLoop.DestroyNow(obj);
+        }
+
+        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets)
+        {
+            DestroyImmediate(obj);
+        }
+
+        public static void DontDestroyOnLoad(Object target)
+        {
+            GameObject go = target as GameObject;
+            if (go == null && target is Component)
+            {
+                go = ((Component)target).gameObject;
+            }
+            if (go != null)
+            {
+                go.transform.root.gameObject.mKeepOnLoad = true;
+            }
+        }
+
+        // ---- Find ----
+
+        public static Object FindObjectOfType(Type type)
+        {
+            Object[] all = FindObjectsOfType(type);
+            return all.Length > 0 ? all[0] : null;
+        }
+
+        public static T FindObjectOfType<T>() where T : Object
+        {
+            return (T)FindObjectOfType(typeof(T));
+        }
+
+        public static Object[] FindObjectsOfType(Type type)
+        {
+            List<Object> found = new List<Object>();
+            foreach (GameObject go in EngineLoop.SceneObjects())
+            {
+                if (!go.activeInHierarchy)
+                {
+                    continue;
+                }
+                if (type.IsAssignableFrom(typeof(GameObject)))
+                {
+                    found.Add(go);
+                }
+                foreach (Component c in go.mComponents)
+                {
+                    if (type.IsInstanceOfType(c) && !c.mDestroyed)
+                    {
+                        found.Add(c);
+                    }
+                }
+            }
+            Type elementType = typeof(Object).IsAssignableFrom(type) ? type : typeof(Object);
+            Array result = Array.CreateInstance(elementType, found.Count);
+            for (int i = 0; i < found.Count; i++)
+            {
+                result.SetValue(found[i], i);
+            }
+            return (Object[])result;
+        }
+
+        public static T[] FindObjectsOfType<T>() where T : Object
+        {
+            return (T[])FindObjectsOfType(typeof(T));
+        }
+
+        // ---- Instantiate ----
+
+        public static Object Instantiate(Object original)
+        {
+            return Clone(original, null, false, Vector3.zero, Quaternion.identity);
+        }
+
+        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
+        {
+            return Clone(original, null, true, position, rotation);
+        }
+
+        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
+        {
+            Object copy = Clone(original, parent, true, position, rotation);
+            return copy;
+        }
+
+        public static Object Instantiate(Object original, Transform parent)
+        {
+            return Instantiate(original, parent, false);
+        }
+
+        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
+        {
+            return Clone(original, parent, false, Vector3.zero, Quaternion.identity, instantiateInWorldSpace);
+        }
+
+        public static T Instantiate<T>(T original) where T : Object
+        {
+            return (T)Instantiate((Object)original);
+        }
+
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
+        {
+            return (T)Instantiate((Object)original, position, rotation);
+        }
+
+        public static T Instantiate<T>(T original, Transform parent) where T : Object
+        {
+            return (T)Instantiate((Object)original, parent);
+        }
+
+        static Object Clone(Object original, Transform parent, bool placed, Vector3 position, Quaternion rotation,
+            bool worldSpace = false)
+        {
+            if (IsNull(original))
+            {
+                throw new ArgumentException("The Object you want to instantiate is null.");
+            }
+            GameObject sourceObject = original as GameObject;
+            Component sourceComponent = original as Component;
+            if (sourceComponent != null)
+            {
+                sourceObject = sourceComponent.gameObject;
+            }
+            if (sourceObject == null)
+            {
+                Object copy = (Object)original.MemberwiseClone();
+                copy.mInstanceId = sNextInstanceId++;
+                copy.mName = original.mName + "(Clone)";
+                return copy;
+            }
+
+            Dictionary<object, object> map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
+            GameObject clone = CopyHierarchy(sourceObject, map);
+            foreach (KeyValuePair<object, object> pair in map)
+            {
+                RepointFields(pair.Value, map);
+            }
+            clone.mName = sourceObject.mName + "(Clone)";
+            Transform t = clone.transform;
+            if (parent != null)
+            {
+                t.SetParentRaw(parent);
+                if (worldSpace)
+                {
+                    t.position = sourceObject.transform.localPosition;
+                    t.rotation = sourceObject.transform.localRotation;
+                }
+            }
+            if (placed)
+            {
+                t.position = position;
+                t.rotation = rotation;
+            }
+            EngineLoop.BringToLife(clone);
+            if (sourceComponent != null)
+            {
+                return (Object)map[sourceComponent];
+            }
+            return clone;
+        }
+
+        static GameObject CopyHierarchy(GameObject source, Dictionary<object, object> map)
+        {
+            GameObject copy = GameObject.CreateBare(source.mName);
+            map[source] = copy;
+            copy.mActiveSelf = source.mActiveSelf;
+            copy.mTag = source.mTag;
+            copy.mLayer = source.mLayer;
+            foreach (Component c in source.mComponents)
+            {
+                if (c.mDestroyed)
+                {
+                    continue;
+                }
+                Component cc;
+                if (c is Transform)
+                {
+                    cc = copy.transform;
+                    Transform st = (Transform)c;
+                    cc.CopyTransformState(st);
+                }
+                else
+                {
+                    cc = (Component)c.MemberwiseClone();
+                    cc.mInstanceId = sNextInstanceId++;
+                    cc.ResetLifecycle();
+                    cc.mGameObject = copy;
+                    copy.mComponents.Add(cc);
+                }
+                map[c] = cc;
+            }
+            foreach (Transform child in source.transform.mChildren)
+            {
+                GameObject childCopy = CopyHierarchy(child.gameObject, map);
+                childCopy.transform.SetParentRaw(copy.transform);
+                childCopy.transform.CopyTransformState(child);
+            }
+            return copy;
+        }
+
+        static void RepointFields(object target, Dictionary<object, object> map)
+        {
+            if (target is GameObject || target is Transform)
+            {
+                return;
+            }
+            for (Type t = target.GetType(); t != null && t != typeof(Component); t = t.BaseType)
+            {
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic |
+                    BindingFlags.DeclaredOnly))
+                {
+                    object value = f.GetValue(target);
+                    if (value == null || f.IsInitOnly && !f.FieldType.IsArray)
+                    {
+                        continue;
+                    }
+                    object mapped = MapValue(value, map);
+                    if (!ReferenceEquals(mapped, value))
+                    {
+                        f.SetValue(target, mapped);
+                    }
+                }
+            }
+        }
+
+        static object MapValue(object value, Dictionary<object, object> map)
+        {
+            object mapped;
+            if (map.TryGetValue(value, out mapped))
+            {
+                return mapped;
+            }
+            if (value is Array)
+            {
+                Array array = (Array)value;
+                if (array.Rank != 1 || array.GetType().GetElementType().IsValueType)
+                {
+                    return array.Clone();
+                }
+                Array copy = (Array)array.Clone();
+                for (int i = 0; i < copy.Length; i++)
+                {
+                    object item = copy.GetValue(i);
+                    if (item != null && map.TryGetValue(item, out mapped))
+                    {
+                        copy.SetValue(mapped, i);
+                    }
+                }
+                return copy;
+            }
+            Type type = value.GetType();
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+            {
+                IList list = (IList)value;
+                IList copy = (IList)Activator.CreateInstance(type);
+                foreach (object item in list)
+                {
+                    copy.Add(item != null && map.TryGetValue(item, out mapped) ? mapped : item);
+                }
+                return copy;
+            }
+            return value;
+        }
+    }
+}
