@@ -1,0 +1,49 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Game.Tests
+{
+    // Starts every test from an empty scene, with the repo's Resources and a fresh persistent-data folder.
+    public abstract class Engine : IDisposable
+    {
+        protected readonly string mDataPath;
+
+        protected Engine()
+        {
+            EngineLoop.Reset();
+            mDataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+            EngineLoop.Configure(Path.Combine(RepoRoot(), "Resources"), mDataPath);
+        }
+
+        public void Dispose()
+        {
+            EngineLoop.Reset();
+            if (Directory.Exists(mDataPath))
+            {
+                Directory.Delete(mDataPath, true);
+            }
+        }
+
+        public static string RepoRoot()
+        {
+            string dir = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(dir, "Game.csproj")))
+            {
+                dir = Path.GetDirectoryName(dir);
+            }
+            return dir;
+        }
+
+        protected static void Frames(int count)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                EngineLoop.Step(1.0f / 30.0f);
+            }
+        }
+    }
+}
