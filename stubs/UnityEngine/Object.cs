@@ -43,7 +43,7 @@ namespace UnityEngine
 
         public override string ToString()
         {
-            return mName + " (" + GetType().FullName + ")";
+            return name + " (" + GetType().FullName + ")";
         }
 
         public override int GetHashCode()
