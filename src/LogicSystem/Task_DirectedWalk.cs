@@ -1,5 +1,5 @@
 using UnityEngine;
-using EnemyLogicTypes;
+using static EnemyLogicTypes;
 
 namespace LogicSystem {
     /////////////////////////////////////////////////////////////////////////
