@@ -185,7 +185,7 @@ namespace UnityEngine
         internal static void BringToLife(GameObject root)
         {
             RegisterHierarchy(root);
-            if (root.activeInHierarchy)
+            if (sDeferred == null && root.activeInHierarchy)
             {
                 Wake(root);
             }
