@@ -7,7 +7,7 @@ using System.IO;
 /// <summary>
 /// Plays the base station the game talks to over Bluetooth LE. There is one toy pad; the host
 /// places a virtual toy on it (PlaceToy) or lifts it (LiftToy). A toy is its id (the 8-byte serial
-/// given as the UUID, its toy type and the physical-toy category, as ToyId lays it out) and two
+/// given as the UUID, its toy type and the physical-toy category) and two
 /// 16-byte data pages of tag memory, kept in a file under Application.persistentDataPath so that
 /// what the game writes is there the next time the toy is placed.
 ///
@@ -22,6 +22,26 @@ using System.IO;
 /// </summary>
 public static class DalnoviaControllerAPI
 {
+	// The device's Bluetooth LE services and characteristics.
+	private const int kServiceLed = 0xFF00;
+	private const int kServiceScanner = 0xFF10;
+	private const int kCharacteristicLedControl = 0xFF01;
+	private const int kCharacteristicLedParams = 0xFF02;
+	private const int kCharacteristicScannerMode = 0xFF11;
+	private const int kCharacteristicScanResult = 0xFF12;
+	private const int kCharacteristicTagSelect = 0xFF14;
+	private const int kCharacteristicTagRead = 0xFF15;
+	private const int kCharacteristicTagWrite = 0xFF16;
+
+	private const string kDeviceName = "GAMAYA";
+
+	// A toy's id: its 8-byte serial (least significant byte first), its toy type, its category.
+	private const int kIdSize = 10;
+	private const int kSerialSize = 8;
+	private const int kToyTypeByte = 8;
+	private const int kCategoryByte = 9;
+	private const byte kCategoryPhysicalToy = 1;
+
 	private const int kNotificationSize = 18;
 	private const int kResultHeaderSize = 2;
 	private const int kScanIdOffset = 3;
@@ -76,13 +96,13 @@ public static class DalnoviaControllerAPI
 				liftToyLocked();
 			}
 
-			byte[] id = new byte[ToyId.kIdSize];
-			for (int i = 0; i < ToyId.kSerialSize; ++i)
+			byte[] id = new byte[kIdSize];
+			for (int i = 0; i < kSerialSize; ++i)
 			{
 				id[i] = (byte)(uuid >> (8 * i));
 			}
-			id[ToyId.kToyTypeByte] = (byte)toyType;
-			id[ToyId.kCategoryByte] = (byte)ToyId.eToyCategory.kPhysicalToy;
+			id[kToyTypeByte] = (byte)toyType;
+			id[kCategoryByte] = kCategoryPhysicalToy;
 
 			sToyId = id;
 			sToyMemory = loadToyMemory(id);
@@ -130,13 +150,13 @@ public static class DalnoviaControllerAPI
 	}
 
 	/// <summary>
-	/// The base station advertises DalnoviaWrapper's device name; asked for that name it connects.
+	/// Asked for the name the base station advertises, it connects.
 	/// </summary>
 	public static void findAndConnectToDevice(string deviceName)
 	{
 		lock (sLock)
 		{
-			if (sInitialized && deviceName == DalnoviaWrapper.kDalnoviaName_ES1)
+			if (sInitialized && deviceName == kDeviceName)
 			{
 				sConnected = true;
 			}
@@ -255,37 +275,37 @@ public static class DalnoviaControllerAPI
 				return;
 			}
 
-			if (service == DalnoviaWrapper.kBTLE_SERVICE_LED)
+			if (service == kServiceLed)
 			{
-				if (characteristic == DalnoviaWrapper.kBTLE_CHARACTERISTIC_LED_CONTROL)
+				if (characteristic == kCharacteristicLedControl)
 				{
 					sLedControl = data;
 				}
-				else if (characteristic == DalnoviaWrapper.kBTLE_CHARACTERISTIC_LED_PARAMS)
+				else if (characteristic == kCharacteristicLedParams)
 				{
 					sLedParams = data;
 				}
 				return;
 			}
 
-			if (service != DalnoviaWrapper.kBTLE_SERVICE_SCANNER || data.Length == 0)
+			if (service != kServiceScanner || data.Length == 0)
 			{
 				return;
 			}
 
 			switch (characteristic)
 			{
-			case DalnoviaWrapper.kBTLE_CHARACTERISTIC_SCANNER_MODE:
+			case kCharacteristicScannerMode:
 				setScannerMode(data[0]);
 				break;
-			case DalnoviaWrapper.kBTLE_CHARACTERISTIC_SCANNER_TAG_SELECT:
-				sSelectedId = new byte[ToyId.kIdSize];
+			case kCharacteristicTagSelect:
+				sSelectedId = new byte[kIdSize];
 				Array.Copy(data, sSelectedId, Math.Min(data.Length, sSelectedId.Length));
 				break;
-			case DalnoviaWrapper.kBTLE_CHARACTERISTIC_SCANNER_TAG_READ:
+			case kCharacteristicTagRead:
 				readTag(data);
 				break;
-			case DalnoviaWrapper.kBTLE_CHARACTERISTIC_SCANNER_TAG_WRITE:
+			case kCharacteristicTagWrite:
 				writeTag(data);
 				break;
 			}
@@ -315,7 +335,7 @@ public static class DalnoviaControllerAPI
 		{
 			return false;
 		}
-		for (int i = 0; i < ToyId.kIdSize; ++i)
+		for (int i = 0; i < kIdSize; ++i)
 		{
 			if (sSelectedId[i] != sToyId[i])
 			{
@@ -330,7 +350,7 @@ public static class DalnoviaControllerAPI
 	/// </summary>
 	private static void readTag(byte[] data)
 	{
-		int characteristic = DalnoviaWrapper.kBTLE_CHARACTERISTIC_SCANNER_TAG_READ;
+		int characteristic = kCharacteristicTagRead;
 		int startPage = data[0];
 		int endPage = data.Length > 1 ? data[1] : startPage;
 
@@ -361,7 +381,7 @@ public static class DalnoviaControllerAPI
 	/// </summary>
 	private static void writeTag(byte[] data)
 	{
-		int characteristic = DalnoviaWrapper.kBTLE_CHARACTERISTIC_SCANNER_TAG_WRITE;
+		int characteristic = kCharacteristicTagWrite;
 		int page = data[0];
 
 		if (!selectedToyOnPad())
@@ -405,7 +425,7 @@ public static class DalnoviaControllerAPI
 			notification[2] = kTagTypeNfcType2;
 			Array.Copy(sToyId, 0, notification, kScanIdOffset, sToyId.Length);
 		}
-		post(DalnoviaWrapper.kBTLE_CHARACTERISTIC_SCANNER_RESULT, notification);
+		post(kCharacteristicScanResult, notification);
 	}
 
 	private static void post(int characteristic, byte[] notification)

@@ -8,8 +8,9 @@ using System.IO;
 /// (a file: URL or a path). Any other address has no network to reach, so its load completes with
 /// success false and an offline error, as the device reports with no connection. Loads complete
 /// on the next frame, as the native view reports them. Nothing is drawn; shown/hidden is state.
-/// While shown, the back key (Escape) asks OnWebViewShouldClose, and the view closes if allowed.
-/// The enums it uses (UniWebViewTransitionEdge, UniWebViewOrientation) are the game's, in src/.
+/// There is no toolbar to tap, so nothing here asks OnWebViewShouldClose; the game closes the
+/// view itself.
+/// UniWebViewTransitionEdge, the enum it takes, is the game's, in src/UniWebView.cs.
 /// </summary>
 public class UniWebView : MonoBehaviour
 {
@@ -89,15 +90,6 @@ public class UniWebView : MonoBehaviour
 		{
 			mLoadPending = false;
 			completeLoad(mPendingUrl, mPendingHtml);
-		}
-
-		if (mShown && Input.GetKeyDown(KeyCode.Escape))
-		{
-			if (OnWebViewShouldClose == null || OnWebViewShouldClose(this))
-			{
-				Hide();
-				Destroy(this);
-			}
 		}
 	}
 
