@@ -48,7 +48,6 @@ public class ToyId
 	}
 
 	public const int kIdSize = 10;
-	public const int kSerialSize = 8;
 	public const int kToyTypeByte = 8;
 	public const int kCategoryByte = 9;
 
