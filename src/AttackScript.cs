@@ -4,6 +4,13 @@ public class AttackScript {
     public const int kStop = 0;                // We won't attack
     public const int kEnemyOutOfRange = 1;     // The caller should move to the enemy.
     public const int kContinue = 2;            // The caller shouldn't do anything while it returns this value, it's attacking.
+    public const int kUFRV_InAction = kContinue;          // Other names the subclasses use for the same return values.
+    public const int kUpdateReturn_Continue = kContinue;
+    protected const int kStateShootProjectile = kContinue;
+    protected const int kStateWaitForAttack = kEnemyOutOfRange;
+    public static class UpdateStatus { public const int kStatus_Continue = kContinue; }
+    public enum State { kState_Stop = kStop }
+    public enum eAnimationExitType { kDone = kStop, kReattack = kEnemyOutOfRange }
 
 	protected	Weapon					mWeapon;
 	protected	Transform				mTransform;
@@ -222,7 +229,7 @@ public class AttackScript {
     }
 
     // Returns true if the object we are trying to attack in the specified radius
-	protected bool canAttack(float rangeMul)
+	protected bool canAttack(float rangeMul = 1.0f)
     {
         if(mbShootAtPos)
         {
@@ -359,4 +366,8 @@ public class AttackScript {
     {
 
     }
+
+    // Attack scripts are not engine objects: these forward the engine's statics they call.
+    protected static void Destroy(Object obj) { Object.Destroy(obj); }
+    protected static Object Instantiate(Object original) { return Object.Instantiate(original); }
 }

@@ -43,4 +43,9 @@ public class WindowBase
     {
         return !mRootGO.activeInHierarchy;
     }
+
+    // The windows are not engine objects: these forward the engine's statics they call.
+    protected static void Destroy(Object obj) { Object.Destroy(obj); }
+    protected static Object Instantiate(Object original) { return Object.Instantiate(original); }
+    protected static T[] FindObjectsOfType<T>() where T : Object { return Object.FindObjectsOfType<T>(); }
 }
