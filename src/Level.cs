@@ -10,6 +10,15 @@ public class Level : MonoBehaviour
         kEasy = 0,
         kNormal,
         kHard,
+        kMax,
+        kNumDifficulties = kMax
+    }
+
+    public enum eStar
+    {
+        kFirstStarPosition = 0,
+        kSecondStarPosition,
+        kThirdStarPosition,
         kMax
     }
 

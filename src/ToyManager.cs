@@ -23,7 +23,8 @@ public class ToyManager {
 		Indrajit = 9,
 		Ravana = 10,
 		MaxToys = 11,
-        Any = 12
+        Any = 12,
+        ToyCount = MaxToys
 	};
 
 	public enum eToyClass
@@ -40,7 +41,8 @@ public class ToyManager {
     {
       kInvalid = -1,
       kPhysical,
-      kDigital
+      kDigital,
+      kOverride     // HUDWindow reads it; nothing sets this mode.
     }
     static private eMode mToyMode = eMode.kInvalid;
 

@@ -8,7 +8,8 @@ public class VanityInfo
       kHelmet,
       kWeapon,
       kOutfit,
-      kMax
+      kMax,
+      kFullHelm = kHelmet
    }
 
    public ToyManager.eToy mToyType;
