@@ -172,6 +172,26 @@ public class Pickup : MonoBehaviour
         /// </summary>
         kSecretScroll = 25,
         kTablet,
+
+        // Other names callers use: the single pickups and the inclusive first/last of each range.
+        Coin = kGoldCoin,
+        kMana = kExperience,
+        kBuffFirstType = kBuffMin,
+        kBuff_selfish_shooter = kBuffMax - 1,
+        kGem_Attack_Flip_Jar = kAttackMin,
+        kGem_Attack_Unlimited_Fireworks = kAttackMax - 1,
+        kGem_Vanity_Mohawk_Swan_Float = kVanityMin,
+        kGem_Vanity_Shroom_1_Outfit = kVanityMax - 1,
+        kFirstGem = kGemMin,
+        kLastGem = kGemMax - 1,
+    }
+
+    /// <summary>
+    /// One entry per gem type of sGemTypeToGemID.
+    /// </summary>
+    public enum eGemType
+    {
+        kGemTypeCount = eType.kGemMax - eType.kGemMin
     }
 
     #endregion

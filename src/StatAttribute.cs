@@ -29,7 +29,8 @@ public class StatAttribute
         kCriticalPercent,
         kCoolDownPercent,
 		kLuck,
-        kMax
+        kMax,
+        kNumStats = kMax
     }
 
     public class Attribute

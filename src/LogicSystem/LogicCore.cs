@@ -512,7 +512,7 @@ namespace LogicSystem
                 foreach (Pickup.ItemDrop itemDrop in mItemDrops)
                 {
                     Pickup iP = itemDrop.prefab.GetComponent<Pickup>();
-                    if (iP != null && iP.meType == Pickup.Type.Experience)
+                    if (iP != null && iP.meType == Pickup.eType.kExperience)
                     {
                         mbDropsExperience = true;
                         break;
