@@ -4,6 +4,9 @@ using UnityEngine;
 
 public class Mahiravana : PlayerBase
 {
+    // Slots of mAttacks.
+    private enum Type { kAttackType_Default, kAttackType_Special1, kAttackType_Special2, kAttackType_Special3, kAttack_Super, kAttackType_Item1, kAttackType_Item2, kAttackType_Item3 }
+
     private Transform mMirageTransform = null;
     private SlotController mMirageSlotController = null;
     private bool mbCanBeAttacked = true;

@@ -2,6 +2,9 @@ using UnityEngine;
 
 public class Sugriva : PlayerBase
 {
+	// Slots of mAttacks.
+	private enum eAttackIx { kDefaultAttack, kSpecialAttack1, kSpecialAttack2, kSpecialAttack3, kSuperAttack, kClearChallengeIce, kClearChallengeBronze, kClearChallengeGold }
+
 	public Transform mAlternateWeaponJoint = null;
 	public Transform mWeaponMesh = null;
 
