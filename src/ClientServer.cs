@@ -68,6 +68,12 @@ public class ClientServer : MonoBehaviour
 	public const int kState_CalculateResults			= 2;
 	public const int kState_VotingOver					= 3;
 
+	// The world lobby states under the names MapScreenWindow reads.
+	public static class WorldLobbyConstants
+	{
+		public enum eState { State_Start = kState_WaitingForVoteStart, State_VotingPhase = kState_VotingInProgress, State_ActiveGame = kState_CalculateResults, State_LoadingPhase = kState_VotingOver }
+	}
+
 	public enum RemoteClassType
 	{
 		kEnemyBase,

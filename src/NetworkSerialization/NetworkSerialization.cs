@@ -14,6 +14,11 @@ namespace NetworkSerialization
 		public int a;
 		public int b;
 		public int c;
+
+		// The names ClientServer reads a, b and c under, in the order ToViewID takes them.
+		public int allocatedIDCount { get { return a; } }
+		public int thisID { get { return b; } }
+		public int ownerID { get { return c; } }
 		
 		public SerializableNetworkViewID( int aA, int aB, int aC )
 		{
