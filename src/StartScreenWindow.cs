@@ -65,6 +65,7 @@ public class StartScreenWindow : MonoBehaviour
 	public List<GameObject> mHighClouds = new List<GameObject>();
 	public List<UIFader> mUIFaders = new List<UIFader>();
 	public UITexture mGamaya = null;
+	public UITexture mGardetor { get { return mGamaya; } }	// the title logo, under the name StartScreen reads
 	public List<UITexture> mIntroFog = new List<UITexture>();
 	public GameObject mSkipIntroButton = null;
 	public GameObject mFreeTrialButton = null;
