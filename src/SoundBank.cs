@@ -32,6 +32,32 @@ public class SoundBank : MonoBehaviour
 	
 	private static Dictionary<string, AudioSource> sLastPlayedSounds = new Dictionary<string, AudioSource>();
 
+	// Sound ids callers name through SoundBank, each the SoundNames id of the same sound.
+	public const int CoinSound = SoundNames.health_pickup_3;	// the id Pickup and GoldPurchaseWindow play for gold
+	public static class eSFXId
+	{
+		public const int kSFXSuperAttack1 = SoundNames.rama_super_attack_wind_up;
+		public const int kSFXSuperAttack1Fire = SoundNames.rama_super_attack_raindown;
+		public const int kSFXSuperAttack2 = SoundNames.hanuman_super_attack_wind_up;
+		public const int kSFXSuperAttack3 = SoundNames.rama_super_shockwave_blast;	// as Jatayu_SuperAttack plays at the same beat
+		public const int kSFXJatauyWeaponFire = SoundNames.jatayu_super_attack;	// as Jatayu_SuperAttack plays at the same beat
+	}
+	public static class eSfxId
+	{
+		public const int MAHIRAVANA_SUPERATTACK_CAST = SoundNames.mahi_super_spell;
+		public const int MAHIRAVANA_SUPERATTACK_CROW = SoundNames.mahi_super_kraken;
+		public const int RAMA_FIRESUMMON_AOE_TELEGRAPH = SoundNames.fire_start;
+		public const int SITA_OMNI_LAUNCH = SoundNames.sita_bow_release;
+		public const int SITA_OMNI_THROW = SoundNames.sita_bow_throw;
+		public const int SITA_OMNI_RETURN = SoundNames.sita_bow_catch;
+	}
+	public static class eSound
+	{
+		public const int VANITY_CLOSET_STATUE_TURN = SoundNames.vanity_tree_rumble_turn_1;
+		public const int VANITY_CLOSET_STATUE_SLAM = SoundNames.tree_grind_stop;
+		public const int VANITY_CLOSET_EXIT_TELE = SoundNames.portal;
+	}
+
 	/// <summary>
 	/// Must run after some bank's Start has built mAudioSources.
 	/// </summary>
