@@ -1,5 +1,5 @@
 using UnityEngine;
-using StatAttribute;
+using static StatAttribute;
 
 public class EnemyProjectile : Projectile
 {

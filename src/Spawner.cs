@@ -1,6 +1,6 @@
 using UnityEngine;
 using System;
-using Pickup;
+using static Pickup;
 
 /// <summary>
 /// A one-shot spawner: once it is started it waits StartDelay, spawns SpawnObject once, and then

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System;
-using Pickup;
+using static Pickup;
 
 /// <summary>
 /// A one-shot spawner whose creature is chosen by index from the parallel tables below, set by

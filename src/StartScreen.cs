@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using MonoExtensions;
 using System;
-using Toy_;
 
 /// <summary>
 /// Title screen: runs the intro fog, logo fade and ready states through a StateMachine, drives

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using MiniJSON;
 
 /// <summary>
 /// Wardrobe window. The pedestal layout is built once in Start and then cloned across kNumPages

@@ -1,6 +1,3 @@
-#if NETWORK_ON
-using HostMigration;
-#endif
 
 namespace LogicSystem
 {
