@@ -2064,6 +2064,16 @@ public class PlayerEntitlement
         }
     }
 
+    public void EntitleEncyclopediaData(int pageID)
+    {
+        // Each page is entitled once. Repeats are ignored and do not mark the data dirty.
+        if (!mOwnedEncyclopedia.CharacterPageData.Contains(pageID))
+        {
+            mOwnedEncyclopedia.CharacterPageData.Add(pageID);
+            SetDirty();
+        }
+    }
+
     public bool IsEncyclopediaDataOwned(int pageID)
     {
         bool retVal = false;
