@@ -291,7 +291,7 @@ public class LevelDungeon : MonoBehaviour, IEventListener
 		PlayerBase plyr = PlayerManager.GetInstance().GetLocalPlayerBase();
 		if (plyr != null)
 		{
-			string plyrToyId = plyr.getToyID();
+			ToyManager.eToy plyrToyId = plyr.getToyID();
 			// If no attacks to grant, don't spawn the attack token
 			if (!CharacterData.AnyAttacksToGrant(plyrToyId))
 			{
