@@ -178,7 +178,7 @@ public class EventManager : MonoBehaviour {
 	/// <summary>
 	/// Global listeners are only told about events that have at least one named listener.
 	/// </summary>
-	public void TriggerEvent(string eventString, string userData){
+	public void TriggerEvent(string eventString, string userData = null){
 
 		if(!string.IsNullOrEmpty(eventString))
 		{

@@ -679,12 +679,12 @@ public class GameSingletons : IEventListener
         SwitchLevel(gameLevelID, mLevel.StartPosition.name, false);
     }
 
-    public void SwitchLevel(string levelID, string startPosName, bool waitForServerResponse)
+    public void SwitchLevel(string levelID, string startPosName = null, bool waitForServerResponse = false)
     {
         InternalSwitchLevel(levelID, startPosName, waitForServerResponse, OnScreenFadeOutCompleted, null);
     }
 
-    public void SwitchLevelCallbackAfterFadeOut(string levelID, string startPosName, bool waitForServerResponse, ScreenFade.OnScreenFadeOutCompleted callback, object userData)
+    public void SwitchLevelCallbackAfterFadeOut(string levelID, string startPosName, bool waitForServerResponse, ScreenFade.OnScreenFadeOutCompleted callback, object userData = null)
     {
         MapScreenFadeOutCallbackData callbackData = new MapScreenFadeOutCallbackData();
         // Comparing the delegate prevents OnScreenFadeOutCompleted from being wrapped as its own

@@ -1042,7 +1042,7 @@ public class HUDWindow : WindowBase, IEventListener
 		mStateMachine.runStates();
 	}
 	
-	public void ScreenFadeIn( float duration, Color startColor, Color endColor, ScreenFade.OnScreenFadeInCompleted callback, System.Object userData )
+	public void ScreenFadeIn( float duration, Color startColor, Color endColor, ScreenFade.OnScreenFadeInCompleted callback, System.Object userData = null )
 	{
 		if( mCutSceneSkipping )
 		{
@@ -1056,7 +1056,7 @@ public class HUDWindow : WindowBase, IEventListener
 		}
 	}
 	
-	public void ScreenFadeOut( float duration, Color startColor, Color endColor, ScreenFade.OnScreenFadeOutCompleted callback, System.Object userData )
+	public void ScreenFadeOut( float duration, Color startColor, Color endColor, ScreenFade.OnScreenFadeOutCompleted callback, System.Object userData = null )
 	{
 		if( mCutSceneSkipping )
 		{

@@ -91,7 +91,7 @@ public class HitBox : MonoBehaviour
 		mfRepeatDamageTimer		= 0;
 	}
 
-	public void SetDataFromWeapon(Weapon w, StatAttribute.AggregateData aggregateData)
+	public void SetDataFromWeapon(Weapon w, StatAttribute.AggregateData aggregateData = null)
 	{
 		if (w != null)
 		{

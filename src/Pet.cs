@@ -217,7 +217,7 @@ public class Pet : MonoBehaviour {
         int priceToEvolve = 0;
         // At an evolution level, its own parts stay hidden until the evolution is paid. That is
         // why the comparison uses <= instead of < in that branch.
-        bool atEvolution = petData.IsAtEvolution(experience, ref priceToEvolve);
+        bool atEvolution = petData.IsAtEvolution(experience, out priceToEvolve);
 
         int maxEvolution = petData.mEvolution.Count;
         foreach (int evolveAtLevel in petData.mEvolution.Keys)
@@ -517,8 +517,9 @@ public class PetData
 
     // Returns true if the current experience level is an evolution level.  The pet can't level up from exp unless we pay
     // for that evolution and evolvePrice gets set to the amount of gems needed to evovle.
-    public bool IsAtEvolution(int experience, ref int evolvePrice)
+    public bool IsAtEvolution(int experience, out int evolvePrice)
     {
+        evolvePrice = 0;
         int currentLevel = GetLevelForExperience(experience);
         int previousLevelExp = 0;        
         if (currentLevel >= 2)
@@ -577,7 +578,7 @@ public class PetData
         }
 
         int priceToEvove = 0;
-        bool atEvolutionStage = IsAtEvolution(experience, ref priceToEvove);
+        bool atEvolutionStage = IsAtEvolution(experience, out priceToEvove);
         if (atEvolutionStage)
         {
             evolution--;

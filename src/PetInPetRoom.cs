@@ -106,7 +106,7 @@ public class PetInPetRoom : MonoBehaviour
         int level = petData.GetLevelForExperience(experience);
         int evolution = petData.GetCurrentEvolution(experience);
         int priceToEvolve = 0;
-        bool atEvolution = petData.IsAtEvolution(experience, ref priceToEvolve);
+        bool atEvolution = petData.IsAtEvolution(experience, out priceToEvolve);
         
         int maxEvolution = petData.mEvolution.Count;
         foreach (int evolveAtLevel in petData.mEvolution.Keys)

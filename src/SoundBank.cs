@@ -311,7 +311,7 @@ public class SoundBank : MonoBehaviour
 		return false;
 	}
 
-	public static AudioSource playSound(Vector3 pos, int soundId, float volume, bool bLooping)
+	public static AudioSource playSound(Vector3 pos, int soundId, float volume = 1.0f, bool bLooping = false)
 	{
 		if(mCurSoundBank != null)
 		{
@@ -347,7 +347,7 @@ public class SoundBank : MonoBehaviour
 		return null;
 	}
 	
-	public static AudioSource playRandomSound(Vector3 pos, int minSoundId, int maxSoundId, float volume, bool bLooping)
+	public static AudioSource playRandomSound(Vector3 pos, int minSoundId, int maxSoundId, float volume = 1.0f, bool bLooping = false)
 	{	
 		AudioSource source = null;
 		
@@ -374,7 +374,7 @@ public class SoundBank : MonoBehaviour
 		return source;
 	}
 
-	public static AudioSource playSound(Vector3 pos, string soundId, float volume, float maxDistance, bool bLooping)
+	public static AudioSource playSound(Vector3 pos, string soundId, float volume = 1.0f, float maxDistance = -1.0f, bool bLooping = false)
 	{
 		AudioSource source = null;
 		
@@ -406,7 +406,7 @@ public class SoundBank : MonoBehaviour
 		return source;
 	}
 	
-	public static AudioSource playRandomSound(Vector3 pos, string minSoundId, int numSounds, float volume, float maxDistance, bool bLooping)
+	public static AudioSource playRandomSound(Vector3 pos, string minSoundId, int numSounds, float volume, float maxDistance, bool bLooping = false)
 	{
 		AudioSource source = null;
 
@@ -435,7 +435,7 @@ public class SoundBank : MonoBehaviour
 		return source;
 	}
 	
-	public static AudioSource playRandomSound(Vector3 pos, string minSoundId, string maxSoundId, float volume, float maxDistance, bool bLooping)
+	public static AudioSource playRandomSound(Vector3 pos, string minSoundId, string maxSoundId, float volume, float maxDistance = -1.0f, bool bLooping = false)
 	{
 		AudioSource source = null;
 		
@@ -492,7 +492,7 @@ public class SoundBank : MonoBehaviour
 		return -1;
 	}
 
-	public static AudioSource playSound2d(Vector3 pos, int soundId, float volume, bool bLooping)
+	public static AudioSource playSound2d(Vector3 pos, int soundId, float volume = 1.0f, bool bLooping = false)
 	{
 		if(mCurSoundBank != null)
 		{
@@ -519,7 +519,7 @@ public class SoundBank : MonoBehaviour
 		return null;
 	}
 	
-	public static AudioSource playRandomSound2d(Vector3 pos, int minSoundId, int maxSoundId, float volume, bool bLooping)
+	public static AudioSource playRandomSound2d(Vector3 pos, int minSoundId, int maxSoundId, float volume = 1.0f, bool bLooping = false)
 	{	
 		AudioSource source = null;
 		

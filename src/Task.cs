@@ -131,7 +131,7 @@ public class Task
         return 0.0f;
     }
 
-    public bool canAttack(LogicCore logicCore, Weapon curWeapon, float rangeMul)
+    public bool canAttack(LogicCore logicCore, Weapon curWeapon, float rangeMul = 1.0f)
     {
         if (isValidTarget())
         {

@@ -475,7 +475,7 @@ public class UIManager : IEventListener
     }
 
     //-------------------------------------------------
-    public void ScreenFadeOut(float duration, Color startColor, Color endColor, ScreenFade.OnScreenFadeOutCompleted callback, object userData)
+    public void ScreenFadeOut(float duration, Color startColor, Color endColor, ScreenFade.OnScreenFadeOutCompleted callback, object userData = null)
     {
         mHUDWindow.ScreenFadeOut(duration, startColor, endColor, callback, userData);
     }
@@ -521,7 +521,7 @@ public class UIManager : IEventListener
     }
 
     //-------------------------------------------------
-    public void ShowScrollRewardWindow(OnWindowClose closeCallback, GameObject pickupGO, Transform transform, string message, string eventOnClose, string backgroundTexture)
+    public void ShowScrollRewardWindow(OnWindowClose closeCallback, GameObject pickupGO, Transform transform, string message, string eventOnClose, string backgroundTexture = null)
     {
         if (PushWindow(mScrollRewardWindow, true) == true)
         {

@@ -397,7 +397,7 @@ public class Utils
         }
     }
 
-    public static void setMaterialOnAllRenderers(GameObject meshGO, Material mat, bool skinnedMeshOnly)
+    public static void setMaterialOnAllRenderers(GameObject meshGO, Material mat, bool skinnedMeshOnly = false)
     {
         if (meshGO != null)
         {
@@ -423,7 +423,7 @@ public class Utils
         }
     }
 
-    public static void saveMaterialsOffRenderers(GameObject meshGO, Dictionary<GameObject, List<Material>> mats, bool skinnedMeshOnly)
+    public static void saveMaterialsOffRenderers(GameObject meshGO, Dictionary<GameObject, List<Material>> mats, bool skinnedMeshOnly = false)
     {
         if (meshGO != null)
         {
@@ -452,7 +452,7 @@ public class Utils
         }
     }
 
-    public static void loadMaterialsOffRenderers(GameObject meshGO, Dictionary<GameObject, List<Material>> mats, bool skinnedMeshOnly)
+    public static void loadMaterialsOffRenderers(GameObject meshGO, Dictionary<GameObject, List<Material>> mats, bool skinnedMeshOnly = false)
     {
         if (meshGO != null)
         {
@@ -1550,7 +1550,7 @@ public class Utils
         transform.rotation = Quaternion.Slerp(transform.rotation, rotation, Time.deltaTime * speed);
     }
 
-    public static GameObject spawnOneShotPrefab(GameObject prefab, Vector3 pos, float deathDelay)
+    public static GameObject spawnOneShotPrefab(GameObject prefab, Vector3 pos, float deathDelay = 0.0f)
     {
         return Utils.spawnOneShotPrefab( prefab, pos, Vector3.zero, deathDelay );
     }

@@ -79,10 +79,10 @@ public class Weapon {
 	private BeginAttackCallback	mBeginCallback = null;	// animation callback function to invoke from within this weapon
 	private EndAttackCallback		mEndCallback = null;	// animation callback function to invoke from within this weapon
 
-	public Weapon( AttackInfo ai, eType type, GameObject prefab, String param,
-						int animState, 
-						BeginAttackCallback beginCallback, 
-						EndAttackCallback endCallback )
+	public Weapon( AttackInfo ai, eType type, GameObject prefab = null, String param = "",
+						int animState = 0, 
+						BeginAttackCallback beginCallback = null, 
+						EndAttackCallback endCallback = null )
 	{
 		// Registers this weapon under its attack id; a later weapon with the same id replaces the
 		// earlier entry.
@@ -576,7 +576,7 @@ public class Weapon {
 	}
 	
 	public void fire( Transform source, Transform weaponJoint, Vector3 sourceOffset, 
-					Vector3 targetPos, bool bRecharge, Transform target, int overrideLayer )
+					Vector3 targetPos, bool bRecharge, Transform target = null, int overrideLayer = 0 )
 	{
 		// Override transform, when set, replaces the weapon joint as the spawn point; the source
 		// offset is added in either case.

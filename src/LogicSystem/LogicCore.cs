@@ -3251,7 +3251,7 @@ namespace LogicSystem
             return mStartPos;
         }
 
-        public bool navigationDone(float threshold)
+        public bool navigationDone(float threshold = 1.0f)
         {
             if (mNavMeshAgent == null)
             {
