@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using InApp;
 
 namespace LogicSystem
 {
@@ -512,7 +511,7 @@ namespace LogicSystem
                 foreach (Pickup.ItemDrop itemDrop in mItemDrops)
                 {
                     Pickup iP = itemDrop.prefab.GetComponent<Pickup>();
-                    if (iP != null && iP.meType == Pickup.Type.Experience)
+                    if (iP != null && iP.meType == Pickup.eType.kExperience)
                     {
                         mbDropsExperience = true;
                         break;
@@ -3252,7 +3251,7 @@ namespace LogicSystem
             return mStartPos;
         }
 
-        public bool navigationDone(float threshold)
+        public bool navigationDone(float threshold = 1.0f)
         {
             if (mNavMeshAgent == null)
             {
