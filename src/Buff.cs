@@ -132,6 +132,7 @@ public class Buff
 		{
 			StartEffect();
 		}
+		Heal();
 
 		if (mTransferActiveType == eTransferType.kOnceWhenActivated)
 		{
@@ -154,6 +155,19 @@ public class Buff
 		if (!mbEffectStarted && mActiveTimeLeft > 0.0f)
 		{
 			StartEffect();
+			Heal();
+		}
+	}
+
+	/// <summary>
+	/// The heal buff heals mValue percent of max health on each use, as a health pickup of that
+	/// value does.
+	/// </summary>
+	private void Heal()
+	{
+		if (mType == eType.kHealBuff && mPlayer != null)
+		{
+			mPlayer.pickupCollected(Pickup.eType.kHealth, (int)mValue);
 		}
 	}
 
@@ -253,11 +267,6 @@ public class Buff
 			if (mType == eType.kInvincibilityBuff)
 			{
 				mPlayer.SetInvincible(true);
-			}
-			else if (mType == eType.kHealBuff)
-			{
-				// Heals mValue percent of max health, as a health pickup of that value does.
-				mPlayer.pickupCollected(Pickup.eType.kHealth, (int)mValue);
 			}
 		}
 	}
