@@ -62,7 +62,7 @@ public class Shockwave : Projectile
 
 		if (mfSpin != 0.0f)
 		{
-			transform.Rotate(Vector3.up, mfSpin * Time.deltaTime, Space.World);
+			transform.rotation = Quaternion.AngleAxis(mfSpin * Time.deltaTime, Vector3.up) * transform.rotation;
 		}
 
 		if (t >= 1.0f)
