@@ -7,8 +7,8 @@ namespace NetworkSerialization
 {
 	/// <summary>
 	/// Converts NetworkViewID and NetworkPlayer to and from their plain-int mirrors. The engine keeps
-	/// a view id as three ints (allocated id count, id, owner: the mirror's a, b, c) and a player as
-	/// one int index, in that order, so a conversion reinterprets the same twelve (or four) bytes.
+	/// a view id as three ints (the mirror's a, b, c, in that order), so a view id conversion
+	/// reinterprets the same twelve bytes. A player is named by its index in the session.
 	/// </summary>
 	public static class NetworkSerializationHelpers
 	{
@@ -29,16 +29,32 @@ namespace NetworkSerialization
 			return Unsafe.As<NetworkViewID, SerializableNetworkViewID>(ref aViewID);
 		}
 
+		/// <summary>
+		/// A player's text form is its index in the session, as Unity prints it.
+		/// </summary>
 		public static SerializableNetworkPlayer ToSerializableNetworkPlayer(NetworkPlayer aPlayer)
 		{
-			CheckSameSize<NetworkPlayer, SerializableNetworkPlayer>();
-			return Unsafe.As<NetworkPlayer, SerializableNetworkPlayer>(ref aPlayer);
+			return new SerializableNetworkPlayer(int.Parse(aPlayer.ToString()));
 		}
 
+		/// <summary>
+		/// The peer with that index: this process's own player or one of its connections. An index no
+		/// peer holds has no player to give, and is refused.
+		/// </summary>
 		public static NetworkPlayer ToNetworkPlayer(SerializableNetworkPlayer aPlayer)
 		{
-			CheckSameSize<SerializableNetworkPlayer, NetworkPlayer>();
-			return Unsafe.As<SerializableNetworkPlayer, NetworkPlayer>(ref aPlayer);
+			if (ToSerializableNetworkPlayer(Network.player).index == aPlayer.index)
+			{
+				return Network.player;
+			}
+			foreach (NetworkPlayer connection in Network.connections)
+			{
+				if (ToSerializableNetworkPlayer(connection).index == aPlayer.index)
+				{
+					return connection;
+				}
+			}
+			throw new ArgumentException("No connected player has index " + aPlayer.index);
 		}
 
 		/// <summary>
