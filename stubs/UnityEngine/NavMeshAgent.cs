@@ -74,8 +74,11 @@ namespace UnityEngine
                     // The transform catches up with where the agent went meanwhile.
                     transform.position = mPosition;
                 }
+                else if (!value && mUpdatePosition)
+                {
+                    mPosition = transform.position;
+                }
                 mUpdatePosition = value;
-                mPosition = value ? transform.position : mPosition;
             }
         }
 
@@ -191,11 +194,6 @@ namespace UnityEngine
             position.x += offset.x;
             position.z += offset.z;
             Place(position);
-        }
-
-        internal override void EngineAwake()
-        {
-            mPosition = transform.position;
         }
 
         internal override void EngineUpdate(float deltaTime)

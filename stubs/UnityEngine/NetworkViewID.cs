@@ -1,0 +1,59 @@
+// Stand-in for the Unity engine: NetworkViewID, the network-wide name of a NetworkView.
+
+namespace UnityEngine
+{
+    // A scene view gets the next number when it comes alive, so two game processes that build
+    // the same scene in the same order give their views the same ids. 0 is unassigned.
+    public struct NetworkViewID
+    {
+        private static int mNextSceneId = 1;
+
+        private int mId;
+
+        internal NetworkViewID(int id)
+        {
+            mId = id;
+        }
+
+        public static NetworkViewID unassigned
+        {
+            get { return new NetworkViewID(0); }
+        }
+
+        // The number carried on the wire.
+        internal int Id
+        {
+            get { return mId; }
+        }
+
+        internal static NetworkViewID NextSceneId()
+        {
+            return new NetworkViewID(mNextSceneId++);
+        }
+
+        public static bool operator ==(NetworkViewID lhs, NetworkViewID rhs)
+        {
+            return lhs.mId == rhs.mId;
+        }
+
+        public static bool operator !=(NetworkViewID lhs, NetworkViewID rhs)
+        {
+            return lhs.mId != rhs.mId;
+        }
+
+        public override bool Equals(object other)
+        {
+            return other is NetworkViewID && ((NetworkViewID)other).mId == mId;
+        }
+
+        public override int GetHashCode()
+        {
+            return mId;
+        }
+
+        public override string ToString()
+        {
+            return mId == 0 ? "AllocatedID: 0" : "SceneID: " + mId + " Level Prefix: 0";
+        }
+    }
+}
