@@ -51,12 +51,11 @@ namespace UnityEngine
                 return false;
             }
             float distance;
-            Vector3 normal;
-            if (!IntersectRay(ray, maxDistance, out distance, out normal))
+            if (!IntersectRay(ray, maxDistance, out distance))
             {
                 return false;
             }
-            hitInfo = new RaycastHit(this, ray.GetPoint(distance), normal, distance);
+            hitInfo = new RaycastHit(this, ray.GetPoint(distance));
             return true;
         }
 
@@ -86,7 +85,7 @@ namespace UnityEngine
 
         // The ray's first entry into the shape within maxDistance; a ray starting inside finds
         // nothing, as in Unity.
-        internal virtual bool IntersectRay(Ray ray, float maxDistance, out float distance, out Vector3 normal)
+        internal virtual bool IntersectRay(Ray ray, float maxDistance, out float distance)
         {
             Bounds box = bounds;
             Vector3 min = box.min;
@@ -95,10 +94,8 @@ namespace UnityEngine
             Vector3 dir = ray.direction;
             float tEnter = float.NegativeInfinity;
             float tExit = float.PositiveInfinity;
-            int enterAxis = -1;
-            float enterSign = 0f;
+            bool entered = false;
             distance = 0f;
-            normal = Vector3.zero;
             for (int axis = 0; axis < 3; axis++)
             {
                 float o = origin[axis];
@@ -115,19 +112,16 @@ namespace UnityEngine
                 }
                 float t1 = (lo - o) / d;
                 float t2 = (hi - o) / d;
-                float sign = -1f;
                 if (t1 > t2)
                 {
                     float swap = t1;
                     t1 = t2;
                     t2 = swap;
-                    sign = 1f;
                 }
                 if (t1 > tEnter)
                 {
                     tEnter = t1;
-                    enterAxis = axis;
-                    enterSign = sign;
+                    entered = true;
                 }
                 if (t2 < tExit)
                 {
@@ -138,13 +132,11 @@ namespace UnityEngine
                     return false;
                 }
             }
-            if (enterAxis < 0 || tEnter < 0f || tEnter > maxDistance)
+            if (!entered || tEnter < 0f || tEnter > maxDistance)
             {
                 return false;
             }
             distance = tEnter;
-            normal = Vector3.zero;
-            normal[enterAxis] = enterSign;
             return true;
         }
     }
@@ -204,7 +196,7 @@ namespace UnityEngine
             return new Vector3(mRadius * 2f, mRadius * 2f, mRadius * 2f);
         }
 
-        internal override bool IntersectRay(Ray ray, float maxDistance, out float distance, out Vector3 normal)
+        internal override bool IntersectRay(Ray ray, float maxDistance, out float distance)
         {
             Vector3 scale = transform.lossyScale;
             float worldRadius = mRadius * Math.Max(Math.Abs(scale.x), Math.Max(Math.Abs(scale.y), Math.Abs(scale.z)));
@@ -214,7 +206,6 @@ namespace UnityEngine
             float c = Vector3.Dot(offset, offset) - worldRadius * worldRadius;
             float discriminant = b * b - c;
             distance = 0f;
-            normal = Vector3.zero;
             if (c <= 0f || discriminant < 0f)
             {
                 return false;
@@ -225,7 +216,6 @@ namespace UnityEngine
                 return false;
             }
             distance = t;
-            normal = (ray.GetPoint(t) - center).normalized;
             return true;
         }
     }

@@ -35,12 +35,11 @@ namespace UnityEngine
                     continue;
                 }
                 float distance;
-                Vector3 normal;
-                if (collider.IntersectRay(ray, nearest, out distance, out normal) && (!found || distance < nearest))
+                if (collider.IntersectRay(ray, nearest, out distance) && (!found || distance < nearest))
                 {
                     found = true;
                     nearest = distance;
-                    hitInfo = new RaycastHit(collider, ray.GetPoint(distance), normal, distance);
+                    hitInfo = new RaycastHit(collider, ray.GetPoint(distance));
                 }
             }
             return found;

@@ -6,15 +6,11 @@ namespace UnityEngine
     {
         private Collider mCollider;
         private Vector3 mPoint;
-        private Vector3 mNormal;
-        private float mDistance;
 
-        internal RaycastHit(Collider collider, Vector3 point, Vector3 normal, float distance)
+        internal RaycastHit(Collider collider, Vector3 point)
         {
             mCollider = collider;
             mPoint = point;
-            mNormal = normal;
-            mDistance = distance;
         }
 
         public Collider collider
@@ -22,14 +18,14 @@ namespace UnityEngine
             get { return mCollider; }
         }
 
+        public Transform transform
+        {
+            get { return mCollider != null ? mCollider.transform : null; }
+        }
+
         public Vector3 point
         {
             get { return mPoint; }
-        }
-
-        public float distance
-        {
-            get { return mDistance; }
         }
     }
 }
