@@ -134,7 +134,7 @@ namespace UnityEngine
             }
             mPeerType = NetworkPeerType.Server;
             mPlayer = new NetworkPlayer(0, mPlayer.guid, LoopbackAddress(), listenPort);
-            Broadcast("OnServerInitialized", null);
+            EngineLoop.SendToAll("OnServerInitialized", null);
             return NetworkConnectionError.NoError;
         }
 
@@ -166,7 +166,7 @@ namespace UnityEngine
             mPeerType = NetworkPeerType.Disconnected;
             mConnections.Clear();
             mPlayer = new NetworkPlayer(-1, mPlayer.guid, LoopbackAddress(), 0);
-            Broadcast("OnDisconnectedFromServer", NetworkDisconnection.Disconnected);
+            EngineLoop.SendToAll("OnDisconnectedFromServer", NetworkDisconnection.Disconnected);
         }
 
         // Drops the buffered RPCs the player sent; none are buffered while no peer is carried.
@@ -238,22 +238,6 @@ namespace UnityEngine
                 }
             }
             return null;
-        }
-
-        // Network messages go to every script of every active object, as Unity sends them.
-        private static void Broadcast(string message, object argument)
-        {
-            foreach (GameObject go in (GameObject[])Object.FindObjectsOfType(typeof(GameObject)))
-            {
-                if (argument == null)
-                {
-                    go.SendMessage(message, SendMessageOptions.DontRequireReceiver);
-                }
-                else
-                {
-                    go.SendMessage(message, argument, SendMessageOptions.DontRequireReceiver);
-                }
-            }
         }
 
         private static string LoopbackAddress()
