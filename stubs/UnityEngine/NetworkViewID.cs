@@ -8,11 +8,16 @@ namespace UnityEngine
     {
         private static int mNextSceneId = 1;
 
+        // Three numbers, as the engine lays a view id out in memory: the id, the level prefix and the owner.
         private int mId;
+        private int mLevelPrefix;
+        private int mOwner;
 
         internal NetworkViewID(int id)
         {
             mId = id;
+            mLevelPrefix = 0;
+            mOwner = 0;
         }
 
         public static NetworkViewID unassigned
@@ -33,17 +38,17 @@ namespace UnityEngine
 
         public static bool operator ==(NetworkViewID lhs, NetworkViewID rhs)
         {
-            return lhs.mId == rhs.mId;
+            return lhs.mId == rhs.mId && lhs.mLevelPrefix == rhs.mLevelPrefix && lhs.mOwner == rhs.mOwner;
         }
 
         public static bool operator !=(NetworkViewID lhs, NetworkViewID rhs)
         {
-            return lhs.mId != rhs.mId;
+            return !(lhs == rhs);
         }
 
         public override bool Equals(object other)
         {
-            return other is NetworkViewID && ((NetworkViewID)other).mId == mId;
+            return other is NetworkViewID && (NetworkViewID)other == this;
         }
 
         public override int GetHashCode()
@@ -53,7 +58,7 @@ namespace UnityEngine
 
         public override string ToString()
         {
-            return mId == 0 ? "AllocatedID: 0" : "SceneID: " + mId + " Level Prefix: 0";
+            return mId == 0 ? "AllocatedID: 0" : "SceneID: " + mId + " Level Prefix: " + mLevelPrefix;
         }
     }
 }
