@@ -1,0 +1,324 @@
+// Stand-in for the Unity engine: Animator (Mecanim) kept as plain state: parameters, triggers and the state last asked for.
+using System.Collections.Generic;
+using System.Text;
+
+namespace UnityEngine
+{
+    public enum AnimatorUpdateMode
+    {
+        Normal = 0,
+        AnimatePhysics = 1,
+        UnscaledTime = 2
+    }
+
+    public struct AnimatorStateInfo
+    {
+        internal int mFullPathHash;
+        internal int mShortNameHash;
+        internal float mNormalizedTime;
+        internal float mLength;
+        internal float mSpeed;
+        internal bool mLoop;
+
+        public int fullPathHash { get { return mFullPathHash; } }
+        public int nameHash { get { return mFullPathHash; } }
+        public int shortNameHash { get { return mShortNameHash; } }
+        public float normalizedTime { get { return mNormalizedTime; } }
+        public float length { get { return mLength; } }
+        public float speed { get { return mSpeed; } }
+        public bool loop { get { return mLoop; } }
+
+        public bool IsName(string name)
+        {
+            int hash = Animator.StringToHash(name);
+            return hash == mFullPathHash || hash == mShortNameHash;
+        }
+    }
+
+    public abstract class StateMachineBehaviour : Object
+    {
+        public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
+        {
+        }
+
+        public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
+        {
+        }
+
+        public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
+        {
+        }
+    }
+
+    public class Animator : Behaviour
+    {
+        // Without a controller asset every state plays for this many seconds before its normalized time reaches 1.
+        private const float kStateLength = 1.0f;
+        private const string kBaseLayerPrefix = "Base Layer.";
+
+        private float mSpeed = 1.0f;
+        private AnimatorUpdateMode mUpdateMode = AnimatorUpdateMode.Normal;
+        private bool mApplyRootMotion;
+        private Dictionary<int, float> mFloats = new Dictionary<int, float>();
+        private Dictionary<int, int> mInts = new Dictionary<int, int>();
+        private Dictionary<int, bool> mBools = new Dictionary<int, bool>();
+        private List<int> mTriggers = new List<int>();
+        private List<StateMachineBehaviour> mBehaviours = new List<StateMachineBehaviour>();
+
+        private int mStateFullPathHash;
+        private int mStateShortHash;
+        private float mStateTime;
+        private bool mInTransition;
+        private int mNextFullPathHash;
+        private int mNextShortHash;
+        private float mNextTime;
+        private float mTransitionDuration;
+        private float mTransitionElapsed;
+
+        // One fixed hash per string: the CRC-32 of its UTF-8 bytes, the same in every process.
+        public static int StringToHash(string name)
+        {
+            byte[] bytes = Encoding.UTF8.GetBytes(name ?? string.Empty);
+            uint crc = 0xFFFFFFFFu;
+            for (int i = 0; i < bytes.Length; ++i)
+            {
+                crc ^= bytes[i];
+                for (int bit = 0; bit < 8; ++bit)
+                {
+                    crc = ((crc & 1u) != 0) ? ((crc >> 1) ^ 0xEDB88320u) : (crc >> 1);
+                }
+            }
+            return (int)(crc ^ 0xFFFFFFFFu);
+        }
+
+        public float speed
+        {
+            get { return mSpeed; }
+            set { mSpeed = value; }
+        }
+
+        public AnimatorUpdateMode updateMode
+        {
+            get { return mUpdateMode; }
+            set { mUpdateMode = value; }
+        }
+
+        public bool applyRootMotion
+        {
+            get { return mApplyRootMotion; }
+            set { mApplyRootMotion = value; }
+        }
+
+        public void SetFloat(string name, float value) { mFloats[StringToHash(name)] = value; }
+        public void SetFloat(int id, float value) { mFloats[id] = value; }
+        public float GetFloat(string name) { return GetFloat(StringToHash(name)); }
+        public float GetFloat(int id)
+        {
+            float value;
+            return mFloats.TryGetValue(id, out value) ? value : 0.0f;
+        }
+
+        public void SetInteger(string name, int value) { mInts[StringToHash(name)] = value; }
+        public void SetInteger(int id, int value) { mInts[id] = value; }
+        public int GetInteger(string name) { return GetInteger(StringToHash(name)); }
+        public int GetInteger(int id)
+        {
+            int value;
+            return mInts.TryGetValue(id, out value) ? value : 0;
+        }
+
+        public void SetBool(string name, bool value) { mBools[StringToHash(name)] = value; }
+        public void SetBool(int id, bool value) { mBools[id] = value; }
+        public bool GetBool(string name) { return GetBool(StringToHash(name)); }
+        public bool GetBool(int id)
+        {
+            bool value;
+            return mBools.TryGetValue(id, out value) && value;
+        }
+
+        public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }
+        public void SetTrigger(int id)
+        {
+            if (!mTriggers.Contains(id))
+            {
+                mTriggers.Add(id);
+            }
+        }
+
+        public void ResetTrigger(string name) { ResetTrigger(StringToHash(name)); }
+        public void ResetTrigger(int id) { mTriggers.Remove(id); }
+
+        public T GetBehaviour<T>() where T : StateMachineBehaviour
+        {
+            foreach (StateMachineBehaviour behaviour in mBehaviours)
+            {
+                T found = behaviour as T;
+                if (found != null)
+                {
+                    return found;
+                }
+            }
+            return null;
+        }
+
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+        {
+            return MakeStateInfo(mStateFullPathHash, mStateShortHash, mStateTime);
+        }
+
+        public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex)
+        {
+            if (!mInTransition)
+            {
+                return new AnimatorStateInfo();
+            }
+            return MakeStateInfo(mNextFullPathHash, mNextShortHash, mNextTime);
+        }
+
+        public bool IsInTransition(int layerIndex)
+        {
+            return mInTransition;
+        }
+
+        public void Play(string stateName)
+        {
+            Play(stateName, -1, float.NegativeInfinity);
+        }
+
+        public void Play(string stateName, int layer)
+        {
+            Play(stateName, layer, float.NegativeInfinity);
+        }
+
+        public void Play(string stateName, int layer, float normalizedTime)
+        {
+            int fullPath;
+            int shortName;
+            HashStateName(stateName, out fullPath, out shortName);
+            EnterState(fullPath, shortName, normalizedTime);
+        }
+
+        public void Play(int stateNameHash)
+        {
+            Play(stateNameHash, -1, float.NegativeInfinity);
+        }
+
+        public void Play(int stateNameHash, int layer)
+        {
+            Play(stateNameHash, layer, float.NegativeInfinity);
+        }
+
+        public void Play(int stateNameHash, int layer, float normalizedTime)
+        {
+            EnterState(stateNameHash, stateNameHash, normalizedTime);
+        }
+
+        public void CrossFade(string stateName, float transitionDuration)
+        {
+            CrossFade(stateName, transitionDuration, -1, float.NegativeInfinity);
+        }
+
+        public void CrossFade(string stateName, float transitionDuration, int layer)
+        {
+            CrossFade(stateName, transitionDuration, layer, float.NegativeInfinity);
+        }
+
+        public void CrossFade(string stateName, float transitionDuration, int layer, float normalizedTime)
+        {
+            int fullPath;
+            int shortName;
+            HashStateName(stateName, out fullPath, out shortName);
+            StartTransition(fullPath, shortName, transitionDuration, normalizedTime);
+        }
+
+        public void CrossFade(int stateNameHash, float transitionDuration)
+        {
+            CrossFade(stateNameHash, transitionDuration, -1, float.NegativeInfinity);
+        }
+
+        public void CrossFade(int stateNameHash, float transitionDuration, int layer, float normalizedTime)
+        {
+            StartTransition(stateNameHash, stateNameHash, transitionDuration, normalizedTime);
+        }
+
+        internal override void EngineUpdate(float deltaTime)
+        {
+            float dt = (mUpdateMode == AnimatorUpdateMode.UnscaledTime) ? Time.unscaledDeltaTime : deltaTime;
+            float advance = dt * mSpeed;
+            mStateTime += advance;
+            if (mInTransition)
+            {
+                mNextTime += advance;
+                mTransitionElapsed += advance;
+                // The transition's duration is a fraction of the current state's length, as in Mecanim.
+                if (mTransitionElapsed >= mTransitionDuration * kStateLength)
+                {
+                    mInTransition = false;
+                    EnterState(mNextFullPathHash, mNextShortHash, mNextTime / kStateLength);
+                }
+            }
+        }
+
+        private static void HashStateName(string stateName, out int fullPath, out int shortName)
+        {
+            int dot = stateName.LastIndexOf('.');
+            if (dot >= 0)
+            {
+                fullPath = StringToHash(stateName);
+                shortName = StringToHash(stateName.Substring(dot + 1));
+            }
+            else
+            {
+                fullPath = StringToHash(kBaseLayerPrefix + stateName);
+                shortName = StringToHash(stateName);
+            }
+        }
+
+        private void StartTransition(int fullPath, int shortName, float transitionDuration, float normalizedTime)
+        {
+            if (transitionDuration <= 0.0f)
+            {
+                EnterState(fullPath, shortName, normalizedTime);
+                return;
+            }
+            mInTransition = true;
+            mNextFullPathHash = fullPath;
+            mNextShortHash = shortName;
+            mNextTime = float.IsNegativeInfinity(normalizedTime) ? 0.0f : normalizedTime * kStateLength;
+            mTransitionDuration = transitionDuration;
+            mTransitionElapsed = 0.0f;
+        }
+
+        private void EnterState(int fullPath, int shortName, float normalizedTime)
+        {
+            bool sameState = (fullPath == mStateFullPathHash);
+            mInTransition = false;
+            mStateFullPathHash = fullPath;
+            mStateShortHash = shortName;
+            if (float.IsNegativeInfinity(normalizedTime))
+            {
+                // Playing the state already playing keeps its time, as Unity does.
+                if (!sameState)
+                {
+                    mStateTime = 0.0f;
+                }
+            }
+            else
+            {
+                mStateTime = normalizedTime * kStateLength;
+            }
+        }
+
+        private AnimatorStateInfo MakeStateInfo(int fullPath, int shortName, float time)
+        {
+            AnimatorStateInfo info = new AnimatorStateInfo();
+            info.mFullPathHash = fullPath;
+            info.mShortNameHash = shortName;
+            info.mLength = kStateLength;
+            info.mNormalizedTime = time / kStateLength;
+            info.mSpeed = mSpeed;
+            info.mLoop = false;
+            return info;
+        }
+    }
+}
