@@ -59,9 +59,13 @@ namespace UnityEngine
         private float mSpeed = 1.0f;
         private AnimatorUpdateMode mUpdateMode = AnimatorUpdateMode.Normal;
         private bool mApplyRootMotion;
-        private Dictionary<int, float> mFloats = new Dictionary<int, float>();
-        private Dictionary<int, int> mInts = new Dictionary<int, int>();
-        private Dictionary<int, bool> mBools = new Dictionary<int, bool>();
+        // Parameters by hash, in parallel lists so that a copied Animator gets its own.
+        private List<int> mFloatIds = new List<int>();
+        private List<float> mFloatValues = new List<float>();
+        private List<int> mIntIds = new List<int>();
+        private List<int> mIntValues = new List<int>();
+        private List<int> mBoolIds = new List<int>();
+        private List<bool> mBoolValues = new List<bool>();
         private List<int> mTriggers = new List<int>();
         private List<StateMachineBehaviour> mBehaviours = new List<StateMachineBehaviour>();
 
@@ -109,32 +113,20 @@ namespace UnityEngine
             set { mApplyRootMotion = value; }
         }
 
-        public void SetFloat(string name, float value) { mFloats[StringToHash(name)] = value; }
-        public void SetFloat(int id, float value) { mFloats[id] = value; }
-        public float GetFloat(string name) { return GetFloat(StringToHash(name)); }
-        public float GetFloat(int id)
-        {
-            float value;
-            return mFloats.TryGetValue(id, out value) ? value : 0.0f;
-        }
+        public void SetFloat(string name, float value) { SetParam(mFloatIds, mFloatValues, StringToHash(name), value); }
+        public void SetFloat(int id, float value) { SetParam(mFloatIds, mFloatValues, id, value); }
+        public float GetFloat(string name) { return GetParam(mFloatIds, mFloatValues, StringToHash(name)); }
+        public float GetFloat(int id) { return GetParam(mFloatIds, mFloatValues, id); }
 
-        public void SetInteger(string name, int value) { mInts[StringToHash(name)] = value; }
-        public void SetInteger(int id, int value) { mInts[id] = value; }
-        public int GetInteger(string name) { return GetInteger(StringToHash(name)); }
-        public int GetInteger(int id)
-        {
-            int value;
-            return mInts.TryGetValue(id, out value) ? value : 0;
-        }
+        public void SetInteger(string name, int value) { SetParam(mIntIds, mIntValues, StringToHash(name), value); }
+        public void SetInteger(int id, int value) { SetParam(mIntIds, mIntValues, id, value); }
+        public int GetInteger(string name) { return GetParam(mIntIds, mIntValues, StringToHash(name)); }
+        public int GetInteger(int id) { return GetParam(mIntIds, mIntValues, id); }
 
-        public void SetBool(string name, bool value) { mBools[StringToHash(name)] = value; }
-        public void SetBool(int id, bool value) { mBools[id] = value; }
-        public bool GetBool(string name) { return GetBool(StringToHash(name)); }
-        public bool GetBool(int id)
-        {
-            bool value;
-            return mBools.TryGetValue(id, out value) && value;
-        }
+        public void SetBool(string name, bool value) { SetParam(mBoolIds, mBoolValues, StringToHash(name), value); }
+        public void SetBool(int id, bool value) { SetParam(mBoolIds, mBoolValues, id, value); }
+        public bool GetBool(string name) { return GetParam(mBoolIds, mBoolValues, StringToHash(name)); }
+        public bool GetBool(int id) { return GetParam(mBoolIds, mBoolValues, id); }
 
         public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }
         public void SetTrigger(int id)
@@ -257,6 +249,26 @@ namespace UnityEngine
                     EnterState(mNextFullPathHash, mNextShortHash, mNextTime / kStateLength);
                 }
             }
+        }
+
+        private static void SetParam<T>(List<int> ids, List<T> values, int id, T value)
+        {
+            int index = ids.IndexOf(id);
+            if (index < 0)
+            {
+                ids.Add(id);
+                values.Add(value);
+            }
+            else
+            {
+                values[index] = value;
+            }
+        }
+
+        private static T GetParam<T>(List<int> ids, List<T> values, int id)
+        {
+            int index = ids.IndexOf(id);
+            return (index >= 0) ? values[index] : default(T);
         }
 
         private static void HashStateName(string stateName, out int fullPath, out int shortName)

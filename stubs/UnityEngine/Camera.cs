@@ -245,10 +245,5 @@ namespace UnityEngine
         {
             get { return (mTargetTexture != null) ? mTargetTexture.height : Screen.height; }
         }
-
-        private bool IsLive()
-        {
-            return this != null && enabled && gameObject.activeInHierarchy;
-        }
     }
 }

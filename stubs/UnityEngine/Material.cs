@@ -64,6 +64,8 @@ namespace UnityEngine
         private List<Texture> mTextureValues = new List<Texture>();
         private List<string> mOffsetNames = new List<string>();
         private List<Vector2> mOffsetValues = new List<Vector2>();
+        // The material whose property lists these are; a copy made by Object.Instantiate shares them until it first writes.
+        private Material mPropertyOwner;
 
         public Material()
         {
@@ -134,6 +136,7 @@ namespace UnityEngine
 
         public void SetColor(string propertyName, Color value)
         {
+            OwnProperties();
             Set(mColorNames, mColorValues, propertyName, value);
         }
 
@@ -154,6 +157,7 @@ namespace UnityEngine
 
         public void SetFloat(string propertyName, float value)
         {
+            OwnProperties();
             Set(mFloatNames, mFloatValues, propertyName, value);
         }
 
@@ -174,6 +178,7 @@ namespace UnityEngine
 
         public void SetTexture(string propertyName, Texture value)
         {
+            OwnProperties();
             Set(mTextureNames, mTextureValues, propertyName, value);
         }
 
@@ -194,12 +199,33 @@ namespace UnityEngine
 
         public void SetTextureOffset(string propertyName, Vector2 offset)
         {
+            OwnProperties();
             Set(mOffsetNames, mOffsetValues, propertyName, offset);
         }
 
         public Vector2 GetTextureOffset(string propertyName)
         {
             return Get(mOffsetNames, mOffsetValues, propertyName, Vector2.zero);
+        }
+
+        private void OwnProperties()
+        {
+            if (ReferenceEquals(mPropertyOwner, this))
+            {
+                return;
+            }
+            if (!ReferenceEquals(mPropertyOwner, null))
+            {
+                mColorNames = new List<string>(mColorNames);
+                mColorValues = new List<Color>(mColorValues);
+                mFloatNames = new List<string>(mFloatNames);
+                mFloatValues = new List<float>(mFloatValues);
+                mTextureNames = new List<string>(mTextureNames);
+                mTextureValues = new List<Texture>(mTextureValues);
+                mOffsetNames = new List<string>(mOffsetNames);
+                mOffsetValues = new List<Vector2>(mOffsetValues);
+            }
+            mPropertyOwner = this;
         }
 
         private static void Set<T>(List<string> names, List<T> values, string propertyName, T value)
