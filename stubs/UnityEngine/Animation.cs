@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine: legacy Animation component, AnimationState, AnimationClip, AnimationEvent and AnimationCurve as plain state.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -9,16 +8,6 @@ namespace UnityEngine
     {
         StopSameLayer = 0,
         StopAll = 4
-    }
-
-    public enum WrapMode
-    {
-        Once = 1,
-        Loop = 2,
-        PingPong = 4,
-        Default = 0,
-        ClampForever = 8,
-        Clamp = 1
     }
 
     public struct Keyframe
@@ -50,11 +39,6 @@ namespace UnityEngine
     {
         private Keyframe[] mKeys;
 
-        public AnimationCurve()
-        {
-            mKeys = new Keyframe[0];
-        }
-
         public AnimationCurve(params Keyframe[] keys)
         {
             mKeys = (keys != null) ? (Keyframe[])keys.Clone() : new Keyframe[0];
@@ -65,11 +49,6 @@ namespace UnityEngine
         {
             get { return (Keyframe[])mKeys.Clone(); }
             set { mKeys = (value != null) ? (Keyframe[])value.Clone() : new Keyframe[0]; }
-        }
-
-        public int length
-        {
-            get { return mKeys.Length; }
         }
 
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
@@ -106,22 +85,14 @@ namespace UnityEngine
     public sealed class AnimationEvent
     {
         private float mTime;
-        private string mFunctionName = string.Empty;
         private string mStringParameter = string.Empty;
         private float mFloatParameter;
         private int mIntParameter;
-        private Object mObjectReferenceParameter;
 
         public float time
         {
             get { return mTime; }
             set { mTime = value; }
-        }
-
-        public string functionName
-        {
-            get { return mFunctionName; }
-            set { mFunctionName = value; }
         }
 
         public string stringParameter
@@ -142,19 +113,12 @@ namespace UnityEngine
             set { mIntParameter = value; }
         }
 
-        public Object objectReferenceParameter
-        {
-            get { return mObjectReferenceParameter; }
-            set { mObjectReferenceParameter = value; }
-        }
     }
 
     public class AnimationClip : Object
     {
         private float mLength;
         private bool mLegacy;
-        private WrapMode mWrapMode = WrapMode.Default;
-        private List<AnimationEvent> mEvents = new List<AnimationEvent>();
         private List<AnimationCurve> mCurves = new List<AnimationCurve>();
 
         public AnimationClip()
@@ -171,23 +135,6 @@ namespace UnityEngine
         {
             get { return mLegacy; }
             set { mLegacy = value; }
-        }
-
-        public WrapMode wrapMode
-        {
-            get { return mWrapMode; }
-            set { mWrapMode = value; }
-        }
-
-        public AnimationEvent[] events
-        {
-            get { return mEvents.ToArray(); }
-            set { mEvents = new List<AnimationEvent>(value ?? new AnimationEvent[0]); }
-        }
-
-        public void AddEvent(AnimationEvent evt)
-        {
-            mEvents.Add(evt);
         }
 
         public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve)
@@ -213,8 +160,6 @@ namespace UnityEngine
             mName = name;
         }
 
-        public AnimationClip clip { get { return Entry.mClip; } }
-        public string name { get { return mName; } }
         public float length { get { return Entry.Length; } }
 
         public float speed
@@ -235,24 +180,6 @@ namespace UnityEngine
             set { Animation.ClipEntry e = Entry; e.mTime = value * e.Length; Entry = e; }
         }
 
-        public float weight
-        {
-            get { return Entry.mWeight; }
-            set { Animation.ClipEntry e = Entry; e.mWeight = value; Entry = e; }
-        }
-
-        public bool enabled
-        {
-            get { return Entry.mEnabled; }
-            set { Animation.ClipEntry e = Entry; e.mEnabled = value; Entry = e; }
-        }
-
-        public WrapMode wrapMode
-        {
-            get { return Entry.mWrapMode; }
-            set { Animation.ClipEntry e = Entry; e.mWrapMode = value; Entry = e; }
-        }
-
         private Animation.ClipEntry Entry
         {
             get { return mOwner.GetEntry(mName); }
@@ -260,7 +187,7 @@ namespace UnityEngine
         }
     }
 
-    public class Animation : Behaviour, IEnumerable
+    public class Animation : Behaviour
     {
         internal struct ClipEntry
         {
@@ -268,9 +195,7 @@ namespace UnityEngine
             public string mName;
             public float mSpeed;
             public float mTime;
-            public float mWeight;
             public bool mEnabled;
-            public WrapMode mWrapMode;
 
             public float Length
             {
@@ -281,24 +206,11 @@ namespace UnityEngine
         private List<ClipEntry> mEntries = new List<ClipEntry>();
         private AnimationClip mClip;
         private bool mPlayAutomatically = true;
-        private WrapMode mWrapMode = WrapMode.Default;
 
         public AnimationClip clip
         {
             get { return mClip; }
             set { mClip = value; }
-        }
-
-        public bool playAutomatically
-        {
-            get { return mPlayAutomatically; }
-            set { mPlayAutomatically = value; }
-        }
-
-        public WrapMode wrapMode
-        {
-            get { return mWrapMode; }
-            set { mWrapMode = value; }
         }
 
         public AnimationState this[string name]
@@ -321,12 +233,6 @@ namespace UnityEngine
             }
         }
 
-        public bool IsPlaying(string name)
-        {
-            int index = IndexOf(name);
-            return index >= 0 && mEntries[index].mEnabled;
-        }
-
         public void AddClip(AnimationClip clip, string newName)
         {
             int index = IndexOf(newName);
@@ -335,11 +241,6 @@ namespace UnityEngine
                 mEntries.RemoveAt(index);
             }
             mEntries.Add(NewEntry(clip, newName));
-        }
-
-        public int GetClipCount()
-        {
-            return mEntries.Count;
         }
 
         public bool Play()
@@ -383,31 +284,14 @@ namespace UnityEngine
                         entry.mTime = 0.0f;
                     }
                     entry.mEnabled = true;
-                    entry.mWeight = 1.0f;
                 }
                 else
                 {
                     entry.mEnabled = false;
-                    entry.mWeight = 0.0f;
                 }
                 mEntries[i] = entry;
             }
             return true;
-        }
-
-        public void CrossFade(string animation)
-        {
-            Play(animation, PlayMode.StopSameLayer);
-        }
-
-        public void CrossFade(string animation, float fadeLength)
-        {
-            Play(animation, PlayMode.StopSameLayer);
-        }
-
-        public void CrossFade(string animation, float fadeLength, PlayMode mode)
-        {
-            Play(animation, mode);
         }
 
         public void Stop()
@@ -421,28 +305,7 @@ namespace UnityEngine
             }
         }
 
-        public void Stop(string name)
-        {
-            int index = IndexOf(name);
-            if (index >= 0)
-            {
-                ClipEntry entry = mEntries[index];
-                entry.mEnabled = false;
-                entry.mTime = 0.0f;
-                mEntries[index] = entry;
-            }
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            List<AnimationState> states = new List<AnimationState>();
-            foreach (ClipEntry entry in mEntries)
-            {
-                states.Add(new AnimationState(this, entry.mName));
-            }
-            return states.GetEnumerator();
-        }
-
+        // As in Unity, the default clip plays when the component comes alive (Play Automatically is on by default).
         internal override void EngineAwake()
         {
             if (mClip != null && IndexOf(mClip.name) < 0)
@@ -465,18 +328,8 @@ namespace UnityEngine
                     continue;
                 }
                 entry.mTime += deltaTime * entry.mSpeed;
-                WrapMode mode = entry.mWrapMode;
-                if (mode == WrapMode.Default)
-                {
-                    mode = (entry.mClip != null) ? entry.mClip.wrapMode : WrapMode.Default;
-                }
-                if (mode == WrapMode.Default)
-                {
-                    mode = mWrapMode;
-                }
-                bool keepsPlaying = (mode == WrapMode.Loop || mode == WrapMode.PingPong || mode == WrapMode.ClampForever);
-                // A clip that plays once stops when its time runs out.
-                if (!keepsPlaying && (entry.mTime >= entry.Length || entry.mTime < 0.0f))
+                // A clip plays once and stops when its time runs out.
+                if (entry.mTime >= entry.Length || entry.mTime < 0.0f)
                 {
                     entry.mEnabled = false;
                     entry.mTime = 0.0f;
@@ -506,7 +359,6 @@ namespace UnityEngine
             entry.mClip = clip;
             entry.mName = name;
             entry.mSpeed = 1.0f;
-            entry.mWrapMode = WrapMode.Default;
             return entry;
         }
 

@@ -17,16 +17,12 @@ namespace UnityEngine
         internal int mShortNameHash;
         internal float mNormalizedTime;
         internal float mLength;
-        internal float mSpeed;
-        internal bool mLoop;
 
         public int fullPathHash { get { return mFullPathHash; } }
         public int nameHash { get { return mFullPathHash; } }
         public int shortNameHash { get { return mShortNameHash; } }
         public float normalizedTime { get { return mNormalizedTime; } }
         public float length { get { return mLength; } }
-        public float speed { get { return mSpeed; } }
-        public bool loop { get { return mLoop; } }
 
         public bool IsName(string name)
         {
@@ -40,14 +36,6 @@ namespace UnityEngine
         public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
         {
         }
-
-        public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
-        {
-        }
-
-        public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
-        {
-        }
     }
 
     public class Animator : Behaviour
@@ -58,7 +46,6 @@ namespace UnityEngine
 
         private float mSpeed = 1.0f;
         private AnimatorUpdateMode mUpdateMode = AnimatorUpdateMode.Normal;
-        private bool mApplyRootMotion;
         // Parameters by hash, in parallel lists so that a copied Animator gets its own.
         private List<int> mFloatIds = new List<int>();
         private List<float> mFloatValues = new List<float>();
@@ -67,7 +54,6 @@ namespace UnityEngine
         private List<int> mBoolIds = new List<int>();
         private List<bool> mBoolValues = new List<bool>();
         private List<int> mTriggers = new List<int>();
-        private List<StateMachineBehaviour> mBehaviours = new List<StateMachineBehaviour>();
 
         private int mStateFullPathHash;
         private int mStateShortHash;
@@ -107,12 +93,6 @@ namespace UnityEngine
             set { mUpdateMode = value; }
         }
 
-        public bool applyRootMotion
-        {
-            get { return mApplyRootMotion; }
-            set { mApplyRootMotion = value; }
-        }
-
         public void SetFloat(string name, float value) { SetParam(mFloatIds, mFloatValues, StringToHash(name), value); }
         public void SetFloat(int id, float value) { SetParam(mFloatIds, mFloatValues, id, value); }
         public float GetFloat(string name) { return GetParam(mFloatIds, mFloatValues, StringToHash(name)); }
@@ -140,16 +120,9 @@ namespace UnityEngine
         public void ResetTrigger(string name) { ResetTrigger(StringToHash(name)); }
         public void ResetTrigger(int id) { mTriggers.Remove(id); }
 
+        // State machine behaviours live in the controller asset, and there is none: no state has any.
         public T GetBehaviour<T>() where T : StateMachineBehaviour
         {
-            foreach (StateMachineBehaviour behaviour in mBehaviours)
-            {
-                T found = behaviour as T;
-                if (found != null)
-                {
-                    return found;
-                }
-            }
             return null;
         }
 
@@ -172,17 +145,7 @@ namespace UnityEngine
             return mInTransition;
         }
 
-        public void Play(string stateName)
-        {
-            Play(stateName, -1, float.NegativeInfinity);
-        }
-
-        public void Play(string stateName, int layer)
-        {
-            Play(stateName, layer, float.NegativeInfinity);
-        }
-
-        public void Play(string stateName, int layer, float normalizedTime)
+        public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity)
         {
             int fullPath;
             int shortName;
@@ -190,32 +153,12 @@ namespace UnityEngine
             EnterState(fullPath, shortName, normalizedTime);
         }
 
-        public void Play(int stateNameHash)
-        {
-            Play(stateNameHash, -1, float.NegativeInfinity);
-        }
-
-        public void Play(int stateNameHash, int layer)
-        {
-            Play(stateNameHash, layer, float.NegativeInfinity);
-        }
-
-        public void Play(int stateNameHash, int layer, float normalizedTime)
+        public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity)
         {
             EnterState(stateNameHash, stateNameHash, normalizedTime);
         }
 
-        public void CrossFade(string stateName, float transitionDuration)
-        {
-            CrossFade(stateName, transitionDuration, -1, float.NegativeInfinity);
-        }
-
-        public void CrossFade(string stateName, float transitionDuration, int layer)
-        {
-            CrossFade(stateName, transitionDuration, layer, float.NegativeInfinity);
-        }
-
-        public void CrossFade(string stateName, float transitionDuration, int layer, float normalizedTime)
+        public void CrossFade(string stateName, float transitionDuration, int layer = -1, float normalizedTime = float.NegativeInfinity)
         {
             int fullPath;
             int shortName;
@@ -223,12 +166,7 @@ namespace UnityEngine
             StartTransition(fullPath, shortName, transitionDuration, normalizedTime);
         }
 
-        public void CrossFade(int stateNameHash, float transitionDuration)
-        {
-            CrossFade(stateNameHash, transitionDuration, -1, float.NegativeInfinity);
-        }
-
-        public void CrossFade(int stateNameHash, float transitionDuration, int layer, float normalizedTime)
+        public void CrossFade(int stateNameHash, float transitionDuration, int layer = -1, float normalizedTime = float.NegativeInfinity)
         {
             StartTransition(stateNameHash, stateNameHash, transitionDuration, normalizedTime);
         }
@@ -328,8 +266,6 @@ namespace UnityEngine
             info.mShortNameHash = shortName;
             info.mLength = kStateLength;
             info.mNormalizedTime = time / kStateLength;
-            info.mSpeed = mSpeed;
-            info.mLoop = false;
             return info;
         }
     }

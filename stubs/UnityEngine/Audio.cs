@@ -42,34 +42,14 @@ namespace UnityEngine
         }
     }
 
-    public class AudioListener : Behaviour
-    {
-        private static float sVolume = 1.0f;
-        private static bool sPause;
-
-        public static float volume
-        {
-            get { return sVolume; }
-            set { sVolume = value; }
-        }
-
-        public static bool pause
-        {
-            get { return sPause; }
-            set { sPause = value; }
-        }
-    }
-
     public class AudioSource : Behaviour
     {
         private AudioClip mClip;
         private float mVolume = 1.0f;
         private float mPitch = 1.0f;
         private bool mLoop;
-        private bool mMute;
         private bool mPlayOnAwake = true;
         private float mSpatialBlend;
-        private float mMinDistance = 1.0f;
         private float mMaxDistance = 500.0f;
         private float mTime;
         private float mDelay;
@@ -100,28 +80,10 @@ namespace UnityEngine
             set { mLoop = value; }
         }
 
-        public bool mute
-        {
-            get { return mMute; }
-            set { mMute = value; }
-        }
-
-        public bool playOnAwake
-        {
-            get { return mPlayOnAwake; }
-            set { mPlayOnAwake = value; }
-        }
-
         public float spatialBlend
         {
             get { return mSpatialBlend; }
             set { mSpatialBlend = Mathf.Clamp01(value); }
-        }
-
-        public float minDistance
-        {
-            get { return mMinDistance; }
-            set { mMinDistance = value; }
         }
 
         public float maxDistance
@@ -158,15 +120,6 @@ namespace UnityEngine
             mDelay = delay;
         }
 
-        // A one-shot sound does not change what the source itself is playing.
-        public void PlayOneShot(AudioClip clip)
-        {
-        }
-
-        public void PlayOneShot(AudioClip clip, float volumeScale)
-        {
-        }
-
         public void Stop()
         {
             mPlaying = false;
@@ -181,11 +134,6 @@ namespace UnityEngine
             {
                 mPaused = true;
             }
-        }
-
-        public void UnPause()
-        {
-            mPaused = false;
         }
 
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position)

@@ -15,22 +15,11 @@ namespace UnityEngine
         {
             private Vector3 mPosition;
             private Vector3 mVelocity;
-            private float mSize;
-            private float mRotation;
-            private Color32 mColor;
             private float mLifetime;
-            private float mStartLifetime;
 
             public Vector3 position { get { return mPosition; } set { mPosition = value; } }
             public Vector3 velocity { get { return mVelocity; } set { mVelocity = value; } }
-            public float size { get { return mSize; } set { mSize = value; } }
-            public float startSize { get { return mSize; } set { mSize = value; } }
-            public float rotation { get { return mRotation; } set { mRotation = value; } }
-            public Color32 color { get { return mColor; } set { mColor = value; } }
-            public Color32 startColor { get { return mColor; } set { mColor = value; } }
-            public float lifetime { get { return mLifetime; } set { mLifetime = value; } }
-            public float remainingLifetime { get { return mLifetime; } set { mLifetime = value; } }
-            public float startLifetime { get { return mStartLifetime; } set { mStartLifetime = value; } }
+            internal float lifetime { get { return mLifetime; } set { mLifetime = value; } }
         }
 
         private bool mPlayOnAwake = true;
@@ -41,36 +30,22 @@ namespace UnityEngine
         private float mEmitAccumulator;
         private float mDuration = 5.0f;
         private bool mLoop = true;
-        private float mPlaybackSpeed = 1.0f;
         private bool mEnableEmission = true;
         private float mEmissionRate = 10.0f;
         private float mStartSize = 1.0f;
         private float mStartSpeed = 5.0f;
         private float mStartLifetime = 5.0f;
-        private float mStartDelay;
-        private Color mStartColor = Color.white;
         private int mMaxParticles = 1000;
         private ParticleSystemSimulationSpace mSimulationSpace = ParticleSystemSimulationSpace.Local;
         private List<Particle> mParticles = new List<Particle>();
 
-        public bool playOnAwake { get { return mPlayOnAwake; } set { mPlayOnAwake = value; } }
-        public float duration { get { return mDuration; } }
         public bool loop { get { return mLoop; } set { mLoop = value; } }
-        public float playbackSpeed { get { return mPlaybackSpeed; } set { mPlaybackSpeed = value; } }
         public bool enableEmission { get { return mEnableEmission; } set { mEnableEmission = value; } }
         public float emissionRate { get { return mEmissionRate; } set { mEmissionRate = value; } }
         public float startSize { get { return mStartSize; } set { mStartSize = value; } }
-        public float startSpeed { get { return mStartSpeed; } set { mStartSpeed = value; } }
-        public float startLifetime { get { return mStartLifetime; } set { mStartLifetime = value; } }
-        public float startDelay { get { return mStartDelay; } set { mStartDelay = value; } }
-        public Color startColor { get { return mStartColor; } set { mStartColor = value; } }
         public int maxParticles { get { return mMaxParticles; } set { mMaxParticles = Mathf.Max(0, value); } }
         public ParticleSystemSimulationSpace simulationSpace { get { return mSimulationSpace; } set { mSimulationSpace = value; } }
-        public float time { get { return mTime; } set { mTime = value; } }
-        public int particleCount { get { return mParticles.Count; } }
         public bool isPlaying { get { return mPlaying && !mPaused; } }
-        public bool isPaused { get { return mPaused; } }
-        public bool isStopped { get { return !mPlaying && !mPaused; } }
 
         public void Play()
         {
@@ -129,23 +104,6 @@ namespace UnityEngine
             {
                 system.mParticles.Clear();
             }
-        }
-
-        public bool IsAlive()
-        {
-            return IsAlive(true);
-        }
-
-        public bool IsAlive(bool withChildren)
-        {
-            foreach (ParticleSystem system in Systems(withChildren))
-            {
-                if (system.mPlaying || system.mParticles.Count > 0)
-                {
-                    return true;
-                }
-            }
-            return false;
         }
 
         public void Simulate(float t)
@@ -249,7 +207,7 @@ namespace UnityEngine
 
         private void Advance(float deltaTime)
         {
-            float dt = deltaTime * mPlaybackSpeed;
+            float dt = deltaTime;
             for (int i = mParticles.Count - 1; i >= 0; --i)
             {
                 Particle p = mParticles[i];
@@ -268,19 +226,17 @@ namespace UnityEngine
             {
                 return;
             }
-            float previous = mTime;
             mTime += dt;
-            if (mEmitting && mEnableEmission && mTime > mStartDelay)
+            if (mEmitting && mEnableEmission)
             {
-                float emitTime = mTime - Mathf.Max(previous, mStartDelay);
-                mEmitAccumulator += mEmissionRate * emitTime;
+                mEmitAccumulator += mEmissionRate * dt;
                 while (mEmitAccumulator >= 1.0f)
                 {
                     mEmitAccumulator -= 1.0f;
                     EmitOne();
                 }
             }
-            if (mTime >= mStartDelay + mDuration)
+            if (mTime >= mDuration)
             {
                 if (mLoop)
                 {
@@ -316,10 +272,7 @@ namespace UnityEngine
                 p.position = Vector3.zero;
                 p.velocity = Vector3.forward * mStartSpeed;
             }
-            p.size = mStartSize;
-            p.color = mStartColor;
             p.lifetime = mStartLifetime;
-            p.startLifetime = mStartLifetime;
             mParticles.Add(p);
         }
 
