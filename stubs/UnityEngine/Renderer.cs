@@ -9,25 +9,12 @@ namespace UnityEngine
         private Material[] mMaterials = new Material[0];
         // The per-renderer copies this renderer made when its materials were read, as Unity makes "(Instance)" copies.
         private List<Material> mOwnedInstances = new List<Material>();
-        private int mSortingOrder;
         private string mSortingLayerName = "Default";
-        private bool mReceiveShadows = true;
 
         public bool enabled
         {
             get { return mEnabled; }
             set { mEnabled = value; }
-        }
-
-        public bool isVisible
-        {
-            get { return mEnabled && gameObject.activeInHierarchy; }
-        }
-
-        public int sortingOrder
-        {
-            get { return mSortingOrder; }
-            set { mSortingOrder = value; }
         }
 
         public string sortingLayerName
@@ -36,29 +23,10 @@ namespace UnityEngine
             set { mSortingLayerName = value; }
         }
 
-        public bool receiveShadows
-        {
-            get { return mReceiveShadows; }
-            set { mReceiveShadows = value; }
-        }
-
         // A box the size of the object's world scale around its world position.
         public Bounds bounds
         {
             get { return new Bounds(transform.position, transform.lossyScale); }
-        }
-
-        public Material sharedMaterial
-        {
-            get { return (mMaterials.Length > 0) ? mMaterials[0] : null; }
-            set
-            {
-                if (mMaterials.Length == 0)
-                {
-                    mMaterials = new Material[1];
-                }
-                mMaterials[0] = value;
-            }
         }
 
         public Material[] sharedMaterials
@@ -78,7 +46,14 @@ namespace UnityEngine
                 mMaterials[0] = Instanced(mMaterials[0]);
                 return mMaterials[0];
             }
-            set { sharedMaterial = value; }
+            set
+            {
+                if (mMaterials.Length == 0)
+                {
+                    mMaterials = new Material[1];
+                }
+                mMaterials[0] = value;
+            }
         }
 
         public Material[] materials
@@ -169,9 +144,6 @@ namespace UnityEngine
     public class TrailRenderer : Renderer
     {
         private float mTime = 5.0f;
-        private float mStartWidth = 1.0f;
-        private float mEndWidth = 1.0f;
-        private bool mAutodestruct;
 
         public float time
         {
@@ -179,22 +151,5 @@ namespace UnityEngine
             set { mTime = value; }
         }
 
-        public float startWidth
-        {
-            get { return mStartWidth; }
-            set { mStartWidth = value; }
-        }
-
-        public float endWidth
-        {
-            get { return mEndWidth; }
-            set { mEndWidth = value; }
-        }
-
-        public bool autodestruct
-        {
-            get { return mAutodestruct; }
-            set { mAutodestruct = value; }
-        }
     }
 }
