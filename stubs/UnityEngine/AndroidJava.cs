@@ -3,7 +3,7 @@ using System;
 
 namespace UnityEngine
 {
-    public class AndroidJavaObject : IDisposable
+    public class AndroidJavaObject
     {
         public AndroidJavaObject(string className, params object[] args)
         {
@@ -27,10 +27,6 @@ namespace UnityEngine
         public FieldType GetStatic<FieldType>(string fieldName)
         {
             throw NotOnAndroid();
-        }
-
-        public void Dispose()
-        {
         }
 
         internal static Exception NotOnAndroid()

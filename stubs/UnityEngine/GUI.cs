@@ -3,18 +3,6 @@ namespace UnityEngine
 {
     public class GUI
     {
-        private static Color sColor = Color.white;
-
-        public static Color color
-        {
-            get { return sColor; }
-            set { sColor = value; }
-        }
-
-        public static void Label(Rect position, string text)
-        {
-        }
-
         public static void Label(Rect position, string text, string style)
         {
         }

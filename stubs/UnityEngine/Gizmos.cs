@@ -19,10 +19,6 @@ namespace UnityEngine
         {
         }
 
-        public static void DrawRay(Ray r)
-        {
-        }
-
         public static void DrawSphere(Vector3 center, float radius)
         {
         }
@@ -36,10 +32,6 @@ namespace UnityEngine
         }
 
         public static void DrawWireCube(Vector3 center, Vector3 size)
-        {
-        }
-
-        public static void DrawIcon(Vector3 center, string name)
         {
         }
 

@@ -27,13 +27,11 @@ namespace UnityEngine
         private static Color sAmbientEquatorColor = new Color(0.2f, 0.2f, 0.2f, 1.0f);
         private static Color sAmbientGroundColor = new Color(0.2f, 0.2f, 0.2f, 1.0f);
         private static float sAmbientIntensity = 1.0f;
-        private static bool sFog;
         private static FogMode sFogMode = FogMode.ExponentialSquared;
         private static Color sFogColor = Color.gray;
         private static float sFogDensity = 0.01f;
         private static float sFogStartDistance;
         private static float sFogEndDistance = 300.0f;
-        private static Material sSkybox;
 
         public static UnityEngine.Rendering.AmbientMode ambientMode { get { return sAmbientMode; } set { sAmbientMode = value; } }
         public static Color ambientLight { get { return sAmbientLight; } set { sAmbientLight = value; } }
@@ -41,12 +39,10 @@ namespace UnityEngine
         public static Color ambientEquatorColor { get { return sAmbientEquatorColor; } set { sAmbientEquatorColor = value; } }
         public static Color ambientGroundColor { get { return sAmbientGroundColor; } set { sAmbientGroundColor = value; } }
         public static float ambientIntensity { get { return sAmbientIntensity; } set { sAmbientIntensity = value; } }
-        public static bool fog { get { return sFog; } set { sFog = value; } }
         public static FogMode fogMode { get { return sFogMode; } set { sFogMode = value; } }
         public static Color fogColor { get { return sFogColor; } set { sFogColor = value; } }
         public static float fogDensity { get { return sFogDensity; } set { sFogDensity = value; } }
         public static float fogStartDistance { get { return sFogStartDistance; } set { sFogStartDistance = value; } }
         public static float fogEndDistance { get { return sFogEndDistance; } set { sFogEndDistance = value; } }
-        public static Material skybox { get { return sSkybox; } set { sSkybox = value; } }
     }
 }

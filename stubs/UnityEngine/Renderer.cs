@@ -6,7 +6,8 @@ namespace UnityEngine
     public class Renderer : Component
     {
         private bool mEnabled = true;
-        private Material[] mMaterials = new Material[0];
+        // A renderer out of a prefab view has the one material slot its art would have, holding a blank material.
+        private Material[] mMaterials = new Material[] { DefaultMaterial() };
         // The per-renderer copies this renderer made when its materials were read, as Unity makes "(Instance)" copies.
         private List<Material> mOwnedInstances = new List<Material>();
         private string mSortingLayerName = "Default";
@@ -67,6 +68,13 @@ namespace UnityEngine
                 return (Material[])mMaterials.Clone();
             }
             set { sharedMaterials = value; }
+        }
+
+        private static Material DefaultMaterial()
+        {
+            Material material = new Material();
+            material.name = "Default-Material";
+            return material;
         }
 
         private Material Instanced(Material shared)

@@ -7,60 +7,27 @@ namespace UnityEngine
 {
     public enum TextureFormat
     {
-        Alpha8 = 1,
-        ARGB4444 = 2,
         RGB24 = 3,
-        RGBA32 = 4,
-        ARGB32 = 5,
-        RGB565 = 7
-    }
-
-    public enum FilterMode
-    {
-        Point = 0,
-        Bilinear = 1,
-        Trilinear = 2
-    }
-
-    public enum TextureWrapMode
-    {
-        Repeat = 0,
-        Clamp = 1
+        RGBA32 = 4
     }
 
     public class Texture : Object
     {
         protected int mWidth;
         protected int mHeight;
-        private FilterMode mFilterMode = FilterMode.Bilinear;
-        private TextureWrapMode mWrapMode = TextureWrapMode.Repeat;
 
         public Texture()
         {
         }
 
-        public virtual int width
+        public int width
         {
             get { return mWidth; }
-            set { mWidth = value; }
         }
 
-        public virtual int height
+        public int height
         {
             get { return mHeight; }
-            set { mHeight = value; }
-        }
-
-        public FilterMode filterMode
-        {
-            get { return mFilterMode; }
-            set { mFilterMode = value; }
-        }
-
-        public TextureWrapMode wrapMode
-        {
-            get { return mWrapMode; }
-            set { mWrapMode = value; }
         }
 
         // Pixels are stored row by row from the bottom row up, as Unity addresses them.
@@ -78,7 +45,6 @@ namespace UnityEngine
     public class RenderTexture : Texture
     {
         private static RenderTexture sActive;
-        private int mDepth;
         private Color32[] mPixels;
 
         public RenderTexture()
@@ -90,7 +56,6 @@ namespace UnityEngine
         {
             mWidth = width;
             mHeight = height;
-            mDepth = depth;
             mPixels = NewPixels(width, height, new Color32(0, 0, 0, 0));
         }
 
@@ -98,12 +63,6 @@ namespace UnityEngine
         {
             get { return sActive; }
             set { sActive = value; }
-        }
-
-        public int depth
-        {
-            get { return mDepth; }
-            set { mDepth = value; }
         }
 
         internal Color32[] Pixels
@@ -133,50 +92,12 @@ namespace UnityEngine
             mPixels = NewPixels(mWidth, mHeight, new Color32(255, 255, 255, 255));
         }
 
-        public Texture2D(int width, int height)
-            : this(width, height, TextureFormat.RGBA32, true)
-        {
-        }
-
         public Texture2D(int width, int height, TextureFormat format, bool mipmap)
         {
             mWidth = width;
             mHeight = height;
             mFormat = format;
             mPixels = NewPixels(width, height, new Color32(205, 205, 205, 205));
-        }
-
-        public TextureFormat format
-        {
-            get { return mFormat; }
-        }
-
-        public Color GetPixel(int x, int y)
-        {
-            if (mWidth <= 0 || mHeight <= 0)
-            {
-                return Color.clear;
-            }
-            x = Mathf.Clamp(x, 0, mWidth - 1);
-            y = Mathf.Clamp(y, 0, mHeight - 1);
-            return mPixels[y * mWidth + x];
-        }
-
-        public void SetPixel(int x, int y, Color color)
-        {
-            if (x < 0 || y < 0 || x >= mWidth || y >= mHeight)
-            {
-                return;
-            }
-            mPixels[y * mWidth + x] = color;
-        }
-
-        public void Apply()
-        {
-        }
-
-        public void Apply(bool updateMipmaps)
-        {
         }
 
         // Copies a block of the active render target (the screen, which shows black, when none is active) to (destX, destY).
@@ -214,7 +135,7 @@ namespace UnityEngine
 
         public byte[] EncodeToPNG()
         {
-            bool hasAlpha = mFormat != TextureFormat.RGB24 && mFormat != TextureFormat.RGB565;
+            bool hasAlpha = mFormat != TextureFormat.RGB24;
             int channels = hasAlpha ? 4 : 3;
             byte[] raw = new byte[(mWidth * channels + 1) * mHeight];
             int o = 0;

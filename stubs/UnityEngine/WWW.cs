@@ -1,20 +1,17 @@
 // Stand-in for the Unity engine: WWW: a file: URL is read from disk; there is no network, so any other URL fails as offline.
 using System;
 using System.IO;
-using System.Text;
 
 namespace UnityEngine
 {
-    public class WWW : IDisposable
+    public class WWW
     {
-        private string mUrl;
         private byte[] mBytes;
         private string mError;
 
         // The request completes at once: the file is read here, and no other scheme can be reached.
         public WWW(string url)
         {
-            mUrl = url;
             mBytes = new byte[0];
             Uri uri;
             if (Uri.TryCreate(url, UriKind.Absolute, out uri) && uri.IsFile)
@@ -35,19 +32,9 @@ namespace UnityEngine
             }
         }
 
-        public string url
-        {
-            get { return mUrl; }
-        }
-
         public bool isDone
         {
             get { return true; }
-        }
-
-        public float progress
-        {
-            get { return 1.0f; }
         }
 
         public string error
@@ -60,13 +47,5 @@ namespace UnityEngine
             get { return mBytes; }
         }
 
-        public string text
-        {
-            get { return Encoding.UTF8.GetString(mBytes); }
-        }
-
-        public void Dispose()
-        {
-        }
     }
 }
