@@ -42,6 +42,18 @@ namespace UnityEngine
             set { mOrthographic = value; }
         }
 
+        public float orthographicSize
+        {
+            get { return mOrthographicSize; }
+            set { mOrthographicSize = value; }
+        }
+
+        // Width over height of the part of the screen (or target texture) the camera draws to.
+        public float aspect
+        {
+            get { return (PixelHeight > 0.0f) ? PixelWidth / PixelHeight : 1.0f; }
+        }
+
         public float nearClipPlane
         {
             get { return mNearClipPlane; }
@@ -81,7 +93,7 @@ namespace UnityEngine
         {
             Vector3 local = Quaternion.Inverse(transform.rotation) * (position - transform.position);
             float halfHeight = HalfHeightAt(local.z);
-            float halfWidth = halfHeight * Aspect;
+            float halfWidth = halfHeight * aspect;
             float vx = (halfWidth != 0.0f) ? 0.5f + local.x / (2.0f * halfWidth) : 0.5f;
             float vy = (halfHeight != 0.0f) ? 0.5f + local.y / (2.0f * halfHeight) : 0.5f;
             return new Vector3(PixelX + vx * PixelWidth, PixelY + vy * PixelHeight, local.z);
@@ -104,7 +116,7 @@ namespace UnityEngine
         private Vector3 ViewportToWorldPoint(float vx, float vy, float distance)
         {
             float halfHeight = HalfHeightAt(distance);
-            float halfWidth = halfHeight * Aspect;
+            float halfWidth = halfHeight * aspect;
             Vector3 local = new Vector3((vx - 0.5f) * 2.0f * halfWidth, (vy - 0.5f) * 2.0f * halfHeight, distance);
             return transform.position + transform.rotation * local;
         }
@@ -132,10 +144,5 @@ namespace UnityEngine
         private float PixelY { get { return mRect.y * TargetHeight; } }
         private float PixelWidth { get { return mRect.width * TargetWidth; } }
         private float PixelHeight { get { return mRect.height * TargetHeight; } }
-
-        private float Aspect
-        {
-            get { return (PixelHeight > 0.0f) ? PixelWidth / PixelHeight : 1.0f; }
-        }
     }
 }
