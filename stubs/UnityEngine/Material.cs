@@ -38,11 +38,16 @@ namespace UnityEngine
     public class Material : Object
     {
         private const string kColor = "_Color";
+        private const string kMainTex = "_MainTex";
         private const int kGeometryQueue = 2000;
 
         private int mRenderQueue = kGeometryQueue;
         private List<string> mColorNames = new List<string>();
         private List<Color> mColorValues = new List<Color>();
+        private List<string> mTextureNames = new List<string>();
+        private List<Texture> mTextureValues = new List<Texture>();
+        private List<string> mOffsetNames = new List<string>();
+        private List<Vector2> mOffsetValues = new List<Vector2>();
         // The material whose property lists these are; a copy made by Object.Instantiate shares them until it first writes.
         private Material mPropertyOwner;
 
@@ -62,6 +67,10 @@ namespace UnityEngine
             mRenderQueue = source.mRenderQueue;
             mColorNames = new List<string>(source.mColorNames);
             mColorValues = new List<Color>(source.mColorValues);
+            mTextureNames = new List<string>(source.mTextureNames);
+            mTextureValues = new List<Texture>(source.mTextureValues);
+            mOffsetNames = new List<string>(source.mOffsetNames);
+            mOffsetValues = new List<Vector2>(source.mOffsetValues);
             mPropertyOwner = this;
         }
 
@@ -77,24 +86,29 @@ namespace UnityEngine
             set { SetColor(kColor, value); }
         }
 
+        public Texture mainTexture
+        {
+            get
+            {
+                int index = mTextureNames.IndexOf(kMainTex);
+                return (index >= 0) ? mTextureValues[index] : null;
+            }
+            set
+            {
+                OwnProperties();
+                Set(mTextureNames, mTextureValues, kMainTex, value);
+            }
+        }
+
         public bool HasProperty(string propertyName)
         {
-            return mColorNames.Contains(propertyName);
+            return mColorNames.Contains(propertyName) || mTextureNames.Contains(propertyName) || mOffsetNames.Contains(propertyName);
         }
 
         public void SetColor(string propertyName, Color value)
         {
             OwnProperties();
-            int index = mColorNames.IndexOf(propertyName);
-            if (index < 0)
-            {
-                mColorNames.Add(propertyName);
-                mColorValues.Add(value);
-            }
-            else
-            {
-                mColorValues[index] = value;
-            }
+            Set(mColorNames, mColorValues, propertyName, value);
         }
 
         public void SetColor(int nameID, Color value)
@@ -108,6 +122,26 @@ namespace UnityEngine
             return (index >= 0) ? mColorValues[index] : Color.clear;
         }
 
+        public void SetTextureOffset(string propertyName, Vector2 offset)
+        {
+            OwnProperties();
+            Set(mOffsetNames, mOffsetValues, propertyName, offset);
+        }
+
+        private static void Set<T>(List<string> names, List<T> values, string propertyName, T value)
+        {
+            int index = names.IndexOf(propertyName);
+            if (index < 0)
+            {
+                names.Add(propertyName);
+                values.Add(value);
+            }
+            else
+            {
+                values[index] = value;
+            }
+        }
+
         private void OwnProperties()
         {
             if (ReferenceEquals(mPropertyOwner, this))
@@ -118,6 +152,10 @@ namespace UnityEngine
             {
                 mColorNames = new List<string>(mColorNames);
                 mColorValues = new List<Color>(mColorValues);
+                mTextureNames = new List<string>(mTextureNames);
+                mTextureValues = new List<Texture>(mTextureValues);
+                mOffsetNames = new List<string>(mOffsetNames);
+                mOffsetValues = new List<Vector2>(mOffsetValues);
             }
             mPropertyOwner = this;
         }
