@@ -81,11 +81,13 @@ namespace UnityEngine
         public Vector3 right
         {
             get { return rotation * Vector3.right; }
+            set { rotation = Quaternion.FromToRotation(Vector3.right, value); }
         }
 
         public Vector3 up
         {
             get { return rotation * Vector3.up; }
+            set { rotation = Quaternion.FromToRotation(Vector3.up, value); }
         }
 
         public Vector3 TransformPoint(Vector3 point)
@@ -148,9 +150,17 @@ namespace UnityEngine
             }
         }
 
-        public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo = Space.Self)
+        public void Rotate(Vector3 axis, float angle, Space relativeTo = Space.Self)
         {
-            Rotate(new Vector3(xAngle, yAngle, zAngle), relativeTo);
+            Quaternion delta = Quaternion.AngleAxis(angle, axis);
+            if (relativeTo == Space.Self)
+            {
+                mLocalRotation = mLocalRotation * delta;
+            }
+            else
+            {
+                rotation = delta * rotation;
+            }
         }
 
         public void Translate(Vector3 translation, Space relativeTo = Space.Self)
@@ -163,6 +173,11 @@ namespace UnityEngine
             {
                 position = position + translation;
             }
+        }
+
+        public void Translate(float x, float y, float z)
+        {
+            Translate(new Vector3(x, y, z), Space.Self);
         }
 
         // ---- hierarchy ----

@@ -1,0 +1,36 @@
+// The start: runs the game as the Unity player runs it on the device, reading the player's actions from
+// standard input (see README.md for the commands).
+using System;
+using System.IO;
+
+namespace Host
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            string root = AppContext.BaseDirectory;
+            while (root != null && !File.Exists(Path.Combine(root, "Game.csproj")))
+            {
+                root = Path.GetDirectoryName(root);
+            }
+            string resources = Path.Combine(root ?? ".", "Resources");
+            string data = Environment.GetEnvironmentVariable("GAME_DATA_PATH") ??
+                Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".toy-heroes");
+            for (int i = 0; i + 1 < args.Length; i += 2)
+            {
+                if (args[i] == "--data")
+                {
+                    data = args[i + 1];
+                }
+                else if (args[i] == "--resources")
+                {
+                    resources = args[i + 1];
+                }
+            }
+            Player player = new Player(resources, data);
+            player.Start();
+            return player.Run(Console.In);
+        }
+    }
+}
