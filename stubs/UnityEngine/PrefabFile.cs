@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine: reads a prefab file, the plain text view of a prefab (shared/DESIGN.md): one
 // object a line, two spaces a level, "Name : Component Component(field=value, ...)", a leading '-' for an inactive
-// object and "<Path/Of/Other" for the lines of another prefab file placed at that level.
+// object and "<Path/Of/Other" for the lines of another prefab file placed at that level. A field that holds an
+// object takes "." for the object itself or the path of another object below the root.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -14,6 +15,10 @@ namespace UnityEngine
         internal const string kExtension = ".prefab";
 
         static Dictionary<string, Type> sTypes = new Dictionary<string, Type>();
+
+        // Fields that hold objects, set once the whole prefab stands: the component, the field, the path.
+        static List<KeyValuePair<Component, KeyValuePair<MemberInfo, string>>> sReferences =
+            new List<KeyValuePair<Component, KeyValuePair<MemberInfo, string>>>();
 
         internal static GameObject Read(string file)
         {
@@ -49,6 +54,11 @@ namespace UnityEngine
             {
                 throw new FormatException(file + ": no root object");
             }
+            foreach (KeyValuePair<Component, KeyValuePair<MemberInfo, string>> reference in sReferences)
+            {
+                SetReference(root, reference.Key, reference.Value.Key, reference.Value.Value, file);
+            }
+            sReferences.Clear();
             return root;
         }
 
@@ -172,6 +182,12 @@ namespace UnityEngine
                     throw new FormatException(file + ": " + type.Name + " has no field " + field);
                 }
                 Type valueType = f != null ? f.FieldType : p.PropertyType;
+                if (typeof(Component).IsAssignableFrom(valueType) || valueType == typeof(GameObject))
+                {
+                    sReferences.Add(new KeyValuePair<Component, KeyValuePair<MemberInfo, string>>(c,
+                        new KeyValuePair<MemberInfo, string>((MemberInfo)f ?? p, text)));
+                    continue;
+                }
                 object value = Convert(text, valueType);
                 if (f != null)
                 {
@@ -181,6 +197,27 @@ namespace UnityEngine
                 {
                     p.SetValue(c, value);
                 }
+            }
+        }
+
+        static void SetReference(GameObject root, Component c, MemberInfo member, string path, string file)
+        {
+            Transform target = path == "." ? c.transform : root.transform.Find(path);
+            FieldInfo f = member as FieldInfo;
+            Type valueType = f != null ? f.FieldType : ((PropertyInfo)member).PropertyType;
+            object value = target == null ? null :
+                valueType == typeof(GameObject) ? (object)target.gameObject : target.gameObject.GetComponent(valueType);
+            if (value == null)
+            {
+                throw new FormatException(file + ": no " + valueType.Name + " at " + path);
+            }
+            if (f != null)
+            {
+                f.SetValue(c, value);
+            }
+            else
+            {
+                ((PropertyInfo)member).SetValue(c, value);
             }
         }
 
