@@ -1,0 +1,186 @@
+// The start: runs the frame loop and feeds the player's actions, read as typed lines between frames.
+using System;
+using System.Globalization;
+using System.IO;
+using UnityEngine;
+
+namespace Host
+{
+    public class Player
+    {
+        public const float kFrameSeconds = 1.0f / 30.0f;
+        const int kDragSteps = 5;
+
+        SceneBuilder mSceneBuilder = new SceneBuilder();
+
+        public Player(string resourcesPath, string persistentDataPath)
+        {
+            EngineLoop.Configure(resourcesPath, persistentDataPath);
+        }
+
+        public void Start()
+        {
+            mSceneBuilder.Start();
+            Frames(1);
+        }
+
+        public static void Frames(int count)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                EngineLoop.Step(kFrameSeconds);
+            }
+        }
+
+        public static void Wait(float seconds)
+        {
+            Frames(Mathf.Max(1, Mathf.RoundToInt(seconds / kFrameSeconds)));
+        }
+
+        // Reads commands until "quit" or the end of the input; returns the exit code.
+        public int Run(TextReader input)
+        {
+            string line;
+            while ((line = input.ReadLine()) != null)
+            {
+                line = line.Trim();
+                if (line.Length == 0 || line.StartsWith("#"))
+                {
+                    continue;
+                }
+                Console.Out.WriteLine("> " + line);
+                if (line == "quit")
+                {
+                    break;
+                }
+                try
+                {
+                    Do(line);
+                }
+                catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException)
+                {
+                    Console.Out.WriteLine("host: " + e.Message);
+                }
+            }
+            EngineLoop.SendToAll("OnApplicationQuit", null);
+            return 0;
+        }
+
+        public void Do(string line)
+        {
+            string[] words = line.Split(new char[] { ' ' }, 2);
+            string rest = words.Length > 1 ? words[1].Trim() : "";
+            switch (words[0])
+            {
+                case "wait":
+                    Wait(Number(rest));
+                    break;
+                case "key":
+                    KeyCode key = (KeyCode)Enum.Parse(typeof(KeyCode), rest, true);
+                    Input.PressKey(key);
+                    Frames(1);
+                    Input.ReleaseKey(key);
+                    Frames(1);
+                    break;
+                case "tap":
+                    Tap(rest);
+                    Frames(1);
+                    break;
+                case "touch":
+                    Touch(Numbers(rest, 2));
+                    break;
+                case "drag":
+                    Drag(Numbers(rest, 4));
+                    break;
+                case "place":
+                    Place(rest);
+                    Frames(1);
+                    break;
+                case "lift":
+                    DalnoviaControllerAPI.LiftToy();
+                    Frames(1);
+                    break;
+                default:
+                    throw new FormatException("unknown command " + words[0] +
+                        " (wait S, key K, tap NAME, touch X Y, drag X1 Y1 X2 Y2, place TOY [SERIAL], lift, quit)");
+            }
+        }
+
+        // A tap on a UI object, named as GameObject.Find takes it: "Name" or "Parent/Child".
+        public static void Tap(string name)
+        {
+            GameObject target = GameObject.Find(name);
+            if (target == null)
+            {
+                throw new ArgumentException("no active object named " + name);
+            }
+            if (!UICamera.Tap(target))
+            {
+                Console.Out.WriteLine("host: " + name + " takes no touch");
+            }
+        }
+
+        // The play field: the game's full-screen touch catcher.
+        static GameObject PlayField()
+        {
+            GameInput input = GameManager.GetInstance() != null ? GameManager.GetInstance().GetGameInput() : null;
+            if (input == null || !input.gameObject.activeInHierarchy)
+            {
+                throw new ArgumentException("the play field takes no touch now");
+            }
+            return input.gameObject;
+        }
+
+        static void Touch(float[] at)
+        {
+            UICamera.Press(PlayField(), new Vector2(at[0], at[1]));
+            Frames(1);
+            UICamera.Release();
+            Frames(1);
+        }
+
+        static void Drag(float[] from)
+        {
+            Vector2 start = new Vector2(from[0], from[1]);
+            Vector2 end = new Vector2(from[2], from[3]);
+            UICamera.Press(PlayField(), start);
+            Frames(1);
+            for (int i = 1; i <= kDragSteps; i++)
+            {
+                UICamera.Move(Vector2.Lerp(start, end, (float)i / kDragSteps));
+                Frames(1);
+            }
+            UICamera.Release();
+            Frames(1);
+        }
+
+        // A toy on the base station's pad: its kind (ToyManager.eToy) and, optionally, its serial number.
+        static void Place(string text)
+        {
+            string[] words = text.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            ToyManager.eToy toy = (ToyManager.eToy)Enum.Parse(typeof(ToyManager.eToy), words[0], true);
+            ulong serial = words.Length > 1 ? ulong.Parse(words[1], NumberStyles.HexNumber) : (ulong)(0x1000 + (int)toy);
+            DalnoviaControllerAPI.PlaceToy(serial, (int)toy);
+        }
+
+        static float Number(string text)
+        {
+            return float.Parse(text, CultureInfo.InvariantCulture);
+        }
+
+        static float[] Numbers(string text, int count)
+        {
+            string[] words = text.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length != count)
+            {
+                throw new FormatException("expected " + count + " numbers");
+            }
+            float[] numbers = new float[count];
+            for (int i = 0; i < count; i++)
+            {
+                numbers[i] = Number(words[i]);
+            }
+            return numbers;
+        }
+    }
+}
