@@ -1,6 +1,7 @@
 // The start: runs the game as the Unity player runs it on the device, reading the player's actions from
 // standard input (see README.md for the commands).
 using System;
+using System.Globalization;
 using System.IO;
 
 namespace Host
@@ -9,6 +10,8 @@ namespace Host
     {
         public static int Main(string[] args)
         {
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
+            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
             string root = AppContext.BaseDirectory;
             while (root != null && !File.Exists(Path.Combine(root, "Game.csproj")))
             {

@@ -11,19 +11,10 @@ namespace Host
         public const string kUIRootPrefab = "Prefabs/UI/UI Root (2D)";
         public const string kStartPositionName = "StartPosition";
 
-        // The scenes of the build, in build order (Application.loadedLevel is an index into this list).
-        public static readonly string[] kScenes = new string[]
-        {
-            GameSingletons.kStartScreenLevelID,
-            GameSingletons.kMapScreenLevelID,
-            GameSingletons.kVanityClosetLevelID,
-            GameSingletons.kTabletLibraryLevelID
-        };
-
-        // Hands the engine the scene list and the builder, then loads the first scene.
+        // Hands the engine the builder, then loads the first scene.
         public void Start()
         {
-            EngineLoop.sceneNames = kScenes;
+            EngineLoop.sceneNames = new string[0];
             EngineLoop.sceneBuilder = Build;
             Application.LoadLevel(kFirstScene);
             EngineLoop.Step(0.0f);
@@ -32,6 +23,15 @@ namespace Host
         // The root objects of the named scene. Called by the engine inside EngineLoop.BuildScene.
         public void Build(string sceneName)
         {
+            // The scenes in the order first built stand for the build's scene list (Application.loadedLevel).
+            if (System.Array.IndexOf(EngineLoop.sceneNames, sceneName) < 0)
+            {
+                string[] scenes = new string[EngineLoop.sceneNames.Length + 1];
+                EngineLoop.sceneNames.CopyTo(scenes, 0);
+                scenes[scenes.Length - 1] = sceneName;
+                EngineLoop.sceneNames = scenes;
+            }
+
             GameObject gameManager = new GameObject("GameManager");
             gameManager.AddComponent<GameManager>();
 
@@ -47,6 +47,12 @@ namespace Host
             GameObject startPosition = new GameObject(kStartPositionName);
             startPosition.transform.parent = levelRoot.transform;
             level.StartPosition = startPosition;
+
+            GameObject music = new GameObject("Level_Bg_Music");
+            music.transform.parent = levelRoot.transform;
+            BackgroundMusic backgroundMusic = music.AddComponent<BackgroundMusic>();
+            backgroundMusic.mSource1 = music.AddComponent<AudioSource>();
+            backgroundMusic.mSource2 = music.AddComponent<AudioSource>();
 
             if (sceneName == GameSingletons.kStartScreenLevelID)
             {
