@@ -96,13 +96,17 @@ namespace Host
                     Place(rest);
                     Frames(1);
                     break;
+                case "station":
+                    DalnoviaControllerAPI.SwitchOn(rest == "on");
+                    Frames(1);
+                    break;
                 case "lift":
                     DalnoviaControllerAPI.LiftToy();
                     Frames(1);
                     break;
                 default:
                     throw new FormatException("unknown command " + words[0] +
-                        " (wait S, key K, tap NAME, touch X Y, drag X1 Y1 X2 Y2, place TOY [SERIAL], lift, quit)");
+                        " (wait S, key K, tap NAME, touch X Y, drag X1 Y1 X2 Y2, place TOY [SERIAL], lift, station on|off, quit)");
             }
         }
 

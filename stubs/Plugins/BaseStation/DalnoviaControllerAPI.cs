@@ -65,6 +65,7 @@ public static class DalnoviaControllerAPI
 	private static readonly object sLock = new object();
 
 	private static bool sInitialized;
+	private static bool sSwitchedOn = true;
 	private static bool sConnected;
 	private static uint sScannerMode = kScannerModeOff;
 	private static byte[] sSelectedId;
@@ -115,6 +116,22 @@ public static class DalnoviaControllerAPI
 		}
 	}
 
+	/// <summary>
+	/// Switches the base station on or off (off: out of reach; a connection it had drops).
+	/// </summary>
+	public static void SwitchOn(bool on)
+	{
+		lock (sLock)
+		{
+			sSwitchedOn = on;
+			Debug.Log("Base station: switched " + (on ? "on" : "off"));
+			if (!on && sConnected)
+			{
+				disconnectFromDevice();
+			}
+		}
+	}
+
 	public static void LiftToy()
 	{
 		lock (sLock)
@@ -156,9 +173,10 @@ public static class DalnoviaControllerAPI
 	{
 		lock (sLock)
 		{
-			if (sInitialized && deviceName == kDeviceName)
+			if (sInitialized && sSwitchedOn && deviceName == kDeviceName && !sConnected)
 			{
 				sConnected = true;
+				Debug.Log("Base station: " + deviceName + " found and connected");
 			}
 		}
 	}
