@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -14,6 +15,7 @@ namespace Game.Tests
 
         protected Engine()
         {
+            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
             EngineLoop.Reset();
             mDataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
             EngineLoop.Configure(Path.Combine(RepoRoot(), "Resources"), mDataPath);
