@@ -11,7 +11,7 @@ namespace UnityEngine
     public static class EngineLoop
     {
         static List<GameObject> sScene = new List<GameObject>();
-        static HashSet<GameObject> sSceneSet = new HashSet<GameObject>();
+        static HashSet<GameObject> sSceneSet = new HashSet<GameObject>(ReferenceEqualityComparer.Instance);
         static List<Component> sPendingStart = new List<Component>();
         static List<Coroutine> sCoroutines = new List<Coroutine>();
         static List<KeyValuePair<Object, float>> sDestroyQueue = new List<KeyValuePair<Object, float>>();
@@ -126,7 +126,7 @@ namespace UnityEngine
 
         internal static bool IsRegistered(GameObject go)
         {
-            return sSceneSet.Contains(go) && (sDeferred == null || !sDeferred.Contains(go));
+            return sSceneSet.Contains(go) && (sDeferred == null || !HasReference(sDeferred, go));
         }
 
         internal static GameObject[] SceneObjects()
@@ -239,7 +239,7 @@ namespace UnityEngine
                     Messages.Call(c, "OnEnable", null, false);
                 }
             }
-            if (!c.mStarted && !sPendingStart.Contains(c))
+            if (!c.mStarted && !HasReference(sPendingStart, c))
             {
                 sPendingStart.Add(c);
             }
@@ -259,7 +259,7 @@ namespace UnityEngine
 
         internal static void ComponentAdded(Component c)
         {
-            if (sDeferred != null && sDeferred.Contains(c.mGameObject))
+            if (sDeferred != null && HasReference(sDeferred, c.mGameObject))
             {
                 return;
             }
@@ -336,14 +336,14 @@ namespace UnityEngine
                 {
                     if (c.mDestroyed || c.mStarted)
                     {
-                        sPendingStart.Remove(c);
+                        RemoveReference(sPendingStart, c);
                         continue;
                     }
                     if (!c.IsLive())
                     {
                         continue;
                     }
-                    sPendingStart.Remove(c);
+                    RemoveReference(sPendingStart, c);
                     c.mStarted = true;
                     any = true;
                     if (c is MonoBehaviour)
@@ -386,7 +386,7 @@ namespace UnityEngine
             {
                 if (go.mTransform.mParent != null)
                 {
-                    go.mTransform.mParent.mChildren.Remove(go.mTransform);
+                    RemoveReference(go.mTransform.mParent.mChildren, go.mTransform);
                 }
                 DestroyHierarchy(go);
             }
@@ -399,7 +399,7 @@ namespace UnityEngine
                 DestroyComponent(c);
                 if (c.mGameObject != null)
                 {
-                    c.mGameObject.mComponents.Remove(c);
+                    RemoveReference(c.mGameObject.mComponents, c);
                 }
             }
             else
@@ -421,7 +421,7 @@ namespace UnityEngine
             go.mDestroyed = true;
             if (sSceneSet.Remove(go))
             {
-                sScene.Remove(go);
+                RemoveReference(sScene, go);
             }
         }
 
@@ -442,7 +442,22 @@ namespace UnityEngine
                 }
             }
             c.mDestroyed = true;
-            sPendingStart.Remove(c);
+            RemoveReference(sPendingStart, c);
+        }
+
+        // Lists of engine objects are searched by reference: Unity's Equals takes any two destroyed objects as equal.
+        static bool HasReference<T>(List<T> list, T item) where T : class
+        {
+            return list.Exists(x => ReferenceEquals(x, item));
+        }
+
+        internal static void RemoveReference<T>(List<T> list, T item) where T : class
+        {
+            int index = list.FindIndex(x => ReferenceEquals(x, item));
+            if (index >= 0)
+            {
+                list.RemoveAt(index);
+            }
         }
 
         // ---- coroutines ----

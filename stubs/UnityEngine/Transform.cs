@@ -233,7 +233,7 @@ namespace UnityEngine
         {
             if (mParent != null)
             {
-                mParent.mChildren.Remove(this);
+                EngineLoop.RemoveReference(mParent.mChildren, this);
             }
             mParent = newParent;
             if (newParent != null)
