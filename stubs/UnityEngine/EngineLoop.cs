@@ -33,9 +33,16 @@ namespace UnityEngine
             System.IO.Directory.CreateDirectory(persistentDataPath);
         }
 
-        // Forgets the whole scene and the clock (for a fresh start in the same process, as a test needs).
+        // Destroys the whole scene and resets the clock (for a fresh start in the same process, as a test needs).
         public static void Reset()
         {
+            foreach (GameObject go in sScene.ToArray())
+            {
+                if (go.mTransform.mParent == null && !go.mDestroyed)
+                {
+                    DestroyNow(go);
+                }
+            }
             sScene.Clear();
             sSceneSet.Clear();
             sPendingStart.Clear();

@@ -16,12 +16,27 @@ namespace Game.Tests
 
             Host.Player.Wait(12.0f);
 
-            // Ready: the skip button is gone and a new profile is shown what is new.
+            // Ready: the skip button is gone and the title screen's buttons answer.
             Assert.Null(GameObject.Find("SkipIntroButton"));
-            Assert.NotNull(GameObject.Find("WhatsNewPanel"));
-            Host.Player.Tap("WhatsNewCloseButton");
-            Host.Player.Wait(1.0f);
-            Assert.Null(GameObject.Find("WhatsNewPanel"));
+            Host.Player.Tap("EpisodesButton");
+            Assert.NotNull(GameObject.Find("VideosPanel"));
+        }
+
+        [Fact]
+        public void FreeTrialPlaysTodaysToyInTheTrialLevel()
+        {
+            Host.Player player = new Host.Player(Path.Combine(RepoRoot(), "Resources"), mDataPath);
+            player.Start();
+            player.Do("station off");
+            Host.Player.Wait(12.0f);
+            Host.Player.Tap("FreeTrialButton");
+            Host.Player.Tap("PlayButton");
+            Host.Player.Wait(4.0f);
+
+            ToyManager.eToy today = (ToyManager.eToy)((int)((System.DateTime.Now - new System.DateTime(1980, 1, 1)).TotalDays % 5) + 2);
+            Assert.Equal("Palace1", Application.loadedLevelName);
+            Assert.Equal(today, ToyManager.GetInstance().GetCurrentToyType());
+            Assert.Same(GameObject.Find("GameManager").GetComponent<GameManager>(), GameManager.GetInstance());
         }
 
         [Fact]
