@@ -66,14 +66,6 @@ namespace UnityEngine
         {
         }
 
-        internal virtual void EngineDestroy()
-        {
-        }
-
-        internal virtual void CopyTransformState(Transform source)
-        {
-        }
-
         public bool CompareTag(string tag)
         {
             return mGameObject.CompareTag(tag);

@@ -112,7 +112,7 @@ namespace UnityEngine
             {
                 if (c is MonoBehaviour && c.IsLive())
                 {
-                    Messages.Call(c, message, value, value != null);
+                    Messages.Call(c, message, value);
                 }
             }
         }
@@ -183,7 +183,7 @@ namespace UnityEngine
             {
                 if (c is MonoBehaviour && c.IsLive() && c.mStarted)
                 {
-                    Messages.Call(c, message, null, false);
+                    Messages.Call(c, message, null);
                 }
             }
         }
@@ -234,7 +234,7 @@ namespace UnityEngine
                 c.EngineAwake();
                 if (c is MonoBehaviour)
                 {
-                    Messages.Call(c, "Awake", null, false);
+                    Messages.Call(c, "Awake", null);
                 }
             }
             Behaviour b = c as Behaviour;
@@ -243,7 +243,7 @@ namespace UnityEngine
                 c.mEnabledCalled = true;
                 if (c is MonoBehaviour)
                 {
-                    Messages.Call(c, "OnEnable", null, false);
+                    Messages.Call(c, "OnEnable", null);
                 }
             }
             if (!c.mStarted && !HasReference(sPendingStart, c))
@@ -259,7 +259,7 @@ namespace UnityEngine
                 c.mEnabledCalled = false;
                 if (c is MonoBehaviour)
                 {
-                    Messages.Call(c, "OnDisable", null, false);
+                    Messages.Call(c, "OnDisable", null);
                 }
             }
         }
@@ -355,7 +355,7 @@ namespace UnityEngine
                     any = true;
                     if (c is MonoBehaviour)
                     {
-                        Messages.Call(c, "Start", null, false);
+                        Messages.Call(c, "Start", null);
                     }
                 }
                 if (!any)
@@ -440,13 +440,9 @@ namespace UnityEngine
             }
             Disable(c);
             StopCoroutines(c as MonoBehaviour);
-            if (c.mAwoken)
+            if (c.mAwoken && c is MonoBehaviour)
             {
-                c.EngineDestroy();
-                if (c is MonoBehaviour)
-                {
-                    Messages.Call(c, "OnDestroy", null, false);
-                }
+                Messages.Call(c, "OnDestroy", null);
             }
             c.mDestroyed = true;
             RemoveReference(sPendingStart, c);
@@ -601,7 +597,6 @@ namespace UnityEngine
             }
             sDestroyQueue.RemoveAll(p => !p.Key);
             Application.sLoadedLevelName = name;
-            Time.sLevelLoadTime = Time.time;
             Debug.Log("Loaded level " + name);
             if (sceneBuilder != null)
             {
@@ -647,7 +642,7 @@ namespace UnityEngine
         }
 
         // Calls the named method of one script; returns what it returned (null when it has no such method).
-        internal static object Call(Component target, string name, object value, bool hasValue)
+        internal static object Call(Component target, string name, object value)
         {
             MethodInfo method = Find(target.GetType(), name);
             if (method == null)
@@ -696,7 +691,7 @@ namespace UnityEngine
         }
 
         // Sends a message to every script on the object; returns whether any script had the method.
-        internal static bool Send(GameObject go, string name, object value, bool hasValue)
+        internal static bool Send(GameObject go, string name, object value)
         {
             bool received = false;
             foreach (Component c in go.mComponents.ToArray())
@@ -704,7 +699,7 @@ namespace UnityEngine
                 if (c is MonoBehaviour && !c.mDestroyed && Find(c.GetType(), name) != null)
                 {
                     received = true;
-                    Call(c, name, value, hasValue);
+                    Call(c, name, value);
                 }
             }
             return received;

@@ -278,22 +278,7 @@ namespace UnityEngine
         // An array whose element type is the asked type (interfaces as Component), so that casts to T[] hold.
         internal static Array ToArray(Type type, List<Component> found)
         {
-            Type elementType = typeof(Component).IsAssignableFrom(type) ? type : typeof(Component);
-            if (type.IsInterface)
-            {
-                Array typed = Array.CreateInstance(type, found.Count);
-                for (int i = 0; i < found.Count; i++)
-                {
-                    typed.SetValue(found[i], i);
-                }
-                return typed;
-            }
-            Array result = Array.CreateInstance(elementType, found.Count);
-            for (int i = 0; i < found.Count; i++)
-            {
-                result.SetValue(found[i], i);
-            }
-            return result;
+            return TypedArray(type.IsInterface || typeof(Component).IsAssignableFrom(type) ? type : typeof(Component), found);
         }
 
         // ---- messages ----
@@ -315,7 +300,7 @@ namespace UnityEngine
 
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
-            bool received = Messages.Send(this, methodName, value, true);
+            bool received = Messages.Send(this, methodName, value);
             if (!received && options == SendMessageOptions.RequireReceiver)
             {
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
@@ -352,7 +337,7 @@ namespace UnityEngine
             {
                 return false;
             }
-            bool received = Messages.Send(this, methodName, parameter, true);
+            bool received = Messages.Send(this, methodName, parameter);
             foreach (Transform child in mTransform.mChildren.ToArray())
             {
                 received |= child.gameObject.Broadcast(methodName, parameter);

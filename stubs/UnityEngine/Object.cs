@@ -174,13 +174,15 @@ namespace UnityEngine
                     }
                 }
             }
-            Type elementType = typeof(Object).IsAssignableFrom(type) ? type : typeof(Object);
-            Array result = Array.CreateInstance(elementType, found.Count);
-            for (int i = 0; i < found.Count; i++)
-            {
-                result.SetValue(found[i], i);
-            }
-            return (Object[])result;
+            return (Object[])TypedArray(typeof(Object).IsAssignableFrom(type) ? type : typeof(Object), found);
+        }
+
+        // An array of the given element type holding the items, so that a cast to that type's array holds.
+        internal static Array TypedArray(Type elementType, IList items)
+        {
+            Array result = Array.CreateInstance(elementType, items.Count);
+            items.CopyTo(result, 0);
+            return result;
         }
 
         public static T[] FindObjectsOfType<T>() where T : Object
@@ -299,8 +301,7 @@ namespace UnityEngine
                 if (c is Transform)
                 {
                     cc = copy.transform;
-                    Transform st = (Transform)c;
-                    cc.CopyTransformState(st);
+                    copy.transform.CopyTransformState((Transform)c);
                 }
                 else
                 {
@@ -316,7 +317,6 @@ namespace UnityEngine
             {
                 GameObject childCopy = CopyHierarchy(child.gameObject, map);
                 childCopy.transform.SetParentRaw(copy.transform);
-                childCopy.transform.CopyTransformState(child);
             }
             return copy;
         }

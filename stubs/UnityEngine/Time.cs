@@ -9,7 +9,6 @@ namespace UnityEngine
         static float sTime;
         static float sRealtime;
         static int sFrameCount;
-        internal static float sLevelLoadTime;
 
         public static float timeScale
         {
@@ -61,7 +60,6 @@ namespace UnityEngine
             sTime = 0.0f;
             sRealtime = 0.0f;
             sFrameCount = 0;
-            sLevelLoadTime = 0.0f;
         }
     }
 }

@@ -18,7 +18,7 @@ namespace UnityEngine
         internal Quaternion mLocalRotation = Quaternion.identity;
         internal Vector3 mLocalScale = Vector3.one;
 
-        internal override void CopyTransformState(Transform source)
+        internal void CopyTransformState(Transform source)
         {
             mLocalPosition = source.mLocalPosition;
             mLocalRotation = source.mLocalRotation;
