@@ -23,6 +23,8 @@ namespace Game.Tests
 
         public void Dispose()
         {
+            // The base station is a device outside the engine: the next test finds it switched on again.
+            DalnoviaControllerAPI.SwitchOn(true);
             EngineLoop.Reset();
             if (Directory.Exists(mDataPath))
             {
