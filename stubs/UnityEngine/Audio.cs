@@ -11,7 +11,10 @@ namespace UnityEngine
 
     public class AudioClip : Object
     {
-        private float mLength;
+        // Every clip is a placeholder with no audio data: it plays for this nominal length.
+        internal const float kPlaceholderLength = 2.0f;
+
+        private float mLength = kPlaceholderLength;
         private AudioDataLoadState mLoadState = AudioDataLoadState.Unloaded;
 
         public AudioClip()
