@@ -1,6 +1,9 @@
 // The start: builds a scene's root objects as the Unity player loads them from a scene file. Only what the game's
-// code finds by name is built (no level geometry): GameManager, the main camera, the UI root and _LevelRoot with
-// the level's scripts.
+// code finds by name or is handed by the scene is built (no level geometry, no enemies): GameManager with its
+// PlayerController template, the main camera, the UI root, the SoundBank, _LevelRoot with the level's scripts and,
+// in a level, a flat ground, a camera box around the start and the end area that opens the tally screen.
+using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 
 namespace Host
@@ -10,6 +13,15 @@ namespace Host
         public const string kFirstScene = GameSingletons.kStartScreenLevelID;
         public const string kUIRootPrefab = "Prefabs/UI/UI Root (2D)";
         public const string kStartPositionName = "StartPosition";
+        public const string kPlayerControllerPrefab = "Prefabs/PlayerController";
+        public const string kSfxSourcePrefab = "Prefabs/Audio/SfxSource";
+        public const string kSoundClipFolder = "Audio/SFX/";
+        public const string kSoundBankTag = "SoundBank";
+        // The flat play field around the start, and where the level's end area stands ahead of the start.
+        const float kGroundSize = 400.0f;
+        const float kCameraBoxHeight = 60.0f;
+        static readonly Vector3 kEndAreaPosition = new Vector3(0.0f, 0.0f, 12.0f);
+        static readonly Vector3 kEndAreaSize = new Vector3(8.0f, 4.0f, 2.0f);
 
         // Hands the engine the builder, then loads the first scene.
         public void Start()
@@ -33,7 +45,9 @@ namespace Host
             }
 
             GameObject gameManager = new GameObject("GameManager");
-            gameManager.AddComponent<GameManager>();
+            // The template stays an asset: PlayerManager clones it for each player.
+            gameManager.AddComponent<GameManager>().PlayerController =
+                Resources.Load<GameObject>(kPlayerControllerPrefab).GetComponent<PlayerController>();
 
             GameObject camera = new GameObject("Main Camera");
             camera.tag = "MainCamera";
@@ -54,15 +68,67 @@ namespace Host
             backgroundMusic.mSource1 = music.AddComponent<AudioSource>();
             backgroundMusic.mSource2 = music.AddComponent<AudioSource>();
 
+            BuildSoundBank();
+
             if (sceneName == GameSingletons.kStartScreenLevelID)
             {
                 levelRoot.AddComponent<StartScreen>();
                 new GameObject("_Level").transform.parent = levelRoot.transform;
+                return;
             }
-            else if (sceneName == GameSingletons.kVanityClosetLevelID)
+            BuildPlayField(startPosition.transform.position);
+            if (sceneName == GameSingletons.kVanityClosetLevelID)
             {
                 levelRoot.AddComponent<VanityCloset>();
             }
+        }
+
+        // Every sound of SoundNames, in its order, as the scene's bank holds them (each clip named after its sound).
+        static void BuildSoundBank()
+        {
+            List<FieldInfo> sounds = new List<FieldInfo>(typeof(SoundNames).GetFields(BindingFlags.Public | BindingFlags.Static));
+            sounds.Sort((a, b) => ((int)a.GetValue(null)).CompareTo((int)b.GetValue(null)));
+            GameObject go = new GameObject(kSoundBankTag);
+            go.tag = kSoundBankTag;
+            SoundBank bank = go.AddComponent<SoundBank>();
+            bank.mSoundNames = new string[sounds.Count];
+            bank.mSounds = new AudioClip[sounds.Count];
+            for (int i = 0; i < sounds.Count; i++)
+            {
+                bank.mSoundNames[i] = sounds[i].Name;
+                bank.mSounds[i] = Resources.Load<AudioClip>(kSoundClipFolder + sounds[i].Name);
+            }
+            bank.mSfxSourcePrefab = Resources.Load<GameObject>(kSfxSourcePrefab);
+        }
+
+        // A level's floor, its camera box and its end area; the scene's geometry and enemies are not built.
+        static void BuildPlayField(Vector3 start)
+        {
+            GameObject ground = new GameObject("Ground");
+            ground.layer = LayerMask.NameToLayer("GroundPlane");
+            BoxCollider floor = ground.AddComponent<BoxCollider>();
+            floor.size = new Vector3(kGroundSize, 1.0f, kGroundSize);
+            floor.center = new Vector3(0.0f, -0.5f, 0.0f);
+
+            GameObject cameraBoxGO = new GameObject("CameraBox");
+            cameraBoxGO.layer = LayerMask.NameToLayer("CameraBox");
+            cameraBoxGO.transform.position = start;
+            BoxCollider cameraArea = cameraBoxGO.AddComponent<BoxCollider>();
+            cameraArea.isTrigger = true;
+            cameraArea.size = new Vector3(kGroundSize, kCameraBoxHeight, kGroundSize);
+            cameraBoxGO.AddComponent<CameraBox>();
+
+            // Stands in for the level's exit: walking into it raises the event that opens the tally screen.
+            GameObject end = new GameObject("LevelEnd");
+            end.layer = LayerMask.NameToLayer("TriggerSwitch");
+            end.transform.position = start + kEndAreaPosition;
+            BoxCollider endArea = end.AddComponent<BoxCollider>();
+            endArea.isTrigger = true;
+            endArea.size = kEndAreaSize;
+            TriggerSwitch endSwitch = end.AddComponent<TriggerSwitch>();
+            endSwitch.mEventOnEnter = UIManager.kEvent_ShowTallyScreen;
+            endSwitch.mTriggerLayerMask = LayerMask.GetMask("PlayerCharacter");
+            endSwitch.mTriggerOnlyOnce = true;
         }
     }
 }
