@@ -1,5 +1,7 @@
-// Stand-in for the Unity engine: Animator (Mecanim) kept as plain state: parameters, triggers and the state last asked for.
+// Stand-in for the Unity engine: Animator (Mecanim): parameters, triggers and the state last asked for; with a
+// controller asset (AnimatorController.cs) its transitions, exit times and clip events drive the base layer.
 using System.Collections.Generic;
+using System.Reflection;
 using System.Text;
 
 namespace UnityEngine
@@ -40,9 +42,16 @@ namespace UnityEngine
 
     public class Animator : Behaviour
     {
-        // Without a controller asset every state plays for this many seconds before its normalized time reaches 1.
+        // The length in seconds of a state the controller lacks (every state, without a controller).
         private const float kStateLength = 1.0f;
+        // How long a played-out state takes to go to its exit state.
+        private const float kExitTransitionLength = 0.1f;
         private const string kBaseLayerPrefix = "Base Layer.";
+
+        // The controller asset's resource path (Animators/NAME); empty for none.
+        public string controller;
+
+        private AnimatorController mController;
 
         private float mSpeed = 1.0f;
         private AnimatorUpdateMode mUpdateMode = AnimatorUpdateMode.Normal;
@@ -126,6 +135,11 @@ namespace UnityEngine
             return null;
         }
 
+        internal override void EngineAwake()
+        {
+            Begin();
+        }
+
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
             return MakeStateInfo(mStateFullPathHash, mStateShortHash, mStateTime);
@@ -163,30 +177,177 @@ namespace UnityEngine
             int fullPath;
             int shortName;
             HashStateName(stateName, out fullPath, out shortName);
-            StartTransition(fullPath, shortName, transitionDuration, normalizedTime);
+            // The transition's duration is a fraction of the current state's length, as in Mecanim.
+            StartTransition(fullPath, shortName, transitionDuration * LengthOf(mStateFullPathHash), normalizedTime);
         }
 
         public void CrossFade(int stateNameHash, float transitionDuration, int layer = -1, float normalizedTime = float.NegativeInfinity)
         {
-            StartTransition(stateNameHash, stateNameHash, transitionDuration, normalizedTime);
+            StartTransition(stateNameHash, stateNameHash, transitionDuration * LengthOf(mStateFullPathHash), normalizedTime);
         }
 
         internal override void EngineUpdate(float deltaTime)
         {
+            bool controlled = Begin();
             float dt = (mUpdateMode == AnimatorUpdateMode.UnscaledTime) ? Time.unscaledDeltaTime : deltaTime;
             float advance = dt * mSpeed;
+            // Clip events belong to the state whose time runs on: the next one during a transition.
+            int eventState = mInTransition ? mNextFullPathHash : mStateFullPathHash;
+            float eventFrom = mInTransition ? mNextTime : mStateTime;
             mStateTime += advance;
             if (mInTransition)
             {
                 mNextTime += advance;
                 mTransitionElapsed += advance;
-                // The transition's duration is a fraction of the current state's length, as in Mecanim.
-                if (mTransitionElapsed >= mTransitionDuration * kStateLength)
+            }
+            if (controlled)
+            {
+                FireEvents(eventState, eventFrom, eventFrom + advance);
+            }
+            if (mInTransition)
+            {
+                if (mTransitionElapsed >= mTransitionDuration)
                 {
-                    mInTransition = false;
-                    EnterState(mNextFullPathHash, mNextShortHash, mNextTime / kStateLength);
+                    EnterState(mNextFullPathHash, mNextShortHash, mNextTime / LengthOf(mNextFullPathHash));
                 }
             }
+            else if (controlled)
+            {
+                FollowController();
+            }
+        }
+
+        // Loads the controller the first time the Animator runs with one, starting in its default state.
+        private bool Begin()
+        {
+            if (mController == null && !string.IsNullOrEmpty(controller))
+            {
+                mController = AnimatorController.Load(controller);
+                EnterState(mController.mDefault.mFullPathHash, mController.mDefault.mShortNameHash, 0.0f);
+            }
+            return mController != null;
+        }
+
+        // Takes the first transition that fits the current state and whose condition holds; otherwise a state that
+        // has played out and no longer holds goes on to its exit state.
+        private void FollowController()
+        {
+            AnimatorController.State state = mController.Find(mStateFullPathHash);
+            foreach (AnimatorController.Transition t in mController.mTransitions)
+            {
+                bool fromFits = (t.mFrom == null) ? t.mTo != state : t.mFrom.Contains(state);
+                if (fromFits && ConditionHolds(t))
+                {
+                    if (t.mCondition == AnimatorController.Condition.Trigger)
+                    {
+                        mTriggers.Remove(t.mParameter);
+                    }
+                    EnterState(t.mTo.mFullPathHash, t.mTo.mShortNameHash, 0.0f);
+                    return;
+                }
+            }
+            if (state != null && mStateTime >= state.mLength && !Holds(state))
+            {
+                StartTransition(state.mExit.mFullPathHash, state.mExit.mShortNameHash, kExitTransitionLength, 0.0f);
+            }
+        }
+
+        // A state keeps looping while it is the default state, exits to itself, or a lasting condition leads to it.
+        private bool Holds(AnimatorController.State state)
+        {
+            if (state == mController.mDefault || state.mExit == state)
+            {
+                return true;
+            }
+            foreach (AnimatorController.Transition t in mController.mTransitions)
+            {
+                if (t.mTo == state && t.mCondition != AnimatorController.Condition.Trigger && ConditionHolds(t))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        private bool ConditionHolds(AnimatorController.Transition t)
+        {
+            switch (t.mCondition)
+            {
+                case AnimatorController.Condition.Bool:
+                    return GetBool(t.mParameter);
+                case AnimatorController.Condition.Trigger:
+                    return mTriggers.Contains(t.mParameter);
+                case AnimatorController.Condition.IntEquals:
+                    return GetInteger(t.mParameter) == (int)t.mValue;
+                case AnimatorController.Condition.FloatGreater:
+                    return GetFloat(t.mParameter) > t.mValue;
+                default:
+                    return GetFloat(t.mParameter) < t.mValue;
+            }
+        }
+
+        // Fires the state's clip events whose time, on any loop of the state, lies in [from, to).
+        private void FireEvents(int fullPath, float from, float to)
+        {
+            foreach (AnimatorController.ClipEvent e in mController.mEvents)
+            {
+                float length = e.mState.mLength;
+                if (e.mState.mFullPathHash == fullPath &&
+                    Mathf.CeilToInt((to - e.mTime) / length) > Mathf.CeilToInt((from - e.mTime) / length))
+                {
+                    SendEvent(e);
+                }
+            }
+        }
+
+        // Calls the event's function on every script of this object that has it, with the argument it takes.
+        private void SendEvent(AnimatorController.ClipEvent e)
+        {
+            bool received = false;
+            foreach (Component c in gameObject.mComponents.ToArray())
+            {
+                MethodInfo method = (c is MonoBehaviour && !c.mDestroyed) ? Messages.Find(c.GetType(), e.mFunction) : null;
+                if (method == null)
+                {
+                    continue;
+                }
+                ParameterInfo[] parameters = method.GetParameters();
+                System.Type type = (parameters.Length == 1) ? parameters[0].ParameterType : null;
+                object argument = null;
+                if (type == typeof(AnimationEvent))
+                {
+                    AnimationEvent animationEvent = new AnimationEvent();
+                    animationEvent.time = e.mTime;
+                    animationEvent.stringParameter = e.mString;
+                    animationEvent.intParameter = e.mInt;
+                    animationEvent.floatParameter = e.mFloat;
+                    argument = animationEvent;
+                }
+                else if (type == typeof(string))
+                {
+                    argument = e.mString;
+                }
+                else if (type == typeof(int))
+                {
+                    argument = e.mInt;
+                }
+                else if (type == typeof(float))
+                {
+                    argument = e.mFloat;
+                }
+                received = true;
+                Messages.Call(c, e.mFunction, argument);
+            }
+            if (!received)
+            {
+                Debug.LogError("AnimationEvent '" + e.mFunction + "' on animator " + name + " has no receiver!");
+            }
+        }
+
+        private float LengthOf(int fullPath)
+        {
+            AnimatorController.State state = (mController != null) ? mController.Find(fullPath) : null;
+            return (state != null) ? state.mLength : kStateLength;
         }
 
         private static void SetParam<T>(List<int> ids, List<T> values, int id, T value)
@@ -234,7 +395,7 @@ namespace UnityEngine
             mInTransition = true;
             mNextFullPathHash = fullPath;
             mNextShortHash = shortName;
-            mNextTime = float.IsNegativeInfinity(normalizedTime) ? 0.0f : normalizedTime * kStateLength;
+            mNextTime = float.IsNegativeInfinity(normalizedTime) ? 0.0f : normalizedTime * LengthOf(fullPath);
             mTransitionDuration = transitionDuration;
             mTransitionElapsed = 0.0f;
         }
@@ -255,7 +416,7 @@ namespace UnityEngine
             }
             else
             {
-                mStateTime = normalizedTime * kStateLength;
+                mStateTime = normalizedTime * LengthOf(fullPath);
             }
         }
 
@@ -264,8 +425,8 @@ namespace UnityEngine
             AnimatorStateInfo info = new AnimatorStateInfo();
             info.mFullPathHash = fullPath;
             info.mShortNameHash = shortName;
-            info.mLength = kStateLength;
-            info.mNormalizedTime = time / kStateLength;
+            info.mLength = LengthOf(fullPath);
+            info.mNormalizedTime = time / info.mLength;
             return info;
         }
     }
