@@ -1,4 +1,6 @@
-// Stand-in for the Unity engine: Input, the keys, mouse and touches of this frame, fed by the host.
+// Stand-in for the Unity engine: Input, the keys, mouse and touches of this frame, fed by the host. As on a device,
+// the fingers (put down, moved and lifted by the NGUI stand-in's touch delivery) are the touches, and finger 0 is
+// also mouse button 0 and the mouse position.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -106,16 +108,56 @@ namespace UnityEngine
             sUp.Add(key);
         }
 
-        public static void SetMouseButton(int button, bool held, Vector3 position)
+        // A finger goes down: a touch that Began, and finger 0 presses mouse button 0 there.
+        public static void TouchDown(int fingerId, Vector2 position)
         {
-            sButtonDown[button] = held && !sButtonHeld[button];
-            sButtonHeld[button] = held;
-            mousePosition = position;
+            sTouches.RemoveAll(t => t.fingerId == fingerId);
+            sTouches.Add(new Touch(fingerId, position, Vector2.zero, TouchPhase.Began));
+            if (fingerId == 0)
+            {
+                sButtonDown[0] = !sButtonHeld[0];
+                sButtonHeld[0] = true;
+                mousePosition = position;
+            }
         }
 
-        public static void SetTouches(params Touch[] touches)
+        // A finger that is down moves: its touch has Moved (or still Began) by the movement of this frame.
+        public static void TouchMove(int fingerId, Vector2 position)
         {
-            sTouches = new List<Touch>(touches);
+            int i = sTouches.FindIndex(t => t.fingerId == fingerId);
+            if (i < 0)
+            {
+                return;
+            }
+            Touch touch = sTouches[i];
+            touch.deltaPosition += position - touch.position;
+            touch.position = position;
+            if (touch.phase == TouchPhase.Stationary)
+            {
+                touch.phase = TouchPhase.Moved;
+            }
+            sTouches[i] = touch;
+            if (fingerId == 0)
+            {
+                mousePosition = position;
+            }
+        }
+
+        // A finger lifts: its touch has Ended for the coming frame, and finger 0 releases mouse button 0.
+        public static void TouchUp(int fingerId)
+        {
+            int i = sTouches.FindIndex(t => t.fingerId == fingerId);
+            if (i < 0)
+            {
+                return;
+            }
+            Touch touch = sTouches[i];
+            touch.phase = TouchPhase.Ended;
+            sTouches[i] = touch;
+            if (fingerId == 0)
+            {
+                sButtonHeld[0] = false;
+            }
         }
 
         internal static void EndFrame()
@@ -125,6 +167,12 @@ namespace UnityEngine
             for (int i = 0; i < sButtonDown.Length; i++)
             {
                 sButtonDown[i] = false;
+            }
+            // An ended touch is gone; the others stay where they are until they move.
+            sTouches.RemoveAll(t => t.phase == TouchPhase.Ended);
+            for (int i = 0; i < sTouches.Count; i++)
+            {
+                sTouches[i] = new Touch(sTouches[i].fingerId, sTouches[i].position, Vector2.zero, TouchPhase.Stationary);
             }
         }
 

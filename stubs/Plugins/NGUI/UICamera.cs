@@ -9,7 +9,8 @@ using UnityEngine;
 /// to the touched objects. While a message is delivered, currentTouch and currentTouchID name the
 /// touch, and a touch that is held counts in touchCount and activeTouches until it is released.
 /// An object whose collider is disabled, whose button is disabled or that is inactive is not hit,
-/// so it receives nothing.
+/// so it receives nothing. Every finger put down, moved and lifted is also Input's touch (and
+/// finger 0 Input's mouse button 0), as a device reports it, whatever it lands on.
 /// </summary>
 public class UICamera : MonoBehaviour
 {
@@ -94,6 +95,7 @@ public class UICamera : MonoBehaviour
             mTouches[touchID] = touch;
         }
         activeTouches.Add(touch);
+        Input.TouchDown(touchID, screenPos);
 
         GameObject hit = IsHittable(target) ? target : null;
         touch.pos = screenPos;
@@ -240,6 +242,7 @@ public class UICamera : MonoBehaviour
         touch.pos = screenPos;
         touch.delta = touch.pos - touch.lastPos;
         touch.current = over;
+        Input.TouchMove(touchID, screenPos);
 
         if (touch.pressed == null || (touch.delta.sqrMagnitude == 0f && touch.current == touch.last))
         {
@@ -274,6 +277,7 @@ public class UICamera : MonoBehaviour
 
     private static void ReleaseTouch(MouseOrTouch touch, int touchID)
     {
+        Input.TouchUp(touchID);
         Begin(touch, touchID);
         if (touch.pressed != null)
         {
@@ -343,7 +347,7 @@ public class UICamera : MonoBehaviour
     /// What NGUI's raycast would hit: an active object whose collider (if it has one) and button
     /// (if it has one) are enabled.
     /// </summary>
-    private static bool IsHittable(GameObject go)
+    public static bool IsHittable(GameObject go)
     {
         if (!NGUITools.GetActive(go))
         {
@@ -383,7 +387,24 @@ public class UICamera : MonoBehaviour
     /// The screen position where a UI object shows; the screen's centre for an object outside
     /// the UI.
     /// </summary>
-    internal static Vector2 ScreenPointOf(GameObject go)
+    public static Vector2 ScreenPointOf(GameObject go)
+    {
+        return ScreenPointOf(go, go.transform.position);
+    }
+
+    /// <summary>
+    /// The screen position a fraction across a UI object, from the left (0) to the right (1) edge
+    /// of its widgets, through their middle: where a touch sets a slider to that value.
+    /// </summary>
+    public static Vector2 ScreenPointOf(GameObject go, float across)
+    {
+        Bounds b = NGUIMath.CalculateRelativeWidgetBounds(go.transform);
+        Vector3 local = new Vector3(Mathf.Lerp(b.min.x, b.max.x, across), b.center.y, 0f);
+        return ScreenPointOf(go, go.transform.TransformPoint(local));
+    }
+
+    // The screen position where a world point of go's UI shows.
+    private static Vector2 ScreenPointOf(GameObject go, Vector3 world)
     {
         Vector2 centre = new Vector2(Screen.width * 0.5f, Screen.height * 0.5f);
         UIRoot root = NGUITools.FindInParents<UIRoot>(go);
@@ -392,7 +413,7 @@ public class UICamera : MonoBehaviour
             return centre;
         }
         float adjustment = root.PixelSizeAdjustment();
-        Vector3 local = root.transform.InverseTransformPoint(go.transform.position);
+        Vector3 local = root.transform.InverseTransformPoint(world);
         return new Vector2(centre.x + local.x / adjustment, centre.y + local.y / adjustment);
     }
 }
