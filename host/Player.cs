@@ -83,14 +83,14 @@ namespace Host
                     Frames(1);
                     break;
                 case "tap":
-                    Tap(rest);
+                    TapAcross(rest);
                     Frames(1);
                     break;
                 case "touch":
                     Touch(Numbers(rest, 2));
                     break;
                 case "drag":
-                    Drag(Numbers(rest, 4));
+                    DragWords(rest);
                     break;
                 case "place":
                     Place(rest);
@@ -104,24 +104,50 @@ namespace Host
                     DalnoviaControllerAPI.LiftToy();
                     Frames(1);
                     break;
+                case "look":
+                    Look.Print();
+                    break;
                 default:
                     throw new FormatException("unknown command " + words[0] +
-                        " (wait S, key K, tap NAME, touch X Y, drag X1 Y1 X2 Y2, place TOY [SERIAL], lift, station on|off, quit)");
+                        " (wait S, key K, tap NAME [X], touch X Y, drag X1 Y1 X2 Y2, drag NAME DX, look, place TOY [SERIAL], lift, station on|off, quit)");
             }
         }
 
         // A tap on a UI object, named as GameObject.Find takes it: "Name" or "Parent/Child".
         public static void Tap(string name)
         {
+            GameObject target = Named(name);
+            if (!UICamera.Tap(target))
+            {
+                Console.Out.WriteLine("host: " + name + " takes no touch");
+            }
+        }
+
+        // "NAME" taps the object's centre; "NAME X" taps a fraction X (0..1) across it, left to right.
+        static void TapAcross(string text)
+        {
+            int space = text.LastIndexOf(' ');
+            if (GameObject.Find(text) != null || space < 0)
+            {
+                Tap(text);
+                return;
+            }
+            string name = text.Substring(0, space);
+            GameObject target = Named(name);
+            if (!UICamera.Tap(target, UICamera.ScreenPointOf(target, Number(text.Substring(space + 1)))))
+            {
+                Console.Out.WriteLine("host: " + name + " takes no touch");
+            }
+        }
+
+        static GameObject Named(string name)
+        {
             GameObject target = GameObject.Find(name);
             if (target == null)
             {
                 throw new ArgumentException("no active object named " + name);
             }
-            if (!UICamera.Tap(target))
-            {
-                Console.Out.WriteLine("host: " + name + " takes no touch");
-            }
+            return target;
         }
 
         // The play field: the game's full-screen touch catcher.
@@ -143,11 +169,32 @@ namespace Host
             Frames(1);
         }
 
-        static void Drag(float[] from)
+        // "X1 Y1 X2 Y2" drags across the play field; "NAME DX" drags a UI object's centre DX pixels right.
+        static void DragWords(string text)
         {
-            Vector2 start = new Vector2(from[0], from[1]);
-            Vector2 end = new Vector2(from[2], from[3]);
-            UICamera.Press(PlayField(), start);
+            string[] words = text.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 4)
+            {
+                float[] at = Numbers(text, 4);
+                Drag(PlayField(), new Vector2(at[0], at[1]), new Vector2(at[2], at[3]));
+                return;
+            }
+            int space = text.LastIndexOf(' ');
+            if (space < 0)
+            {
+                throw new FormatException("expected X1 Y1 X2 Y2 or NAME DX");
+            }
+            GameObject target = Named(text.Substring(0, space));
+            Vector2 start = UICamera.ScreenPointOf(target);
+            Drag(target, start, start + new Vector2(Number(text.Substring(space + 1)), 0f));
+        }
+
+        static void Drag(GameObject target, Vector2 start, Vector2 end)
+        {
+            if (!UICamera.Press(target, start))
+            {
+                Console.Out.WriteLine("host: " + target.name + " takes no touch");
+            }
             Frames(1);
             for (int i = 1; i <= kDragSteps; i++)
             {

@@ -1,0 +1,100 @@
+// The start: `look`, what the screen shows, in plain text (the renderer's plain stand-in): the UI's buttons and
+// labels and, in a level, the hero, the enemies, the NPCs and the pickups.
+using System;
+using System.Collections.Generic;
+using System.Text;
+using UnityEngine;
+
+namespace Host
+{
+    public static class Look
+    {
+        public static void Print()
+        {
+            Console.Out.WriteLine("level " + Application.loadedLevelName);
+            foreach (UIRoot root in UnityEngine.Object.FindObjectsOfType<UIRoot>())
+            {
+                StringBuilder text = new StringBuilder();
+                Describe(root.transform, 0, text);
+                Console.Out.Write(text);
+            }
+            PlayerBase hero = PlayerManager.GetInstance() != null ? PlayerManager.GetInstance().GetLocalPlayerBase() : null;
+            if (hero == null)
+            {
+                return;
+            }
+            int max = hero.GetMaxHealth();
+            Console.Out.Write("hero " + hero.name + " (" + hero.ToyType + ")" + At(hero) + " health " +
+                Mathf.RoundToInt(hero.GetCurrentHealthPercentage() * max / 100f) + "/" + max);
+            if (Camera.main != null)
+            {
+                Vector3 screen = Camera.main.WorldToScreenPoint(hero.transform.position);
+                Console.Out.Write(", on screen " + Mathf.RoundToInt(screen.x) + " " + Mathf.RoundToInt(screen.y));
+            }
+            Console.Out.WriteLine();
+            foreach (EnemyBase enemy in UnityEngine.Object.FindObjectsOfType<EnemyBase>())
+            {
+                Console.Out.WriteLine("enemy " + enemy.name + At(enemy) + " health " + enemy.miHealth + "/" + enemy.miMaxHealth);
+            }
+            foreach (NPC npc in UnityEngine.Object.FindObjectsOfType<NPC>())
+            {
+                Console.Out.WriteLine("npc " + npc.name + At(npc));
+            }
+            foreach (Pickup pickup in UnityEngine.Object.FindObjectsOfType<Pickup>())
+            {
+                Console.Out.WriteLine("pickup " + pickup.name + " (" + pickup.meType + ")" + At(pickup));
+            }
+        }
+
+        static string At(Component c)
+        {
+            Vector3 p = c.transform.position;
+            return " at " + p.x.ToString("0.#") + " " + p.z.ToString("0.#");
+        }
+
+        // Appends an active object's line and its children's, when it or something below it can be tapped or shows a
+        // text; returns whether it appended anything. A tappable object shows in brackets, named as `tap` takes it.
+        static bool Describe(Transform t, int depth, StringBuilder text)
+        {
+            if (!t.gameObject.activeSelf)
+            {
+                return false;
+            }
+            int start = text.Length;
+            string line = new string(' ', 2 * depth);
+            GameObject go = t.gameObject;
+            bool tappable = (go.GetComponent<Collider>() != null || go.GetComponent<ButtonScript>() != null ||
+                go.GetComponent<UIButton>() != null) && UICamera.IsHittable(go);
+            line += tappable ? "[" + TapName(t) + "]" : t.name;
+            UILabel label = go.GetComponent<UILabel>();
+            bool shows = label != null && label.enabled && label.text.Length > 0;
+            if (shows)
+            {
+                line += " \"" + label.text.Replace("\n", "\\n") + "\"";
+            }
+            text.AppendLine(line);
+            bool below = false;
+            for (int i = 0; i < t.childCount; i++)
+            {
+                below |= Describe(t.GetChild(i), depth + 1, text);
+            }
+            if (!tappable && !shows && !below)
+            {
+                text.Length = start;
+                return false;
+            }
+            return true;
+        }
+
+        // The shortest "Parent/.../Name" that GameObject.Find answers with this object.
+        static string TapName(Transform t)
+        {
+            string name = t.name;
+            for (Transform parent = t.parent; GameObject.Find(name) != t.gameObject && parent != null; parent = parent.parent)
+            {
+                name = parent.name + "/" + name;
+            }
+            return name;
+        }
+    }
+}
