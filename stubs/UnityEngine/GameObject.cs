@@ -1,7 +1,8 @@
 // Stand-in for the Unity engine: GameObject, with its hierarchy, name, tag, layer, active state, components
-// and messages.
+// and messages. A script added gets Unity's defaults for its serialized fields (SetSerializedDefaults).
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 
 namespace UnityEngine
 {
@@ -13,6 +14,9 @@ namespace UnityEngine
 
     public sealed class GameObject : Object
     {
+        // How many levels of nested [Serializable] objects get an instance.
+        internal const int kSerializedDepth = 3;
+
         internal List<Component> mComponents = new List<Component>();
         internal Transform mTransform;
         internal bool mActiveSelf = true;
@@ -123,6 +127,10 @@ namespace UnityEngine
             }
             Component c = (Component)Activator.CreateInstance(componentType, true);
             c.mGameObject = this;
+            if (c is MonoBehaviour)
+            {
+                SetSerializedDefaults(c, kSerializedDepth);
+            }
             mComponents.Add(c);
             foreach (object attribute in componentType.GetCustomAttributes(typeof(RequireComponent), true))
             {
@@ -137,6 +145,44 @@ namespace UnityEngine
                 EngineLoop.ComponentAdded(c);
             }
             return c;
+        }
+
+        // Unity's defaults for the serialized (public, not [NonSerialized]) fields still null: "" for a string, an
+        // empty array or List, a new instance of a [Serializable] plain class, its fields defaulted the same way.
+        internal static void SetSerializedDefaults(object target, int depth)
+        {
+            foreach (FieldInfo f in target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+            {
+                if (f.IsDefined(typeof(NonSerializedAttribute), false) || f.IsInitOnly || f.GetValue(target) != null)
+                {
+                    continue;
+                }
+                Type type = f.FieldType;
+                object value = null;
+                if (type == typeof(string))
+                {
+                    value = "";
+                }
+                else if (type.IsArray && type.GetArrayRank() == 1)
+                {
+                    value = Array.CreateInstance(type.GetElementType(), 0);
+                }
+                else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+                {
+                    value = Activator.CreateInstance(type);
+                }
+                else if (depth > 0 && type.IsClass && type.IsDefined(typeof(SerializableAttribute), false) &&
+                    !type.IsAbstract && !type.IsGenericType && !typeof(Object).IsAssignableFrom(type) &&
+                    type.GetConstructor(Type.EmptyTypes) != null)
+                {
+                    value = Activator.CreateInstance(type);
+                    SetSerializedDefaults(value, depth - 1);
+                }
+                if (value != null)
+                {
+                    f.SetValue(target, value);
+                }
+            }
         }
 
         public T AddComponent<T>() where T : Component
