@@ -1,8 +1,22 @@
 // Stand-in for the Unity engine: reads a prefab file, the plain text view of a prefab (shared/DESIGN.md): one
 // object a line, two spaces a level, "Name : Component Component(field=value, ...)", a leading '-' for an inactive
-// object and "<Path/Of/Other" for the lines of another prefab file placed at that level. A field that holds an
-// object takes "." for the object itself or the path of another object below the root.
+// object and "<Path/Of/Other" for the lines of another prefab file placed at that level. A field's value is one of:
+//   text, a number, true/false, an enum value's name   a plain value ("quotes" around it are dropped)
+//   .  or  Path/Below/Root                            for a GameObject or Component field: the object itself or
+//                                                     an object below the root (its component of the field's type);
+//                                                     in lines placed by "<", the root of the file being loaded
+//   <Path/Of/Asset                                    another resource itself, not an instance: the prefab (or its
+//                                                     component of the field's type), or for another asset type
+//                                                     (AudioClip, Texture...) that resource or its placeholder
+//   1 0 2.5                                           a Vector3 (x y z)
+//   [a; b; c]                                         an array or a List, each element in one of the forms above
+//                                                     ([] is empty); for a LayerMask, the names of its layers
+// A line ".field(f=v, ...)" below an object line is a nested [Serializable] object, not an object: the first
+// component having that field gets a new instance of the field's type (for an array or List field, one more
+// element) with those values; "." lines below it set the nested fields of that instance the same way.
+// Values are set once all the objects stand and the root is in Resources' cache, so a prefab may refer to itself.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -10,59 +24,44 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    internal static class PrefabFile
+    internal sealed class PrefabFile
     {
         internal const string kExtension = ".prefab";
 
+        const BindingFlags kFieldFlags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+
         static Dictionary<string, Type> sTypes = new Dictionary<string, Type>();
 
-        // Fields that hold objects, set once the whole prefab stands: the component, the field, the path.
-        static List<KeyValuePair<Component, KeyValuePair<MemberInfo, string>>> sReferences =
-            new List<KeyValuePair<Component, KeyValuePair<MemberInfo, string>>>();
-
-        internal static GameObject Read(string file)
+        // A line of the file: its level and text and, for an object line, the object and each component's values.
+        sealed class Line
         {
-            List<KeyValuePair<int, string>> lines = new List<KeyValuePair<int, string>>();
-            ReadLines(file, 0, lines);
-            GameObject root = null;
-            List<GameObject> stack = new List<GameObject>();
-            foreach (KeyValuePair<int, string> line in lines)
-            {
-                int level = line.Key;
-                GameObject go = MakeObject(line.Value, file);
-                go.mIsAsset = true;
-                if (level == 0)
-                {
-                    if (root != null)
-                    {
-                        throw new FormatException(file + ": more than one root object");
-                    }
-                    root = go;
-                }
-                else
-                {
-                    if (level > stack.Count)
-                    {
-                        throw new FormatException(file + ": '" + line.Value + "' is indented past its parent");
-                    }
-                    go.mTransform.SetParentRaw(stack[level - 1].mTransform);
-                }
-                stack.RemoveRange(level, stack.Count - level);
-                stack.Add(go);
-            }
-            if (root == null)
-            {
-                throw new FormatException(file + ": no root object");
-            }
-            foreach (KeyValuePair<Component, KeyValuePair<MemberInfo, string>> reference in sReferences)
-            {
-                SetReference(root, reference.Key, reference.Value.Key, reference.Value.Value, file);
-            }
-            sReferences.Clear();
-            return root;
+            internal int mLevel;
+            internal string mText;
+            internal GameObject mObject;
+            internal List<KeyValuePair<Component, string>> mValues = new List<KeyValuePair<Component, string>>();
         }
 
-        static void ReadLines(string file, int baseLevel, List<KeyValuePair<int, string>> lines)
+        readonly string mFile;
+        GameObject mRoot;
+
+        PrefabFile(string file)
+        {
+            mFile = file;
+        }
+
+        // Reads a prefab file; the root goes into Resources' cache under cacheKey before the values are set.
+        internal static GameObject Read(string file, string cacheKey)
+        {
+            PrefabFile reader = new PrefabFile(file);
+            List<Line> lines = new List<Line>();
+            reader.ReadLines(file, 0, lines);
+            reader.MakeObjects(lines);
+            Resources.sCache[cacheKey] = reader.mRoot;
+            reader.SetValues(lines);
+            return reader.mRoot;
+        }
+
+        void ReadLines(string file, int baseLevel, List<Line> lines)
         {
             foreach (string raw in File.ReadAllLines(file))
             {
@@ -83,19 +82,59 @@ namespace UnityEngine
                     ReadLines(included, level, lines);
                     continue;
                 }
-                lines.Add(new KeyValuePair<int, string>(level, trimmed));
+                Line line = new Line();
+                line.mLevel = level;
+                line.mText = trimmed;
+                lines.Add(line);
             }
         }
 
-        static GameObject MakeObject(string line, string file)
+        // The objects and their components, without values (nested object lines are left for SetValues).
+        void MakeObjects(List<Line> lines)
         {
-            string name = line;
+            List<GameObject> stack = new List<GameObject>();
+            foreach (Line line in lines)
+            {
+                if (line.mText.StartsWith("."))
+                {
+                    continue;
+                }
+                int level = line.mLevel;
+                GameObject go = MakeObject(line);
+                if (level == 0)
+                {
+                    if (mRoot != null)
+                    {
+                        throw new FormatException(mFile + ": more than one root object");
+                    }
+                    mRoot = go;
+                }
+                else
+                {
+                    if (level > stack.Count)
+                    {
+                        throw new FormatException(mFile + ": '" + line.mText + "' is indented past its parent");
+                    }
+                    go.mTransform.SetParentRaw(stack[level - 1].mTransform);
+                }
+                stack.RemoveRange(level, stack.Count - level);
+                stack.Add(go);
+            }
+            if (mRoot == null)
+            {
+                throw new FormatException(mFile + ": no root object");
+            }
+        }
+
+        GameObject MakeObject(Line line)
+        {
+            string name = line.mText;
             string components = "";
-            int split = line.IndexOf(" : ", StringComparison.Ordinal);
+            int split = name.IndexOf(" : ", StringComparison.Ordinal);
             if (split >= 0)
             {
-                name = line.Substring(0, split);
-                components = line.Substring(split + 3);
+                components = name.Substring(split + 3);
+                name = name.Substring(0, split);
             }
             bool active = true;
             if (name.StartsWith("-"))
@@ -106,29 +145,28 @@ namespace UnityEngine
             GameObject go = GameObject.CreateBare(name.Trim());
             go.mIsAsset = true;
             go.mActiveSelf = active;
+            line.mObject = go;
             foreach (string spec in SplitComponents(components))
             {
                 string typeName = spec;
-                string fields = null;
                 int open = spec.IndexOf('(');
                 if (open >= 0)
                 {
                     typeName = spec.Substring(0, open);
-                    fields = spec.Substring(open + 1, spec.LastIndexOf(')') - open - 1);
                 }
                 Type type = FindType(typeName);
                 if (type == null)
                 {
-                    throw new FormatException(file + ": no component type " + typeName);
+                    throw new FormatException(mFile + ": no component type " + typeName);
                 }
                 Component c = go.GetComponent(type);
                 if (c == null || type != c.GetType())
                 {
                     c = go.AddComponent(type);
                 }
-                if (fields != null)
+                if (open >= 0)
                 {
-                    SetFields(c, fields, file);
+                    line.mValues.Add(new KeyValuePair<Component, string>(c, Inside(spec, open)));
                 }
             }
             return go;
@@ -163,7 +201,82 @@ namespace UnityEngine
             return specs;
         }
 
-        static void SetFields(Component c, string fields, string file)
+        // The text between the parenthesis at open and the last one.
+        static string Inside(string text, int open)
+        {
+            return text.Substring(open + 1, text.LastIndexOf(')') - open - 1);
+        }
+
+        // Sets the components' values and makes the nested objects, in the order of the file.
+        void SetValues(List<Line> lines)
+        {
+            List<object> targets = new List<object>();
+            foreach (Line line in lines)
+            {
+                object target = line.mObject;
+                if (target != null)
+                {
+                    foreach (KeyValuePair<Component, string> values in line.mValues)
+                    {
+                        SetFields(values.Key, values.Value, line.mObject);
+                    }
+                }
+                else
+                {
+                    int owner = line.mLevel - 1;
+                    while (!(targets[owner] is GameObject))
+                    {
+                        owner--;
+                    }
+                    target = AddNested(targets[line.mLevel - 1], line.mText, (GameObject)targets[owner]);
+                }
+                targets.RemoveRange(line.mLevel, targets.Count - line.mLevel);
+                targets.Add(target);
+            }
+        }
+
+        // A nested object line ".field(f=v, ...)" under parent (an object, or a nested object above it).
+        object AddNested(object parent, string text, GameObject owner)
+        {
+            int open = text.IndexOf('(');
+            string name = (open < 0 ? text : text.Substring(0, open)).Substring(1).Trim();
+            object holder = parent;
+            if (parent is GameObject)
+            {
+                holder = ((GameObject)parent).mComponents.Find(c => c.GetType().GetField(name, kFieldFlags) != null);
+            }
+            FieldInfo f = holder == null ? null : holder.GetType().GetField(name, kFieldFlags);
+            if (f == null)
+            {
+                throw new FormatException(mFile + ": nothing has a field " + name + " for " + text);
+            }
+            Type type = ElementType(f.FieldType) ?? f.FieldType;
+            object instance = Activator.CreateInstance(type, true);
+            GameObject.SetSerializedDefaults(instance, GameObject.kSerializedDepth);
+            if (open >= 0)
+            {
+                SetFields(instance, Inside(text, open), owner);
+            }
+            object current = f.GetValue(holder);
+            if (f.FieldType.IsArray)
+            {
+                Array grown = Array.CreateInstance(type, ((Array)current).Length + 1);
+                ((Array)current).CopyTo(grown, 0);
+                grown.SetValue(instance, grown.Length - 1);
+                f.SetValue(holder, grown);
+            }
+            else if (type != f.FieldType)
+            {
+                ((IList)current).Add(instance);
+            }
+            else
+            {
+                f.SetValue(holder, instance);
+            }
+            return instance;
+        }
+
+        void SetFields(object target, string fields, GameObject owner)
         {
             foreach (string assignment in fields.Split(','))
             {
@@ -173,56 +286,80 @@ namespace UnityEngine
                     continue;
                 }
                 string field = assignment.Substring(0, eq).Trim();
-                string text = assignment.Substring(eq + 1).Trim().Trim('"');
-                Type type = c.GetType();
-                FieldInfo f = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                Type type = target.GetType();
+                FieldInfo f = type.GetField(field, kFieldFlags);
                 PropertyInfo p = f == null ? type.GetProperty(field, BindingFlags.Instance | BindingFlags.Public) : null;
                 if (f == null && p == null)
                 {
-                    throw new FormatException(file + ": " + type.Name + " has no field " + field);
+                    throw new FormatException(mFile + ": " + type.Name + " has no field " + field);
                 }
-                Type valueType = f != null ? f.FieldType : p.PropertyType;
-                if (typeof(Component).IsAssignableFrom(valueType) || valueType == typeof(GameObject))
-                {
-                    sReferences.Add(new KeyValuePair<Component, KeyValuePair<MemberInfo, string>>(c,
-                        new KeyValuePair<MemberInfo, string>((MemberInfo)f ?? p, text)));
-                    continue;
-                }
-                object value = Convert(text, valueType);
+                object value = Parse(assignment.Substring(eq + 1), f != null ? f.FieldType : p.PropertyType, owner);
                 if (f != null)
                 {
-                    f.SetValue(c, value);
+                    f.SetValue(target, value);
                 }
                 else
                 {
-                    p.SetValue(c, value);
+                    p.SetValue(target, value);
                 }
             }
         }
 
-        static void SetReference(GameObject root, Component c, MemberInfo member, string path, string file)
+        // A value of the given type from its text (the forms in the header); owner is the object that "." names.
+        object Parse(string text, Type type, GameObject owner)
         {
-            Transform target = path == "." ? c.transform : root.transform.Find(path);
-            FieldInfo f = member as FieldInfo;
-            Type valueType = f != null ? f.FieldType : ((PropertyInfo)member).PropertyType;
-            object value = target == null ? null :
-                valueType == typeof(GameObject) ? (object)target.gameObject : target.gameObject.GetComponent(valueType);
-            if (value == null)
+            text = text.Trim().Trim('"');
+            Type element = ElementType(type);
+            if (element != null || type == typeof(LayerMask))
             {
-                throw new FormatException(file + ": no " + valueType.Name + " at " + path);
+                List<string> items = new List<string>();
+                foreach (string item in text.Trim('[', ']').Split(';'))
+                {
+                    if (item.Trim().Length > 0)
+                    {
+                        items.Add(item.Trim());
+                    }
+                }
+                if (element == null)
+                {
+                    return (LayerMask)LayerMask.GetMask(items.ToArray());
+                }
+                IList list = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(element));
+                foreach (string item in items)
+                {
+                    list.Add(Parse(item, element, owner));
+                }
+                return type.IsArray ? Object.TypedArray(element, list) : list;
             }
-            if (f != null)
+            if (type == typeof(Vector3))
             {
-                f.SetValue(c, value);
+                string[] xyz = text.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                return new Vector3(ParseFloat(xyz[0]), ParseFloat(xyz[1]), ParseFloat(xyz[2]));
             }
-            else
+            bool asset = text.StartsWith("<");
+            if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
             {
-                ((PropertyInfo)member).SetValue(c, value);
+                Transform target = owner.transform;
+                if (asset)
+                {
+                    target = ((GameObject)Resources.Load(text.Substring(1), typeof(GameObject))).transform;
+                }
+                else if (text != ".")
+                {
+                    target = mRoot.transform.Find(text);
+                }
+                object value = target == null ? null :
+                    type == typeof(GameObject) ? (object)target.gameObject : target.gameObject.GetComponent(type);
+                if (value == null)
+                {
+                    throw new FormatException(mFile + ": no " + type.Name + " at " + text);
+                }
+                return value;
             }
-        }
-
-        static object Convert(string text, Type type)
-        {
+            if (asset)
+            {
+                return Resources.Load(text.Substring(1), type);
+            }
             if (type == typeof(string))
             {
                 return text;
@@ -232,6 +369,22 @@ namespace UnityEngine
                 return Enum.Parse(type, text);
             }
             return System.Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
+        }
+
+        static float ParseFloat(string text)
+        {
+            return float.Parse(text, CultureInfo.InvariantCulture);
+        }
+
+        // The element type of an array or List type; null for any other type.
+        static Type ElementType(Type type)
+        {
+            if (type.IsArray)
+            {
+                return type.GetElementType();
+            }
+            bool list = type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>);
+            return list ? type.GetGenericArguments()[0] : null;
         }
 
         internal static Type FindType(string name)

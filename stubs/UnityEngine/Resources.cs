@@ -49,7 +49,7 @@ namespace UnityEngine
             {
                 return cached;
             }
-            Object loaded = LoadUncached(path, type);
+            Object loaded = LoadUncached(path, type, key);
             if (loaded != null)
             {
                 sCache[key] = loaded;
@@ -57,14 +57,14 @@ namespace UnityEngine
             return loaded;
         }
 
-        static Object LoadUncached(string path, Type type)
+        static Object LoadUncached(string path, Type type, string key)
         {
             if (type.IsAssignableFrom(typeof(GameObject)))
             {
                 string prefab = FindFile(path, new string[] { PrefabFile.kExtension });
                 if (prefab != null)
                 {
-                    return PrefabFile.Read(prefab);
+                    return PrefabFile.Read(prefab, key);
                 }
             }
             if (type.IsAssignableFrom(typeof(TextAsset)))
