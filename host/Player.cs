@@ -10,6 +10,8 @@ namespace Host
     {
         public const float kFrameSeconds = 1.0f / 30.0f;
         const int kDragSteps = 5;
+        // A finger's touch on the play field stays down this many frames (a tenth of a second), as a tap does.
+        const int kTouchFrames = 3;
 
         SceneBuilder mSceneBuilder = new SceneBuilder();
 
@@ -164,7 +166,7 @@ namespace Host
         static void Touch(float[] at)
         {
             UICamera.Press(PlayField(), new Vector2(at[0], at[1]));
-            Frames(1);
+            Frames(kTouchFrames);
             UICamera.Release();
             Frames(1);
         }

@@ -12,15 +12,17 @@ namespace Host
     {
         public const string kFirstScene = GameSingletons.kStartScreenLevelID;
         public const string kUIRootPrefab = "Prefabs/UI/UI Root (2D)";
+        public const string kStartScreenUIPrefab = "Prefabs/UI/StartScreenUI";
         public const string kStartPositionName = "StartPosition";
         public const string kPlayerControllerPrefab = "Prefabs/PlayerController";
         public const string kSfxSourcePrefab = "Prefabs/Audio/SfxSource";
         public const string kSoundClipFolder = "Audio/SFX/";
         public const string kSoundBankTag = "SoundBank";
-        // The flat play field around the start, and where the level's end area stands ahead of the start.
+        // The flat play field around the start, and where the level's end area stands ahead of the start (the camera box
+        // looks down -z).
         const float kGroundSize = 400.0f;
         const float kCameraBoxHeight = 60.0f;
-        static readonly Vector3 kEndAreaPosition = new Vector3(0.0f, 0.0f, 12.0f);
+        static readonly Vector3 kEndAreaPosition = new Vector3(0.0f, 0.0f, -12.0f);
         static readonly Vector3 kEndAreaSize = new Vector3(8.0f, 4.0f, 2.0f);
 
         // Hands the engine the builder, then loads the first scene.
@@ -72,6 +74,9 @@ namespace Host
 
             if (sceneName == GameSingletons.kStartScreenLevelID)
             {
+                GameObject startScreenUI = (GameObject)Object.Instantiate(Resources.Load(kStartScreenUIPrefab, typeof(GameObject)),
+                    uiRoot.transform);
+                startScreenUI.name = "StartScreenUI";
                 levelRoot.AddComponent<StartScreen>();
                 new GameObject("_Level").transform.parent = levelRoot.transform;
                 return;

@@ -3,8 +3,8 @@
 // object and "<Path/Of/Other" for the lines of another prefab file placed at that level. A field's value is one of:
 //   text, a number, true/false, an enum value's name   a plain value ("quotes" around it are dropped)
 //   .  or  Path/Below/Root                            for a GameObject or Component field: the object itself or
-//                                                     an object below the root (its component of the field's type);
-//                                                     in lines placed by "<", the root of the file being loaded
+//                                                     an object below the root of the file the line is written in
+//                                                     (its component of the field's type)
 //   <Path/Of/Asset                                    another resource itself, not an instance: the prefab (or its
 //                                                     component of the field's type), or for another asset type
 //                                                     (AudioClip, Texture...) that resource or its placeholder
@@ -38,6 +38,8 @@ namespace UnityEngine
             internal int mLevel;
             internal string mText;
             internal GameObject mObject;
+            // The lines of one file share one holder of that file's root object, which its paths start from.
+            internal GameObject[] mFileRoot;
             internal List<KeyValuePair<Component, string>> mValues = new List<KeyValuePair<Component, string>>();
         }
 
@@ -63,6 +65,7 @@ namespace UnityEngine
 
         void ReadLines(string file, int baseLevel, List<Line> lines)
         {
+            GameObject[] fileRoot = new GameObject[1];
             foreach (string raw in File.ReadAllLines(file))
             {
                 string text = raw.TrimEnd();
@@ -85,6 +88,7 @@ namespace UnityEngine
                 Line line = new Line();
                 line.mLevel = level;
                 line.mText = trimmed;
+                line.mFileRoot = fileRoot;
                 lines.Add(line);
             }
         }
@@ -101,6 +105,10 @@ namespace UnityEngine
                 }
                 int level = line.mLevel;
                 GameObject go = MakeObject(line);
+                if (line.mFileRoot[0] == null)
+                {
+                    line.mFileRoot[0] = go;
+                }
                 if (level == 0)
                 {
                     if (mRoot != null)
@@ -218,7 +226,7 @@ namespace UnityEngine
                 {
                     foreach (KeyValuePair<Component, string> values in line.mValues)
                     {
-                        SetFields(values.Key, values.Value, line.mObject);
+                        SetFields(values.Key, values.Value, line.mObject, line.mFileRoot[0]);
                     }
                 }
                 else
@@ -228,7 +236,7 @@ namespace UnityEngine
                     {
                         owner--;
                     }
-                    target = AddNested(targets[line.mLevel - 1], line.mText, (GameObject)targets[owner]);
+                    target = AddNested(targets[line.mLevel - 1], line.mText, (GameObject)targets[owner], line.mFileRoot[0]);
                 }
                 targets.RemoveRange(line.mLevel, targets.Count - line.mLevel);
                 targets.Add(target);
@@ -236,7 +244,7 @@ namespace UnityEngine
         }
 
         // A nested object line ".field(f=v, ...)" under parent (an object, or a nested object above it).
-        object AddNested(object parent, string text, GameObject owner)
+        object AddNested(object parent, string text, GameObject owner, GameObject fileRoot)
         {
             int open = text.IndexOf('(');
             string name = (open < 0 ? text : text.Substring(0, open)).Substring(1).Trim();
@@ -255,7 +263,7 @@ namespace UnityEngine
             GameObject.SetSerializedDefaults(instance, GameObject.kSerializedDepth);
             if (open >= 0)
             {
-                SetFields(instance, Inside(text, open), owner);
+                SetFields(instance, Inside(text, open), owner, fileRoot);
             }
             object current = f.GetValue(holder);
             if (f.FieldType.IsArray)
@@ -276,7 +284,7 @@ namespace UnityEngine
             return instance;
         }
 
-        void SetFields(object target, string fields, GameObject owner)
+        void SetFields(object target, string fields, GameObject owner, GameObject fileRoot)
         {
             foreach (string assignment in fields.Split(','))
             {
@@ -293,7 +301,7 @@ namespace UnityEngine
                 {
                     throw new FormatException(mFile + ": " + type.Name + " has no field " + field);
                 }
-                object value = Parse(assignment.Substring(eq + 1), f != null ? f.FieldType : p.PropertyType, owner);
+                object value = Parse(assignment.Substring(eq + 1), f != null ? f.FieldType : p.PropertyType, owner, fileRoot);
                 if (f != null)
                 {
                     f.SetValue(target, value);
@@ -305,8 +313,9 @@ namespace UnityEngine
             }
         }
 
-        // A value of the given type from its text (the forms in the header); owner is the object that "." names.
-        object Parse(string text, Type type, GameObject owner)
+        // A value of the given type from its text (the forms in the header); owner is the object that "." names and
+        // fileRoot the root of the file the value is written in.
+        object Parse(string text, Type type, GameObject owner, GameObject fileRoot)
         {
             text = text.Trim().Trim('"');
             Type element = ElementType(type);
@@ -327,7 +336,7 @@ namespace UnityEngine
                 IList list = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(element));
                 foreach (string item in items)
                 {
-                    list.Add(Parse(item, element, owner));
+                    list.Add(Parse(item, element, owner, fileRoot));
                 }
                 return type.IsArray ? Object.TypedArray(element, list) : list;
             }
@@ -346,7 +355,7 @@ namespace UnityEngine
                 }
                 else if (text != ".")
                 {
-                    target = mRoot.transform.Find(text);
+                    target = fileRoot.transform.Find(text);
                 }
                 object value = target == null ? null :
                     type == typeof(GameObject) ? (object)target.gameObject : target.gameObject.GetComponent(type);
