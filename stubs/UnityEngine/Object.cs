@@ -256,7 +256,7 @@ namespace UnityEngine
 
             Dictionary<object, object> map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
             GameObject clone = CopyHierarchy(sourceObject, map);
-            foreach (KeyValuePair<object, object> pair in map)
+            foreach (KeyValuePair<object, object> pair in new List<KeyValuePair<object, object>>(map))
             {
                 RepointFields(pair.Value, map);
             }
@@ -346,6 +346,8 @@ namespace UnityEngine
             }
         }
 
+        // The copy's value of a field: an object of the copied hierarchy becomes its copy; arrays, lists and the game's
+        // own [Serializable] objects (serialized data, which Unity copies) are copied with their items mapped the same way.
         static object MapValue(object value, Dictionary<object, object> map)
         {
             object mapped;
@@ -356,17 +358,13 @@ namespace UnityEngine
             if (value is Array)
             {
                 Array array = (Array)value;
-                if (array.Rank != 1 || array.GetType().GetElementType().IsValueType)
-                {
-                    return array.Clone();
-                }
                 Array copy = (Array)array.Clone();
-                for (int i = 0; i < copy.Length; i++)
+                if (array.Rank == 1 && !array.GetType().GetElementType().IsValueType)
                 {
-                    object item = copy.GetValue(i);
-                    if (item != null && map.TryGetValue(item, out mapped))
+                    for (int i = 0; i < copy.Length; i++)
                     {
-                        copy.SetValue(mapped, i);
+                        object item = copy.GetValue(i);
+                        copy.SetValue(item == null ? null : MapValue(item, map), i);
                     }
                 }
                 return copy;
@@ -378,11 +376,22 @@ namespace UnityEngine
                 IList copy = (IList)Activator.CreateInstance(type);
                 foreach (object item in list)
                 {
-                    copy.Add(item != null && map.TryGetValue(item, out mapped) ? mapped : item);
+                    copy.Add(item == null ? null : MapValue(item, map));
                 }
+                return copy;
+            }
+            if (type.IsClass && type.IsDefined(typeof(SerializableAttribute), false) && !(value is Object) &&
+                type.Assembly != typeof(object).Assembly)
+            {
+                object copy = sMemberwiseClone.Invoke(value, null);
+                map[value] = copy;
+                RepointFields(copy, map);
                 return copy;
             }
             return value;
         }
+
+        static readonly MethodInfo sMemberwiseClone =
+            typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
     }
 }

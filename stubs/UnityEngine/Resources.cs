@@ -44,12 +44,15 @@ namespace UnityEngine
         {
             Type type = systemTypeInstance ?? typeof(Object);
             string key = path.ToLowerInvariant() + "|" + type.FullName;
+            // A prefab is one asset, whatever type it is asked for as: it is cached as a GameObject.
+            string prefabKey = path.ToLowerInvariant() + "|" + typeof(GameObject).FullName;
             Object cached;
-            if (sCache.TryGetValue(key, out cached) && cached)
+            if ((sCache.TryGetValue(key, out cached) && cached) ||
+                (type.IsAssignableFrom(typeof(GameObject)) && sCache.TryGetValue(prefabKey, out cached) && cached))
             {
                 return cached;
             }
-            Object loaded = LoadUncached(path, type, key);
+            Object loaded = LoadUncached(path, type, prefabKey);
             if (loaded != null)
             {
                 sCache[key] = loaded;
@@ -57,14 +60,14 @@ namespace UnityEngine
             return loaded;
         }
 
-        static Object LoadUncached(string path, Type type, string key)
+        static Object LoadUncached(string path, Type type, string prefabKey)
         {
             if (type.IsAssignableFrom(typeof(GameObject)))
             {
                 string prefab = FindFile(path, new string[] { PrefabFile.kExtension });
                 if (prefab != null)
                 {
-                    return PrefabFile.Read(prefab, key);
+                    return PrefabFile.Read(prefab, prefabKey);
                 }
             }
             if (type.IsAssignableFrom(typeof(TextAsset)))
