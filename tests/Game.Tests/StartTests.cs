@@ -36,6 +36,7 @@ namespace Game.Tests
             ToyManager.eToy today = (ToyManager.eToy)((int)((System.DateTime.Now - new System.DateTime(1980, 1, 1)).TotalDays % 5) + 2);
             Assert.Equal("Palace1", Application.loadedLevelName);
             Assert.Equal(today, ToyManager.GetInstance().GetCurrentToyType());
+            Assert.Equal(today, PlayerManager.GetInstance().GetLocalPlayerBase().ToyType);
             Assert.Same(GameObject.Find("GameManager").GetComponent<GameManager>(), GameManager.GetInstance());
         }
 
