@@ -1,6 +1,6 @@
-// Stand-in for the Unity engine: the player loop. It keeps the scene, runs the lifecycle messages (Awake, OnEnable,
-// Start, Update, LateUpdate, OnDisable, OnDestroy), coroutines, end-of-frame destroys and level loads. A host program
-// or a test steps it frame by frame.
+// Stand-in for the Unity engine: the player loop. It keeps the scene, runs what arrived from the network's peers, the
+// lifecycle messages (Awake, OnEnable, Start, Update, LateUpdate, OnGUI, OnDisable, OnDestroy), coroutines,
+// end-of-frame destroys and level loads. A host program or a test steps it frame by frame.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -53,6 +53,9 @@ namespace UnityEngine
             sPendingLevelOperation = null;
             Time.Reset();
             Input.Reset();
+            Network.Reset();
+            NetworkViewID.RestartSceneIds();
+            GUI.Reset();
             Resources.sCache.Clear();
             Application.sLoadedLevelName = "";
         }
@@ -84,6 +87,7 @@ namespace UnityEngine
         public static void Step(float deltaSeconds)
         {
             Time.Advance(deltaSeconds);
+            Network.RunIncoming();
             RunPendingStarts();
             Physics.Simulate(Time.deltaTime);
             RunPendingStarts();
@@ -97,6 +101,9 @@ namespace UnityEngine
                 }
             }
             CallOnLive("LateUpdate");
+            GUI.BeginPass();
+            CallOnLive("OnGUI");
+            GUI.EndPass();
             Input.EndFrame();
             ProcessDestroyQueue();
             if (sPendingLevel != null)
@@ -596,6 +603,7 @@ namespace UnityEngine
                 }
             }
             sDestroyQueue.RemoveAll(p => !p.Key);
+            NetworkViewID.RestartSceneIds();
             Application.sLoadedLevelName = name;
             Debug.Log("Loaded level " + name);
             if (sceneBuilder != null)

@@ -2,8 +2,9 @@
 
 namespace UnityEngine
 {
-    // A scene view gets the next number when it comes alive, so two game processes that build
-    // the same scene in the same order give their views the same ids. 0 is unassigned.
+    // A scene view gets the next number when it comes alive; the numbers start again at each level
+    // load, after those of the views kept across loads, so two game processes that build the same
+    // scene in the same order give their views the same ids. 0 is unassigned.
     public struct NetworkViewID
     {
         private static int mNextSceneId = 1;
@@ -20,20 +21,38 @@ namespace UnityEngine
             mOwner = 0;
         }
 
+        internal NetworkViewID(System.IO.BinaryReader reader)
+        {
+            mId = reader.ReadInt32();
+            mLevelPrefix = reader.ReadInt32();
+            mOwner = reader.ReadInt32();
+        }
+
+        internal void Write(System.IO.BinaryWriter writer)
+        {
+            writer.Write(mId);
+            writer.Write(mLevelPrefix);
+            writer.Write(mOwner);
+        }
+
         public static NetworkViewID unassigned
         {
             get { return new NetworkViewID(0); }
         }
 
-        // The number carried on the wire.
-        internal int Id
-        {
-            get { return mId; }
-        }
-
         internal static NetworkViewID NextSceneId()
         {
             return new NetworkViewID(mNextSceneId++);
+        }
+
+        // A level load (or a fresh start) numbers its views from the first id no live view holds.
+        internal static void RestartSceneIds()
+        {
+            mNextSceneId = 1;
+            foreach (NetworkView view in EngineLoop.AllComponents<NetworkView>())
+            {
+                mNextSceneId = System.Math.Max(mNextSceneId, view.viewID.mId + 1);
+            }
         }
 
         public static bool operator ==(NetworkViewID lhs, NetworkViewID rhs)
