@@ -123,7 +123,7 @@ public class ClientServer : MonoBehaviour
 			{
 				Vector3 roundedPos = new Vector3((float)Math.Round(targetPos.x, 3), (float)Math.Round(targetPos.y, 3), (float)Math.Round(targetPos.z, 3));
 
-				mNetworkView.RPC("SendToServerTaskGotoLocation", RPCMode.Server, new object[] { mGUID, targetPos, (int)speedType });
+				mNetworkView.RPC("SendToServerTaskGotoLocation", RPCMode.Server, new object[] { mGUID, roundedPos, (int)speedType });
 			}
 		}	
 	}
@@ -229,7 +229,7 @@ public class ClientServer : MonoBehaviour
 	{
 		mHostData = hostData;
 
-		Debug.Log("Client connect to: " + mMasterServerIP + " (" + mHostData.ip + ") : " + mHostData.port);
+		Debug.Log("Client connect to: " + mMasterServerIP + " (" + mHostData.ip[0] + ") : " + mHostData.port);
 
 		if( string.IsNullOrEmpty(password) )
 			return Network.Connect(mHostData);
@@ -770,6 +770,35 @@ public class ClientServer : MonoBehaviour
 
 	void OnGUI()
 	{
+		y = 0;
+		if(mLocalNetworkType == NetworkPeerType.Server)
+		{
+			UpdateServer();
+		}
+		else if(mLocalNetworkType == NetworkPeerType.Client)
+		{
+			UpdateClient();
+		}
+		else
+		{
+			if(GUI.Button(new Rect(x,y,100,25), "Start Server"))
+			{
+				StartServer();
+			}
+			y += 25;
+			if(GUI.Button(new Rect(x,y,100,25), "Start Client"))
+			{
+				StartClient();
+			}
+			y += 25;
+		}
+
+		if(mShowLogs)
+		{
+			scrollPosition = GUI.BeginScrollView(new Rect(x,y,300,400), scrollPosition, new Rect(0,0,280,4000));
+			GUI.Label(new Rect(0,0,280,4000), mLogs, "box");
+			GUI.EndScrollView();
+		}
 	}
 
 	public void StartClient()
@@ -808,8 +837,30 @@ public class ClientServer : MonoBehaviour
 		}
 	}
 
+	// Command line: -server starts a server; -masterServerIP, -masterServerPort, -facilitatorIP and -facilitatorPort
+	// each take the value that follows; -logs shows the network log.
 	void ReadArgs()
 	{
+		if(!mReadInput)
+		{
+			return;
+		}
+		mReadInput = false;
+
+		string[] args = System.Environment.GetCommandLineArgs();
+		for(int i = 0; i < args.Length; ++i)
+		{
+			string value = (i + 1 < args.Length) ? args[i + 1] : string.Empty;
+			switch(args[i])
+			{
+			case "-server":				mStartAsServer = true; break;
+			case "-logs":				mShowLogs = true; break;
+			case "-masterServerIP":		mMasterServerIP = value; break;
+			case "-masterServerPort":	mMasterServerPort = int.Parse(value); break;
+			case "-facilitatorIP":		mFacilitatorIP = value; break;
+			case "-facilitatorPort":	mFacilitatorPort = int.Parse(value); break;
+			}
+		}
 	}
 
 	void SetMasterServerIP(string masterServerIP, int masterServerPort, string facilitatorIP, int facilitatorPort)
@@ -1708,7 +1759,7 @@ public class ClientServer : MonoBehaviour
 	{
 		if(Network.peerType == NetworkPeerType.Server)
 		{
-			mNetworkView.RPC("SendToClientPlayersList", RPCMode.Others, new object[] { guid } );
+			mNetworkView.RPC("SendToClientPlayersList", RPCMode.Others, new object[] { } );
 		}
 	}
 
