@@ -12,6 +12,10 @@ namespace Host
         public static void Print()
         {
             Console.Out.WriteLine("level " + Application.loadedLevelName);
+            foreach (string text in GUI.drawn)
+            {
+                Console.Out.WriteLine("gui " + text.TrimEnd().Replace("\n", "\n    "));
+            }
             foreach (UIRoot root in UnityEngine.Object.FindObjectsOfType<UIRoot>())
             {
                 StringBuilder text = new StringBuilder();
@@ -19,6 +23,7 @@ namespace Host
                 Console.Out.Write(text);
             }
             PlayerBase hero = PlayerManager.GetInstance() != null ? PlayerManager.GetInstance().GetLocalPlayerBase() : null;
+            OtherPlayers(hero);
             if (hero == null)
             {
                 return;
@@ -43,6 +48,23 @@ namespace Host
             foreach (Pickup pickup in UnityEngine.Object.FindObjectsOfType<Pickup>())
             {
                 Console.Out.WriteLine("pickup " + pickup.name + " (" + pickup.meType + ")" + At(pickup));
+            }
+        }
+
+        // The heroes of the other players in a network game, under their guids.
+        static void OtherPlayers(PlayerBase hero)
+        {
+            if (PlayerManager.GetInstance() == null)
+            {
+                return;
+            }
+            foreach (PlayerController pc in PlayerManager.GetInstance().GetPlayerControllers())
+            {
+                PlayerBase other = pc != null ? pc.getPlayerBase() : null;
+                if (other != null && other != hero)
+                {
+                    Console.Out.WriteLine("player " + pc.GetNetworkGUID() + " " + other.name + " (" + other.ToyType + ")" + At(other));
+                }
             }
         }
 

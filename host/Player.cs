@@ -1,7 +1,10 @@
 // The start: runs the frame loop and feeds the player's actions, read as typed lines between frames.
 using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
 using System.Globalization;
 using System.IO;
+using System.Threading;
 using UnityEngine;
 
 namespace Host
@@ -14,6 +17,10 @@ namespace Host
         const int kTouchFrames = 3;
 
         SceneBuilder mSceneBuilder = new SceneBuilder();
+        // While Run drives the game, frames keep to wall-clock time (another game process may be playing with this
+        // one); called directly, as the tests do, they run as fast as they can.
+        static Stopwatch sClock;
+        static TimeSpan sNextFrame;
 
         public Player(string resourcesPath, string persistentDataPath)
         {
@@ -30,7 +37,26 @@ namespace Host
         {
             for (int i = 0; i < count; i++)
             {
+                if (sClock != null)
+                {
+                    Pace();
+                }
                 EngineLoop.Step(kFrameSeconds);
+            }
+        }
+
+        // Waits for the next frame's time; after a long frame (a level load) the clock is not caught up.
+        static void Pace()
+        {
+            sNextFrame += TimeSpan.FromSeconds(kFrameSeconds);
+            TimeSpan ahead = sNextFrame - sClock.Elapsed;
+            if (ahead > TimeSpan.Zero)
+            {
+                Thread.Sleep(ahead);
+            }
+            else if (ahead < TimeSpan.FromSeconds(-1))
+            {
+                sNextFrame = sClock.Elapsed;
             }
         }
 
@@ -39,12 +65,31 @@ namespace Host
             Frames(Mathf.Max(1, Mathf.RoundToInt(seconds / kFrameSeconds)));
         }
 
-        // Reads commands until "quit" or the end of the input; returns the exit code.
+        // Reads commands until "quit" or the end of the input, running frames at 30 a second while it waits for a
+        // line; returns the exit code.
         public int Run(TextReader input)
         {
-            string line;
-            while ((line = input.ReadLine()) != null)
+            BlockingCollection<string> lines = new BlockingCollection<string>();
+            Thread reader = new Thread(() =>
             {
+                for (string read = input.ReadLine(); read != null; read = input.ReadLine())
+                {
+                    lines.Add(read);
+                }
+                lines.CompleteAdding();
+            });
+            reader.IsBackground = true;
+            reader.Start();
+            sClock = Stopwatch.StartNew();
+            sNextFrame = TimeSpan.Zero;
+            while (!lines.IsCompleted)
+            {
+                string line;
+                if (!lines.TryTake(out line))
+                {
+                    Frames(1);
+                    continue;
+                }
                 line = line.Trim();
                 if (line.Length == 0 || line.StartsWith("#"))
                 {
@@ -65,6 +110,7 @@ namespace Host
                 }
             }
             EngineLoop.SendToAll("OnApplicationQuit", null);
+            sClock = null;
             return 0;
         }
 
@@ -109,9 +155,12 @@ namespace Host
                 case "look":
                     Look.Print();
                     break;
+                case "gui":
+                    PressGui(rest);
+                    break;
                 default:
                     throw new FormatException("unknown command " + words[0] +
-                        " (wait S, key K, tap NAME [X], touch X Y, drag X1 Y1 X2 Y2, drag NAME DX, look, place TOY [SERIAL], lift, station on|off, quit)");
+                        " (wait S, key K, tap NAME [X], touch X Y, drag X1 Y1 X2 Y2, drag NAME DX, look, gui TEXT, place TOY [SERIAL], lift, station on|off, quit)");
             }
         }
 
@@ -139,6 +188,21 @@ namespace Host
             if (!UICamera.Tap(target, UICamera.ScreenPointOf(target, Number(text.Substring(space + 1)))))
             {
                 Console.Out.WriteLine("host: " + name + " takes no touch");
+            }
+        }
+
+        // Presses, in the next OnGUI pass, the first GUI button whose text is or begins with text.
+        static void PressGui(string text)
+        {
+            if (text.Length == 0)
+            {
+                throw new FormatException("expected a GUI button's text");
+            }
+            GUI.Press(text);
+            Frames(1);
+            if (!GUI.pressed)
+            {
+                Console.Out.WriteLine("host: no GUI button " + text + "; the GUI shows " + string.Join(" ", GUI.drawn));
             }
         }
 

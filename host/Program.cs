@@ -20,16 +20,27 @@ namespace Host
             string resources = Path.Combine(root ?? ".", "Resources");
             string data = Environment.GetEnvironmentVariable("GAME_DATA_PATH") ??
                 Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".toy-heroes");
-            for (int i = 0; i + 1 < args.Length; i += 2)
+            string port = Environment.GetEnvironmentVariable("GAME_NET_PORT");
+            // The host's options take a value; any other argument is the game's (ClientServer reads its own flags
+            // from the command line) and is skipped.
+            for (int i = 0; i + 1 < args.Length; i++)
             {
                 if (args[i] == "--data")
                 {
-                    data = args[i + 1];
+                    data = args[++i];
                 }
                 else if (args[i] == "--resources")
                 {
-                    resources = args[i + 1];
+                    resources = args[++i];
                 }
+                else if (args[i] == "--port")
+                {
+                    port = args[++i];
+                }
+            }
+            if (port != null)
+            {
+                UnityEngine.Network.loopbackPort = int.Parse(port);
             }
             Player player = new Player(resources, data);
             player.Start();
