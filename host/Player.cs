@@ -207,11 +207,15 @@ namespace Host
             Frames(1);
         }
 
-        // A toy on the base station's pad: its kind (ToyManager.eToy) and, optionally, its serial number.
+        // A toy on the base station's pad: one of the six toys the game ships and, optionally, its serial number.
         static void Place(string text)
         {
             string[] words = text.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-            ToyManager.eToy toy = (ToyManager.eToy)Enum.Parse(typeof(ToyManager.eToy), words[0], true);
+            ToyManager.eToy toy;
+            if (words.Length == 0 || !Enum.TryParse(words[0], true, out toy) || toy < ToyManager.eToy.Rama || toy > ToyManager.eToy.Jatayu)
+            {
+                throw new ArgumentException("no such toy (rama, hanuman, jatayu, mahiravana, sugriva, sita)");
+            }
             ulong serial = words.Length > 1 ? ulong.Parse(words[1], NumberStyles.HexNumber) : (ulong)(0x1000 + (int)toy);
             DalnoviaControllerAPI.PlaceToy(serial, (int)toy);
         }

@@ -1240,9 +1240,6 @@ public class PlayerEntitlement
 			mOwnedDigitalToys.Add( (ToyManager.eToy)serializeData.GetIntParam() );
 		}
 		
-		// The digital toy list read just above is emptied again before ToyManager reads its block.
-		// The ints are still consumed, so the stream stays aligned.
-		mOwnedDigitalToys.Clear();
 		// Toys
 		ToyManager.GetInstance().LoadFromFile(serializeData);
 		

@@ -579,13 +579,12 @@ public class StartScreenWindow : MonoBehaviour
 		ToyManager.GetInstance().GetCurrentToyTag().AttacksOwned = 4;
 		ToyManager.GetInstance().GetCurrentToyTag().XP = 581;
 		GameSingletons.GetInstance().SwitchLevelCallbackAfterFadeOut("Palace1", null, false, (ScreenFade.OnScreenFadeOutCompleted)OnScreenFadeOutDemo);
-		AnalyticsSendStartDemo();
+		AnalyticsSendStartDemo(toyId);
 	}
 
-	private void AnalyticsSendStartDemo()
+	private void AnalyticsSendStartDemo(ToyManager.eToy toyId)
 	{
-		// Always reports Rama, whatever toy was played in the demo.
-		Analytics.GetInstance().SendHitEvent("StartDemo", ToyManager.eToy.Rama.ToString());
+		Analytics.GetInstance().SendHitEvent("StartDemo", toyId.ToString());
 	}
 
 	private void OnSinglePlayerClickCallback(bool isDown, object userData)

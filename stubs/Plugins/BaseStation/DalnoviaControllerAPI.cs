@@ -33,8 +33,6 @@ public static class DalnoviaControllerAPI
 	private const int kCharacteristicTagRead = 0xFF15;
 	private const int kCharacteristicTagWrite = 0xFF16;
 
-	private const string kDeviceName = "GAMAYA";
-
 	// A toy's id: its 8-byte serial (least significant byte first), its toy type, its category.
 	private const int kIdSize = 10;
 	private const int kSerialSize = 8;
@@ -173,7 +171,7 @@ public static class DalnoviaControllerAPI
 	{
 		lock (sLock)
 		{
-			if (sInitialized && sSwitchedOn && deviceName == kDeviceName && !sConnected)
+			if (sInitialized && sSwitchedOn && deviceName == DalnoviaWrapper.kDalnoviaName_ES1 && !sConnected)
 			{
 				sConnected = true;
 				Debug.Log("Base station: " + deviceName + " found and connected");
