@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -19,6 +20,27 @@ namespace Game.Tests
             EngineLoop.Reset();
             mDataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
             EngineLoop.Configure(Path.Combine(RepoRoot(), "Resources"), mDataPath);
+            NewProgram();
+        }
+
+        // The game's singletons outlive a test in this process (its data stays parsed): the next start finds new
+        // managers, no toy mode chosen, no demo, the map not open and the billing plug-in's messenger, as a new program.
+        protected static void NewProgram()
+        {
+            GameSingletons game = GameSingletons.GetInstance();
+            if (game == null)
+            {
+                return;
+            }
+            BindingFlags field = BindingFlags.NonPublic | BindingFlags.Instance;
+            typeof(GameSingletons).GetField("mToyManager", field).SetValue(game, new ToyManager());
+            typeof(GameSingletons).GetField("mUIManager", field).SetValue(game, new UIManager());
+            typeof(GameSingletons).GetField("mPlayerManager", field).SetValue(game, new PlayerManager());
+            typeof(GameSingletons).GetField("mPlayerEntitlement", field).SetValue(game, new PlayerEntitlement());
+            typeof(GameSingletons).GetField("mIsInMapScreen", field).SetValue(game, false);
+            game.GetToyManager().SetToyMode(ToyManager.eMode.kInvalid);
+            game.SetDemoMode(false);
+            new GameObject("_OpenIABEventManagerGO").AddComponent<OpenIABEventManager>();
         }
 
         public void Dispose()

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -29,6 +30,51 @@ namespace Game.Tests
         public void MissingSaveFileLoadsAsNull()
         {
             Assert.Null(FileManager.Load("saves", "none.dat"));
+        }
+
+        void StartGame()
+        {
+            new Host.Player(Path.Combine(RepoRoot(), "Resources"), mDataPath).Start();
+        }
+
+        [Theory]
+        [InlineData(7)]
+        [InlineData(8)]
+        [InlineData(9)]
+        [InlineData(10)]
+        [InlineData(11)]
+        [InlineData(12)]
+        [InlineData(13)]
+        public void AnOlderProfileIsUpgradedKeepingWhatItsFormatHolds(int version)
+        {
+            // The profile as that version's game wrote it: Sita bought and played, two levels done, a pet, coins.
+            StartGame();
+            PlayerEntitlement old = PlayerEntitlement.GetPlayerEntitlement();
+            old.EntitleDigitalToy(ToyManager.eToy.Sita);
+            ToyManager.GetInstance().PlaceDigitalToy(ToyManager.eToy.Sita);
+            ToyManager.GetInstance().GetCurrentToyTag().XP = 500;
+            old.SetLevelProgress(2);
+            old.EntitlePet(2);
+            old.AddPetExperience(2, 50);
+            old.SetCoins(1234);
+            typeof(PlayerEntitlement).GetMethod("SaveToFile" + version, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(old, null);
+            File.Delete(PlayerEntitlement.GetSaveFileName(PlayerEntitlement.kVersion));
+
+            // The next start finds only that file.
+            EngineLoop.Reset();
+            NewProgram();
+            StartGame();
+            PlayerEntitlement upgraded = PlayerEntitlement.GetPlayerEntitlement();
+            Assert.False(File.Exists(PlayerEntitlement.GetSaveFileName(version)));
+            Assert.True(File.Exists(PlayerEntitlement.GetSaveFileName(PlayerEntitlement.kVersion)));
+            Assert.True(upgraded.OwnsDigitalToy(ToyManager.eToy.Sita));
+            ToyManager.GetInstance().PlaceDigitalToy(ToyManager.eToy.Sita);
+            Assert.Equal(500, ToyManager.GetInstance().GetCurrentToyTag().XP);
+            Assert.Equal(2, upgraded.GetLevelMaxProgress());
+            // Pets from version 11 on, coins from 12 on.
+            Assert.Equal(version >= 11, upgraded.IsPetOwned(2));
+            Assert.Equal(version >= 11 ? 50 : 0, upgraded.GetPetExperience(2));
+            Assert.Equal(version >= 12 ? 1234 : 0, upgraded.GetCoins());
         }
     }
 }

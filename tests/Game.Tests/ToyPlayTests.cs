@@ -1,0 +1,127 @@
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class ToyPlayTests : Engine
+    {
+        // A toy on the base station (or the station off: digital heroes), Single Player, the Palace1 marker on the map,
+        // its Start, then the loading screen's close button once the level stands.
+        Host.Player PlayPalace1(string station)
+        {
+            Host.Player player = new Host.Player(Path.Combine(RepoRoot(), "Resources"), mDataPath);
+            player.Start();
+            player.Do(station);
+            Host.Player.Wait(12.0f);
+            Host.Player.Tap("SinglePlayerButton");
+            Host.Player.Wait(3.0f);
+            if (station == "station off")
+            {
+                Host.Player.Tap("DigitalButton");
+                Host.Player.Wait(3.0f);
+            }
+            Host.Player.Tap("Palace1");
+            Host.Player.Tap("LevelInfoCard/StartButton");
+            Host.Player.Wait(8.0f);
+            Host.Player.Tap("LoadingScreenWindow/CloseButton");
+            Host.Player.Wait(1.0f);
+            return player;
+        }
+
+        // What an enemy drops and a level scene places: a trigger the hero walks into.
+        static T PlaceAtHero<T>(string name) where T : MonoBehaviour
+        {
+            GameObject go = new GameObject(name);
+            go.transform.position = PlayerManager.GetInstance().GetLocalPlayerBase().transform.position;
+            go.AddComponent<BoxCollider>().isTrigger = true;
+            return go.AddComponent<T>();
+        }
+
+        [Fact]
+        public void ExperienceEarnedInALevelIsWrittenBackToTheToy()
+        {
+            PlayPalace1("place hanuman");
+            Pickup mana = PlaceAtHero<Pickup>("mana");
+            mana.meType = Pickup.eType.kExperience;
+            mana.miValue = 40;
+            Host.Player.Wait(1.0f);
+            int experience = PlayerManager.GetInstance().GetLocalPlayerBase().GetExperience();
+            Assert.True(experience > 0);
+
+            // The toy's tag memory on the base station (the host's Hanuman, serial 1003) is written back every two
+            // minutes of play: the game reads it as a tag's pages, after the id.
+            string memory = Path.Combine(mDataPath, "BaseStation", "toy_03100000000000000301.bin");
+            Host.Player.Wait(100.0f);
+            Assert.False(File.Exists(memory));
+            Host.Player.Wait(20.0f);
+            byte[] record = new byte[ToyId.kIdSize + 32];
+            File.ReadAllBytes(memory).CopyTo(record, ToyId.kIdSize);
+            ToyNfcTag toy = new ToyNfcTag();
+            toy.setAllData(record);
+            Assert.Equal(experience, toy.XP);
+        }
+
+        [Fact]
+        public void AToyKilledInALevelStaysDeadUntilTheReviveTriggerRevivesIt()
+        {
+            Host.Player player = PlayPalace1("place hanuman");
+            PlayerBase hanuman = PlayerManager.GetInstance().GetLocalPlayerBase();
+            // The hit effect the hero prefabs don't name yet (a blank placeholder), then an enemy's blow beyond his health.
+            hanuman.mHitFx = Resources.Load<GameObject>("Prefabs/Effects/hit");
+            AttackInfo blow = new AttackInfo();
+            blow.mID = "blow";
+            blow.mDamage = 1000;
+            HitBox hit = PlaceAtHero<HitBox>("blow");
+            hit.gameObject.layer = ObjectLayer.kEnemyProjectile;
+            hit.SetDataFromWeapon(new Weapon(blow, Weapon.eType.kMelee));
+            Host.Player.Wait(1.0f);
+            Object.Destroy(hit.gameObject);
+            Assert.True(hanuman.isDead());
+
+            // Placed again, the dead toy does not play; another toy does and walks into the revive trigger.
+            player.Do("lift");
+            player.Do("place hanuman");
+            Host.Player.Wait(6.0f);
+            Assert.NotNull(GameObject.Find("PlaceToyRoot/DeadToy"));
+            Assert.False(ToyManager.GetInstance().canProcessPlayerInput());
+            player.Do("lift");
+            Assert.True(GameManager.GetInstance().IsGamePaused());
+            player.Do("place sugriva");
+            Host.Player.Wait(6.0f);
+            Assert.Equal(ToyManager.eToy.Sugriva, PlayerManager.GetInstance().GetLocalPlayerBase().ToyType);
+            PlaceAtHero<ReviveToys>("ReviveToys");
+            Host.Player.Wait(1.0f);
+
+            player.Do("lift");
+            player.Do("place hanuman");
+            Host.Player.Wait(6.0f);
+            Assert.Equal(ToyManager.eToy.Hanuman, PlayerManager.GetInstance().GetLocalPlayerBase().ToyType);
+            Assert.Equal("140 / 140", GameObject.Find("Player1Health Bar/HealthText").GetComponent<UILabel>().text);
+        }
+
+        [Fact]
+        public void OnThePedestalScreenANewHeroIsPreviewedAndHerPurchaseAnsweredUnpaid()
+        {
+            Host.Player player = PlayPalace1("station off");
+            for (int i = 0; i < 4; i++)
+            {
+                Host.Player.Tap("NextToyButton");
+            }
+            Assert.Equal("Sita", GameObject.Find("ToyNameText").GetComponent<UILabel>().text);
+
+            // Not owned: her intro plays, then the gameplay movie and the toy shop.
+            Host.Player.Tap("CharacterConfirmButton");
+            Host.Player.Wait(3.0f);
+            Assert.NotNull(GameObject.Find("SitaIntroSeq(Clone)"));
+            Host.Player.Wait(5.0f);
+            Assert.Null(GameObject.Find("SitaIntroSeq(Clone)"));
+            Host.Player.Tap("ToyShopWindow/CloseButton");
+
+            player.Do("tap CharacterPurchaseButton");
+            Assert.Contains("Could not make a purchase", GameObject.Find("MessageDialogueWindow/MessageLabel").GetComponent<UILabel>().text);
+            Assert.False(PlayerEntitlement.GetPlayerEntitlement().OwnsDigitalToy(ToyManager.eToy.Sita));
+            Assert.Equal("Preview", GameObject.Find("CharacterConfirmButton/Label").GetComponent<UILabel>().text);
+        }
+    }
+}
