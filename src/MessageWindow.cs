@@ -121,9 +121,9 @@ public class MessageWindow : WindowBase {
         bool tagPresent = false;
         foreach (MessageRow m in mMessageRows)
         {
-            // Every row whose tag equals this one is overwritten, so with an empty tag each row
-            // still holding an empty tag is replaced too.
-            if (m.tag == tag)
+            // A tagged message replaces the rows carrying its tag; an untagged one always shifts
+            // in as a row of its own.
+            if (tag != string.Empty && m.tag == tag)
             {
                 tagPresent = true;
                 m.msg = msg;
