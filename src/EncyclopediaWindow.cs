@@ -137,7 +137,7 @@ public class EncyclopediaWindow : MonoBehaviour, IEventListener
 
 			if (owned)
 			{
-				ScrollImage.mainTexture = (Texture)Resources.Load(Data[mSelectedIndex].Image);
+				ScrollImage.mainTexture = Resources.Load<Texture>(Data[mSelectedIndex].Image);
 			}
 		}
 
@@ -303,7 +303,7 @@ public class EncyclopediaWindow : MonoBehaviour, IEventListener
 							ScrollText2.transform.localPosition = mScrollTextOriginalPosition - new Vector3(0.0f, kTextScrollInDistance, 0.0f);
 						}
 
-						AudioVoiceOver.clip = (AudioClip)Resources.Load(Data[mSelectedIndex].Audio.ToString() + "_" + (mTextSentence + 1));
+						AudioVoiceOver.clip = Resources.Load<AudioClip>(Data[mSelectedIndex].Audio.ToString() + "_" + (mTextSentence + 1));
 						AudioVoiceOver.Play();
 
 						++mTextSentence;
@@ -701,11 +701,11 @@ public class EncyclopediaWindow : MonoBehaviour, IEventListener
 			// Locked art shows the question-mark texture but keeps its page number.
 			if (mShowArt[mArtPage])
 			{
-				ArtImage.mainTexture = (Texture)Resources.Load(Data[mSelectedIndex].Art[mArtPage]);
+				ArtImage.mainTexture = Resources.Load<Texture>(Data[mSelectedIndex].Art[mArtPage]);
 			}
 			else
 			{
-				ArtImage.mainTexture = (Texture)Resources.Load("UI/ui_qmark");
+				ArtImage.mainTexture = Resources.Load<Texture>("UI/ui_qmark");
 			}
 
 			float scale;
@@ -1028,7 +1028,7 @@ public class EncyclopediaWindow : MonoBehaviour, IEventListener
 
 			// The full portrait always loads. A locked character is drawn tinted black, with the
 			// unknown marker on top.
-			Character.mainTexture = (Texture)Resources.Load("UI/Art/FullPortraits/" + Data[mSelectedIndex].FullPortrait);
+			Character.mainTexture = Resources.Load<Texture>("UI/Art/FullPortraits/" + Data[mSelectedIndex].FullPortrait);
 
 
 			string lore = "You have not found the secret parchment that unlocks this character's lore";
@@ -1348,11 +1348,11 @@ public class EncyclopediaWindow : MonoBehaviour, IEventListener
 
 			if (mData[mPage] != null)
 			{
-				ArtImage.mainTexture = (Texture)Resources.Load(mData[mPage].Image);
+				ArtImage.mainTexture = Resources.Load<Texture>(mData[mPage].Image);
 			}
 			else
 			{
-				ArtImage.mainTexture = (Texture)Resources.Load("UI/ui_qmark");
+				ArtImage.mainTexture = Resources.Load<Texture>("UI/ui_qmark");
 			}
 
 
