@@ -127,8 +127,13 @@ public class EncyclopediaWindow : MonoBehaviour, IEventListener
 				}
 			}
 
-			// Integer division is used here. With 9 scrolls the label reads "n/3".
-			SelectPageNum.text = (mSelectPage + 1) + "/" + (Data.Count / kNumScrollsPerPage + 1);
+			SelectPageNum.text = (mSelectPage + 1) + "/" + PageCount();
+		}
+
+		// Pages of four scrolls, the last one part-filled: 10 scrolls make 3 pages, 8 make 2.
+		private int PageCount()
+		{
+			return Mathf.Max(1, (Data.Count + kNumScrollsPerPage - 1) / kNumScrollsPerPage);
 		}
 
 		public void OpenScroll()
@@ -216,8 +221,7 @@ public class EncyclopediaWindow : MonoBehaviour, IEventListener
 
 			++mSelectPage;
 
-			// Integer division is used here. The page wraps to 0 once it reaches Data.Count / 4.
-			if (mSelectPage >= Data.Count / kNumScrollsPerPage)
+			if (mSelectPage >= PageCount())
 			{
 				mSelectPage = 0;
 			}
@@ -233,9 +237,7 @@ public class EncyclopediaWindow : MonoBehaviour, IEventListener
 
 			if (mSelectPage < 0)
 			{
-				// Going back from the first page lands on page Data.Count / 4, using integer
-				// division.
-				mSelectPage = Data.Count / kNumScrollsPerPage;
+				mSelectPage = PageCount() - 1;
 			}
 
 			RecalculateKnownData();
@@ -277,7 +279,7 @@ public class EncyclopediaWindow : MonoBehaviour, IEventListener
 
 				// Move to the next sentence only after the current voice-over clip has finished
 				// and the ellipsis has not yet been reached.
-				if (!AudioVoiceOver.isPlaying && ScrollText1.text != "..." && ScrollText1.text != "...")
+				if (!AudioVoiceOver.isPlaying && ScrollText1.text != "..." && ScrollText2.text != "...")
 				{
 					// Sentences alternate between the two labels. One label fades and rises in
 					// while the other fades and drifts up out of view.
