@@ -1,7 +1,8 @@
 // The start: builds a scene's root objects as the Unity player loads them from a scene file. Only what the game's
 // code finds by name or is handed by the scene is built (no level geometry, no enemies): GameManager with its
 // PlayerController template, the main camera, the UI root, the SoundBank, _LevelRoot with the level's scripts and,
-// in a level, a flat ground, a camera box around the start and the end area that opens the tally screen.
+// in a level, a flat ground, a camera box around the start and the end area that opens the tally screen; in the two
+// hubs, the encyclopedia's UI root, and in the sun chamber (TabletLibrary) its manager and trigger areas.
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
@@ -13,6 +14,7 @@ namespace Host
         public const string kFirstScene = GameSingletons.kStartScreenLevelID;
         public const string kUIRootPrefab = "Prefabs/UI/UI Root (2D)";
         public const string kStartScreenUIPrefab = "Prefabs/UI/StartScreenUI";
+        public const string kEncyclopediaUIRootPrefab = "Prefabs/UI/UI Root EncyclopediaWindow (2D)";
         public const string kStartPositionName = "StartPosition";
         public const string kPlayerControllerPrefab = "Prefabs/PlayerController";
         public const string kSfxSourcePrefab = "Prefabs/Audio/SfxSource";
@@ -24,6 +26,15 @@ namespace Host
         const float kCameraBoxHeight = 60.0f;
         static readonly Vector3 kEndAreaPosition = new Vector3(0.0f, 0.0f, -12.0f);
         static readonly Vector3 kEndAreaSize = new Vector3(8.0f, 4.0f, 2.0f);
+        // The sun chamber, from the start: the chamber ahead where the tablets gather (its open-scroll stone in the
+        // middle), the dais right of it (-x) that opens the tablet viewer, and the spot left of the start where closing
+        // the viewer returns the hero, which closes it; all short of the end area.
+        static readonly Vector3 kChamberPosition = new Vector3(0.0f, 0.0f, -6.0f);
+        static readonly Vector3 kChamberSize = new Vector3(10.0f, 4.0f, 6.0f);
+        static readonly Vector3 kOpenScrollStoneSize = new Vector3(2.0f, 2.0f, 2.0f);
+        static readonly Vector3 kDaisPosition = new Vector3(-8.0f, 0.0f, -6.0f);
+        static readonly Vector3 kReturnPosition = new Vector3(8.0f, 0.0f, 0.0f);
+        static readonly Vector3 kEventAreaSize = new Vector3(2.0f, 4.0f, 2.0f);
 
         // Hands the engine the builder, then loads the first scene.
         public void Start()
@@ -85,7 +96,74 @@ namespace Host
             if (sceneName == GameSingletons.kVanityClosetLevelID)
             {
                 levelRoot.AddComponent<VanityCloset>();
+                BuildEncyclopediaUIRoot();
             }
+            if (sceneName == GameSingletons.kTabletLibraryLevelID)
+            {
+                BuildTabletLibrary(startPosition.transform.position);
+            }
+        }
+
+        // The encyclopedia's own UI root, which ScrollViewerWindow shows for the encyclopedia and the tablet viewer.
+        static void BuildEncyclopediaUIRoot()
+        {
+            GameObject root = (GameObject)Object.Instantiate(Resources.Load(kEncyclopediaUIRootPrefab, typeof(GameObject)));
+            root.name = "UI Root EncyclopediaWindow (2D)";
+        }
+
+        // The sun chamber: SunChamberManager on the chamber's trigger area, with the tablet it copies for each found
+        // scroll, the roots the tablets orbit and line up under, the open-scroll stone a touch opens the viewer with,
+        // and the teleport that closing the viewer takes; the dais raising the event that opens the viewer and the
+        // return spot raising the one that closes it. No geometry.
+        static void BuildTabletLibrary(Vector3 start)
+        {
+            BuildEncyclopediaUIRoot();
+            GameObject chamber = new GameObject("SunChamber");
+            chamber.transform.position = start + kChamberPosition;
+            BoxCollider chamberArea = chamber.AddComponent<BoxCollider>();
+            chamberArea.isTrigger = true;
+            chamberArea.size = kChamberSize;
+            Child(chamber, "OrbitRoot");
+            Child(chamber, "GridRoot");
+            GameObject tablet = Child(chamber, "TabletTemplate");
+            Child(tablet, "thumb").AddComponent<UISprite>();
+            Child(tablet, "fx").AddComponent<ParticleSystem>();
+            GameObject stone = Child(chamber, "OpenScroll");
+            stone.transform.localPosition = new Vector3(0.0f, kOpenScrollStoneSize.y * 0.5f, 0.0f);
+            stone.AddComponent<BoxCollider>().size = kOpenScrollStoneSize;
+            Child(stone, "thumb1").AddComponent<UISprite>();
+            Child(stone, "thumb2").AddComponent<UISprite>();
+            Child(stone, "fx").AddComponent<ParticleSystem>();
+
+            GameObject returnSpot = EventArea("ReturnSpot", start + kReturnPosition, kEventAreaSize, "event_sunchamber_close_scroll");
+            Teleporter teleport = Child(chamber, "ReturnTeleport").AddComponent<Teleporter>();
+            teleport.TeleportLocation = returnSpot;
+            chamber.AddComponent<SunChamberManager>().ReturnTeleport = teleport;
+            EventArea("Dais", start + kDaisPosition, kEventAreaSize, "event_sunchamber_open_scroll");
+        }
+
+        static GameObject Child(GameObject parent, string name)
+        {
+            GameObject child = new GameObject(name);
+            child.transform.SetParent(parent.transform, false);
+            return child;
+        }
+
+        // A trigger area that raises an event when the hero first walks into it (once: the hero's two colliders would
+        // raise it twice).
+        public static GameObject EventArea(string name, Vector3 position, Vector3 size, string eventOnEnter)
+        {
+            GameObject go = new GameObject(name);
+            go.layer = LayerMask.NameToLayer("TriggerSwitch");
+            go.transform.position = position;
+            BoxCollider area = go.AddComponent<BoxCollider>();
+            area.isTrigger = true;
+            area.size = size;
+            TriggerSwitch trigger = go.AddComponent<TriggerSwitch>();
+            trigger.mEventOnEnter = eventOnEnter;
+            trigger.mTriggerLayerMask = LayerMask.GetMask("PlayerCharacter");
+            trigger.mTriggerOnlyOnce = true;
+            return go;
         }
 
         // Every sound of SoundNames, in its order, as the scene's bank holds them (each clip named after its sound).
