@@ -25,6 +25,19 @@ namespace Game.Tests
         {
             // The base station is a device outside the engine: the next test finds it switched on again.
             DalnoviaControllerAPI.SwitchOn(true);
+            // The game's singletons outlive a test: the next one starts as a fresh start does, off the map with only the
+            // HUD open and no toy mode chosen (the free trial leaves the digital mode, which keeps a toy placed later
+            // from playing).
+            GameSingletons game = GameSingletons.GetInstance();
+            if (game != null)
+            {
+                while (game.GetUIManager().GetWindowStackCount() > 1)
+                {
+                    game.GetUIManager().CloseWindow();
+                }
+                game.ExitMapScreen();
+                game.GetToyManager().SetToyMode(ToyManager.eMode.kInvalid);
+            }
             EngineLoop.Reset();
             if (Directory.Exists(mDataPath))
             {

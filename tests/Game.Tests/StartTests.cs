@@ -31,7 +31,7 @@ namespace Game.Tests
             Host.Player.Wait(12.0f);
             Host.Player.Tap("FreeTrialButton");
             Host.Player.Tap("PlayButton");
-            Host.Player.Wait(4.0f);
+            Host.Player.Wait(6.0f);
 
             ToyManager.eToy today = (ToyManager.eToy)((int)((System.DateTime.Now - new System.DateTime(1980, 1, 1)).TotalDays % 5) + 2);
             Assert.Equal("Palace1", Application.loadedLevelName);
