@@ -127,8 +127,13 @@ public class EncyclopediaWindow : MonoBehaviour, IEventListener
 				}
 			}
 
-			// Integer division is used here. With 9 scrolls the label reads "n/3".
-			SelectPageNum.text = (mSelectPage + 1) + "/" + (Data.Count / kNumScrollsPerPage + 1);
+			SelectPageNum.text = (mSelectPage + 1) + "/" + PageCount();
+		}
+
+		// Pages of four scrolls, the last one part-filled: 10 scrolls make 3 pages, 8 make 2.
+		private int PageCount()
+		{
+			return Mathf.Max(1, (Data.Count + kNumScrollsPerPage - 1) / kNumScrollsPerPage);
 		}
 
 		public void OpenScroll()
@@ -137,7 +142,7 @@ public class EncyclopediaWindow : MonoBehaviour, IEventListener
 
 			if (owned)
 			{
-				ScrollImage.mainTexture = (Texture)Resources.Load(Data[mSelectedIndex].Image);
+				ScrollImage.mainTexture = Resources.Load<Texture>(Data[mSelectedIndex].Image);
 			}
 		}
 
@@ -216,8 +221,7 @@ public class EncyclopediaWindow : MonoBehaviour, IEventListener
 
 			++mSelectPage;
 
-			// Integer division is used here. The page wraps to 0 once it reaches Data.Count / 4.
-			if (mSelectPage >= Data.Count / kNumScrollsPerPage)
+			if (mSelectPage >= PageCount())
 			{
 				mSelectPage = 0;
 			}
@@ -233,9 +237,7 @@ public class EncyclopediaWindow : MonoBehaviour, IEventListener
 
 			if (mSelectPage < 0)
 			{
-				// Going back from the first page lands on page Data.Count / 4, using integer
-				// division.
-				mSelectPage = Data.Count / kNumScrollsPerPage;
+				mSelectPage = PageCount() - 1;
 			}
 
 			RecalculateKnownData();
@@ -277,7 +279,7 @@ public class EncyclopediaWindow : MonoBehaviour, IEventListener
 
 				// Move to the next sentence only after the current voice-over clip has finished
 				// and the ellipsis has not yet been reached.
-				if (!AudioVoiceOver.isPlaying && ScrollText1.text != "..." && ScrollText1.text != "...")
+				if (!AudioVoiceOver.isPlaying && ScrollText1.text != "..." && ScrollText2.text != "...")
 				{
 					// Sentences alternate between the two labels. One label fades and rises in
 					// while the other fades and drifts up out of view.
@@ -303,7 +305,7 @@ public class EncyclopediaWindow : MonoBehaviour, IEventListener
 							ScrollText2.transform.localPosition = mScrollTextOriginalPosition - new Vector3(0.0f, kTextScrollInDistance, 0.0f);
 						}
 
-						AudioVoiceOver.clip = (AudioClip)Resources.Load(Data[mSelectedIndex].Audio.ToString() + "_" + (mTextSentence + 1));
+						AudioVoiceOver.clip = Resources.Load<AudioClip>(Data[mSelectedIndex].Audio.ToString() + "_" + (mTextSentence + 1));
 						AudioVoiceOver.Play();
 
 						++mTextSentence;
@@ -701,11 +703,11 @@ public class EncyclopediaWindow : MonoBehaviour, IEventListener
 			// Locked art shows the question-mark texture but keeps its page number.
 			if (mShowArt[mArtPage])
 			{
-				ArtImage.mainTexture = (Texture)Resources.Load(Data[mSelectedIndex].Art[mArtPage]);
+				ArtImage.mainTexture = Resources.Load<Texture>(Data[mSelectedIndex].Art[mArtPage]);
 			}
 			else
 			{
-				ArtImage.mainTexture = (Texture)Resources.Load("UI/ui_qmark");
+				ArtImage.mainTexture = Resources.Load<Texture>("UI/ui_qmark");
 			}
 
 			float scale;
@@ -1028,7 +1030,7 @@ public class EncyclopediaWindow : MonoBehaviour, IEventListener
 
 			// The full portrait always loads. A locked character is drawn tinted black, with the
 			// unknown marker on top.
-			Character.mainTexture = (Texture)Resources.Load("UI/Art/FullPortraits/" + Data[mSelectedIndex].FullPortrait);
+			Character.mainTexture = Resources.Load<Texture>("UI/Art/FullPortraits/" + Data[mSelectedIndex].FullPortrait);
 
 
 			string lore = "You have not found the secret parchment that unlocks this character's lore";
@@ -1348,11 +1350,11 @@ public class EncyclopediaWindow : MonoBehaviour, IEventListener
 
 			if (mData[mPage] != null)
 			{
-				ArtImage.mainTexture = (Texture)Resources.Load(mData[mPage].Image);
+				ArtImage.mainTexture = Resources.Load<Texture>(mData[mPage].Image);
 			}
 			else
 			{
-				ArtImage.mainTexture = (Texture)Resources.Load("UI/ui_qmark");
+				ArtImage.mainTexture = Resources.Load<Texture>("UI/ui_qmark");
 			}
 
 
