@@ -590,17 +590,11 @@ public class DataFileParser
             // during resolution.
             logicInfo.mbNeedsToBeResolved = false;
             EnemyLogicTypes.sLogicInfoMap[logicInfo.mName] = logicInfo;
-
-            // When resolveAllData returns true, the method returns without clearing mCurParams or
-            // resetting the state. When it returns false, the state is reset but the method falls
-            // through to return false, so the "end" line is logged as having invalid arguments.
-            if (EnemyLogicTypes.resolveAllData(logicInfo))
-            {
-                return true;
-            }
-
+            // A state naming an animation the logic info does not list is logged by resolveAllData.
+            EnemyLogicTypes.resolveAllData(logicInfo);
             mCurParams = null;
             meState = eState.kParseNone;
+            return true;
         }
         else if (meState == eState.kParseAttackState)
         {
@@ -3998,9 +3992,7 @@ public class DataFileParser
                 for ( int i = 0; i < tokens.Length; ++i )
                 {
                     EnemyLogicTypes.IdleState idleState;
-                    // Every pass looks up tokens[0], so a line with n names adds the first state n
-                    // times.
-                    if ( EnemyLogicTypes.sIdleStates.TryGetValue( tokens[0], out idleState ) )
+                    if ( EnemyLogicTypes.sIdleStates.TryGetValue( tokens[i], out idleState ) )
                     {
                         introBehavior.mIdleStates.Add( idleState );
                     }
@@ -4022,7 +4014,7 @@ public class DataFileParser
                 for ( int i = 0; i < tokens.Length; ++i )
                 {
                     EnemyLogicTypes.IdleState idleState;
-                    if ( EnemyLogicTypes.sIdleStates.TryGetValue( tokens[0], out idleState ) )
+                    if ( EnemyLogicTypes.sIdleStates.TryGetValue( tokens[i], out idleState ) )
                     {
                         idleBehavior.mIdleStates.Add( idleState );
                     }
@@ -4044,7 +4036,7 @@ public class DataFileParser
                 for ( int i = 0; i < tokens.Length; ++i )
                 {
                     EnemyLogicTypes.IdleState idleState;
-                    if ( EnemyLogicTypes.sIdleStates.TryGetValue( tokens[0], out idleState ) )
+                    if ( EnemyLogicTypes.sIdleStates.TryGetValue( tokens[i], out idleState ) )
                     {
                         attackBehavior.mIdleStates.Add( idleState );
                     }
@@ -4066,7 +4058,7 @@ public class DataFileParser
                 for ( int i = 0; i < tokens.Length; ++i )
                 {
                     EnemyLogicTypes.IdleState idleState;
-                    if ( EnemyLogicTypes.sIdleStates.TryGetValue( tokens[0], out idleState ) )
+                    if ( EnemyLogicTypes.sIdleStates.TryGetValue( tokens[i], out idleState ) )
                     {
                         followBehavior.mIdleStates.Add( idleState );
                     }

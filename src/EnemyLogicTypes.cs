@@ -554,7 +554,7 @@ public static class EnemyLogicTypes
 
 	/// <summary>
 	/// The projectile layer of a damage source: "player" gives PlayerProjectile, "enemy"
-	/// EnemyProjectile, "npc" the NPC layer, "god" GodProjectile. Any other name is read as a
+	/// EnemyProjectile, "npc" NPCProjectile, "god" GodProjectile. Any other name is read as a
 	/// layer name.
 	/// </summary>
 	public static int getProjectileLayer(string name)

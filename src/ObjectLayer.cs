@@ -14,10 +14,7 @@ public class ObjectLayer
 	public static int kPlayerProjectile			= LayerMask.NameToLayer("PlayerProjectile");
 	public static int kEnemyProjectile			= LayerMask.NameToLayer("EnemyProjectile");
 	public static int kNPC						= LayerMask.NameToLayer("NPC");
-	/// <summary>
-	/// Looks up "NPC", so this equals kNPC and a test against either one matches both.
-	/// </summary>
-	public static int kNPCProjectile			= LayerMask.NameToLayer("NPC");
+	public static int kNPCProjectile			= LayerMask.NameToLayer("NPCProjectile");
 	public static int kSmashableObject			= LayerMask.NameToLayer("SmashableObject");
 	public static int kTriggerSwitch			= LayerMask.NameToLayer("TriggerSwitch");
 	public static int kCameraBox				= LayerMask.NameToLayer("CameraBox");

@@ -1765,21 +1765,19 @@ namespace LogicSystem
 
         private int findStartWaypoint(Transform[] wayPoints)
         {
-            // distSquared is never updated from float.MaxValue, so the loop stops at the first
-            // waypoint that is not exactly on the current position. The result is that waypoint's
-            // index, not the nearest one. If every waypoint sits exactly on the enemy, the result
-            // equals the array length.
+            // The nearest waypoint not exactly under the enemy; the first one when all are under it.
             Vector3 curPos = transform.position;
             int start = 0;
 
             float distSquared = float.MaxValue;
-            foreach (Transform waypoint in wayPoints)
+            for (int i = 0; i < wayPoints.Length; i++)
             {
-                float curDist = Utils.distanceSquared(curPos, waypoint.position);
+                float curDist = Utils.distanceSquared(curPos, wayPoints[i].position);
                 if (curDist < distSquared && curDist != 0)
-                    break;
-
-                start++;
+                {
+                    distSquared = curDist;
+                    start = i;
+                }
             }
 
             return start;
@@ -2161,13 +2159,13 @@ namespace LogicSystem
                 for (int i = 0; i < mRandomWalkPointSets.Length; ++i)
                 {
                     WayPointSet pointSet = mRandomWalkPointSets[i];
-                    string eventString2 = pointSet.mStartEventMap.ContainsKey(goID) ? pointSet.mStartEventMap[goID] : string.Empty;
-                    string eventString3 = pointSet.mFinishEventMap.ContainsKey(goID) ? pointSet.mFinishEventMap[goID] : string.Empty;
-
-                    string startBehavior = pointSet.mStartBehaviorMap.ContainsKey(goID) ? pointSet.mStartBehaviorMap[goID] : string.Empty;
-                    string finishBehavior = pointSet.mFinishBehaviorMap.ContainsKey(goID) ? pointSet.mFinishBehaviorMap[goID] : string.Empty;
                     if (pointSet != null)
                     {
+                        string eventString2 = pointSet.mStartEventMap.ContainsKey(goID) ? pointSet.mStartEventMap[goID] : string.Empty;
+                        string eventString3 = pointSet.mFinishEventMap.ContainsKey(goID) ? pointSet.mFinishEventMap[goID] : string.Empty;
+
+                        string startBehavior = pointSet.mStartBehaviorMap.ContainsKey(goID) ? pointSet.mStartBehaviorMap[goID] : string.Empty;
+                        string finishBehavior = pointSet.mFinishBehaviorMap.ContainsKey(goID) ? pointSet.mFinishBehaviorMap[goID] : string.Empty;
                         if ((eventString == eventString2) || (eventString == pointSet.mStartEvent))
                         {
                             handlePointUpdate(pointSet, mRandomWalkPointSets, i);
@@ -2209,13 +2207,13 @@ namespace LogicSystem
                 for (int i = 0; i < mDirectedWalkPointSets.Length; ++i)
                 {
                     WayPointSet pointSet = mDirectedWalkPointSets[i];
-                    string eventString2 = pointSet.mStartEventMap.ContainsKey(goID) ? pointSet.mStartEventMap[goID] : string.Empty;
-                    string eventString3 = pointSet.mFinishEventMap.ContainsKey(goID) ? pointSet.mFinishEventMap[goID] : string.Empty;
-
-                    string startBehavior = pointSet.mStartBehaviorMap.ContainsKey(goID) ? pointSet.mStartBehaviorMap[goID] : string.Empty;
-                    string finishBehavior = pointSet.mFinishBehaviorMap.ContainsKey(goID) ? pointSet.mFinishBehaviorMap[goID] : string.Empty;
                     if (pointSet != null)
                     {
+                        string eventString2 = pointSet.mStartEventMap.ContainsKey(goID) ? pointSet.mStartEventMap[goID] : string.Empty;
+                        string eventString3 = pointSet.mFinishEventMap.ContainsKey(goID) ? pointSet.mFinishEventMap[goID] : string.Empty;
+
+                        string startBehavior = pointSet.mStartBehaviorMap.ContainsKey(goID) ? pointSet.mStartBehaviorMap[goID] : string.Empty;
+                        string finishBehavior = pointSet.mFinishBehaviorMap.ContainsKey(goID) ? pointSet.mFinishBehaviorMap[goID] : string.Empty;
                         if ((eventString == eventString2) || (eventString == pointSet.mStartEvent))
                         {
                             handlePointUpdate(pointSet, mDirectedWalkPointSets, i);

@@ -35,5 +35,34 @@ namespace Game.Tests
             Assert.Null(indrajit.mPortraitSpriteName);
             Assert.Throws<KeyNotFoundException>(() => CharacterData.GetCharacterData(ToyManager.eToy.Anjana));
         }
+
+        [Fact]
+        public void BehavioursListEveryIdleStateNamedOnTheirLine()
+        {
+            new DataFileParser().parseTextFile("GameData/parser.behaviours.txt");
+
+            List<List<EnemyLogicTypes.IdleState>> lists = new List<List<EnemyLogicTypes.IdleState>>
+            {
+                EnemyLogicTypes.sIntroBehaviors["parsertest_intro"].mIdleStates,
+                EnemyLogicTypes.sIdleBehaviors["parsertest_idle"].mIdleStates,
+                EnemyLogicTypes.sAttackBehaviors["parsertest_attack"].mIdleStates,
+                EnemyLogicTypes.sFollowBehaviors["parsertest_follow"].mIdleStates
+            };
+            foreach (List<EnemyLogicTypes.IdleState> states in lists)
+            {
+                Assert.Equal(new[] { "parsertest_a", "parsertest_b" }, states.ConvertAll(state => state.mName));
+            }
+        }
+
+        [Fact]
+        public void LogicInfoBlockClosesAtItsEnd()
+        {
+            new DataFileParser().parseTextFile("GameData/parser.logicinfo.txt");
+
+            // The name line after the first block's end renames nothing, and the second block opens and registers.
+            Assert.Equal("parsertest_first", EnemyLogicTypes.sLogicInfoMap["parsertest_first"].mName);
+            Assert.False(EnemyLogicTypes.sLogicInfoMap.ContainsKey("parsertest_renamed"));
+            Assert.True(EnemyLogicTypes.sLogicInfoMap.ContainsKey("parsertest_second"));
+        }
     }
 }
