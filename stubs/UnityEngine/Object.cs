@@ -309,6 +309,7 @@ namespace UnityEngine
                     cc.mInstanceId = sNextInstanceId++;
                     cc.ResetLifecycle();
                     cc.mGameObject = copy;
+                    ResetUnserialized(cc);
                     copy.mComponents.Add(cc);
                 }
                 map[c] = cc;
@@ -319,6 +320,41 @@ namespace UnityEngine
                 childCopy.transform.SetParentRaw(copy.transform);
             }
             return copy;
+        }
+
+        // Unity copies a script's serialized data only: a field holding an object it never serializes (a Dictionary,
+        // a LinkedList, a state machine, a task...) starts as a new script's does, not shared with the original's.
+        static void ResetUnserialized(Component copy)
+        {
+            Type type = copy.GetType();
+            if (type.Assembly == typeof(Object).Assembly)
+            {
+                return;
+            }
+            object fresh = null;
+            for (Type t = type; t != typeof(Component); t = t.BaseType)
+            {
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic |
+                    BindingFlags.DeclaredOnly))
+                {
+                    object value = f.GetValue(copy);
+                    if (value == null || value is string || value is Array || value is Object || value is Delegate ||
+                        value.GetType().IsValueType || IsSerializedClass(value.GetType()))
+                    {
+                        continue;
+                    }
+                    fresh = fresh ?? Activator.CreateInstance(type, true);
+                    f.SetValue(copy, f.GetValue(fresh));
+                }
+            }
+        }
+
+        // A List or one of the game's own [Serializable] classes (the framework's collections are marked so too, but
+        // Unity serializes none but List).
+        static bool IsSerializedClass(Type type)
+        {
+            return (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) ||
+                (type.IsDefined(typeof(SerializableAttribute), false) && !(type.Namespace ?? "").StartsWith("System"));
         }
 
         static void RepointFields(object target, Dictionary<object, object> map)

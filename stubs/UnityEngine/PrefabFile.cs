@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine: reads a prefab file, the plain text view of a prefab (shared/DESIGN.md): one
 // object a line, two spaces a level, "Name : Component Component(field=value, ...)", a leading '-' for an inactive
-// object and "<Path/Of/Other" for the lines of another prefab file placed at that level. A field's value is one of:
+// object and "<Path/Of/Other" for the lines of another prefab file placed at that level; "GameObject(layer=NAME,
+// tag=NAME)" among the components sets the object's own layer (by its name) and tag. A field's value is one of:
 //   text, a number, true/false, an enum value's name   a plain value ("quotes" around it are dropped)
 //   .  or  Path/Below/Root                            for a GameObject or Component field: the object itself or
 //                                                     an object below the root of the file the line is written in
@@ -162,6 +163,11 @@ namespace UnityEngine
                 {
                     typeName = spec.Substring(0, open);
                 }
+                if (typeName == "GameObject")
+                {
+                    SetLayerAndTag(go, Inside(spec, open));
+                    continue;
+                }
                 Type type = FindType(typeName);
                 if (type == null)
                 {
@@ -178,6 +184,28 @@ namespace UnityEngine
                 }
             }
             return go;
+        }
+
+        // "GameObject(layer=NAME, tag=NAME)": the object's own layer, by its name, and tag.
+        void SetLayerAndTag(GameObject go, string fields)
+        {
+            foreach (string assignment in fields.Split(','))
+            {
+                string[] pair = assignment.Split('=');
+                string value = pair[1].Trim();
+                if (pair[0].Trim() == "layer")
+                {
+                    go.layer = LayerMask.NameToLayer(value);
+                }
+                else if (pair[0].Trim() == "tag")
+                {
+                    go.tag = value;
+                }
+                else
+                {
+                    throw new FormatException(mFile + ": a GameObject has no field " + pair[0].Trim());
+                }
+            }
         }
 
         static List<string> SplitComponents(string text)
