@@ -24,17 +24,12 @@ namespace Host
                 return;
             }
             int max = hero.GetMaxHealth();
-            Console.Out.Write("hero " + hero.name + " (" + hero.ToyType + ")" + At(hero) + " health " +
-                Mathf.RoundToInt(hero.GetCurrentHealthPercentage() * max / 100f) + "/" + max);
-            if (Camera.main != null)
-            {
-                Vector3 screen = Camera.main.WorldToScreenPoint(hero.transform.position);
-                Console.Out.Write(", on screen " + Mathf.RoundToInt(screen.x) + " " + Mathf.RoundToInt(screen.y));
-            }
-            Console.Out.WriteLine();
+            Console.Out.WriteLine("hero " + hero.name + " (" + hero.ToyType + ")" + At(hero) + " health " +
+                Mathf.RoundToInt(hero.GetCurrentHealthPercentage() * max / 100f) + "/" + max + OnScreen(hero));
             foreach (EnemyBase enemy in UnityEngine.Object.FindObjectsOfType<EnemyBase>())
             {
-                Console.Out.WriteLine("enemy " + enemy.name + At(enemy) + " health " + enemy.miHealth + "/" + enemy.miMaxHealth);
+                Console.Out.WriteLine("enemy " + enemy.name + At(enemy) + " health " + enemy.miHealth + "/" + enemy.miMaxHealth +
+                    OnScreen(enemy));
             }
             foreach (NPC npc in UnityEngine.Object.FindObjectsOfType<NPC>())
             {
@@ -44,6 +39,18 @@ namespace Host
             {
                 Console.Out.WriteLine("pickup " + pickup.name + " (" + pickup.meType + ")" + At(pickup));
             }
+        }
+
+        // Where the object is on the screen: its collider's centre (a touch there picks it), else its position.
+        static string OnScreen(Component c)
+        {
+            if (Camera.main == null)
+            {
+                return "";
+            }
+            Collider collider = c.GetComponent<Collider>();
+            Vector3 screen = Camera.main.WorldToScreenPoint(collider != null ? collider.bounds.center : c.transform.position);
+            return ", on screen " + Mathf.RoundToInt(screen.x) + " " + Mathf.RoundToInt(screen.y);
         }
 
         static string At(Component c)

@@ -109,9 +109,13 @@ namespace Host
                 case "look":
                     Look.Print();
                     break;
+                case "spawn":
+                    Spawn(rest);
+                    Frames(1);
+                    break;
                 default:
                     throw new FormatException("unknown command " + words[0] +
-                        " (wait S, key K, tap NAME [X], touch X Y, drag X1 Y1 X2 Y2, drag NAME DX, look, place TOY [SERIAL], lift, station on|off, quit)");
+                        " (wait S, key K, tap NAME [X], touch X Y, drag X1 Y1 X2 Y2, drag NAME DX, look, place TOY [SERIAL], lift, station on|off, spawn NAME X Z, quit)");
             }
         }
 
@@ -214,6 +218,28 @@ namespace Host
             ToyManager.eToy toy = (ToyManager.eToy)Enum.Parse(typeof(ToyManager.eToy), words[0], true);
             ulong serial = words.Length > 1 ? ulong.Parse(words[1], NumberStyles.HexNumber) : (ulong)(0x1000 + (int)toy);
             DalnoviaControllerAPI.PlaceToy(serial, (int)toy);
+        }
+
+        // "NAME X Z": the game's own SpawnerPullDown for the enemy of that name in its pull-down list, placed at that
+        // point of the current level and spawning at once, as a level scene places one.
+        static void Spawn(string text)
+        {
+            string[] words = text.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length < 3)
+            {
+                throw new FormatException("expected NAME X Z");
+            }
+            string name = string.Join(" ", words, 0, words.Length - 2);
+            int index = Array.FindIndex(SpawnerPullDown.sPullDownNames, n => string.Equals(n, name, StringComparison.OrdinalIgnoreCase));
+            if (index < 0)
+            {
+                throw new ArgumentException("no enemy named " + name + " (" + string.Join(", ", SpawnerPullDown.sPullDownNames) + ")");
+            }
+            GameObject go = new GameObject(SpawnerPullDown.sPullDownNames[index]);
+            go.transform.position = new Vector3(Number(words[words.Length - 2]), 0.0f, Number(words[words.Length - 1]));
+            SpawnerPullDown spawner = go.AddComponent<SpawnerPullDown>();
+            spawner.SpawnObjectNameIndex = index;
+            spawner.spawnAutomatically = true;
         }
 
         static float Number(string text)
