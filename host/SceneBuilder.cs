@@ -84,8 +84,95 @@ namespace Host
             BuildPlayField(startPosition.transform.position);
             if (sceneName == GameSingletons.kVanityClosetLevelID)
             {
-                levelRoot.AddComponent<VanityCloset>();
+                BuildVanityCloset(levelRoot, startPosition.transform.position);
             }
+        }
+
+        // The vanity hub: VanityManager and what the scene hands it (the closet with its camera box, statues and cameras,
+        // the encyclopedia's ScrollViewer, the pets room), and the areas the hero walks into. The hero starts on the exit
+        // pad (leaving it raises Enter, coming back Leave); the closet and the encyclopedia stand left and right of the
+        // hub's centre, where their windows' close teleports him; the pets room lies behind, with a pet on each stand
+        // and the gem feeder's area.
+        static void BuildVanityCloset(GameObject levelRoot, Vector3 start)
+        {
+            GameObject centre = Child(levelRoot, "HubCentre", start + new Vector3(0.0f, 0.0f, -6.0f));
+            GameObject exitPad = Area(levelRoot, "ExitTeleporter", start, 4.0f, VanityManager.kVanityManager_Leave,
+                VanityManager.kVanityManager_Enter);
+            Teleporter areaExit = Child(levelRoot, "AreaExit", centre.transform.position).AddComponent<Teleporter>();
+            areaExit.TeleportLocation = centre;
+
+            VanityCloset closet = Area(levelRoot, "VanityCloset", start + new Vector3(-8.0f, 0.0f, -6.0f), 6.0f,
+                VanityManager.kVanityManager_SwitchMode_VanityCloset, VanityManager.kVanityManager_SwitchMode_Off).AddComponent<VanityCloset>();
+            closet.ExitTeleport = areaExit;
+            closet.VanityCameraBox = Child(closet.gameObject, "VanityCameraBox", start);
+            closet.VanityCameraBox.AddComponent<CameraBoxSimpleFixed>();
+            closet.UI3DRootGO = Child(closet.gameObject, "UI3DRoot", start);
+            closet.PlayerCamera = Child(closet.gameObject, "PlayerCamera", start).AddComponent<Camera>();
+            closet.StatueRotate = Child(closet.gameObject, "StatueRotate", closet.transform.position).transform;
+            closet.Statues = new GameObject[VanityCloset.kNumStatues];
+            for (int i = 0; i < closet.Statues.Length; i++)
+            {
+                closet.Statues[i] = Child(closet.StatueRotate.gameObject, "Statue" + (i + 1),
+                    closet.transform.position + Quaternion.Euler(0.0f, 120.0f * i, 0.0f) * new Vector3(0.0f, 0.0f, -2.0f));
+            }
+
+            ScrollViewer encyclopedia = Area(levelRoot, "Encyclopedia", start + new Vector3(8.0f, 0.0f, -6.0f), 6.0f,
+                VanityManager.kVanityManager_SwitchMode_Encyclopedia, VanityManager.kVanityManager_SwitchMode_Off).AddComponent<ScrollViewer>();
+            encyclopedia.ExitTeleport = areaExit;
+
+            PetsRoom petsRoom = Area(levelRoot, "PetsRoom", start + new Vector3(0.0f, 0.0f, 16.0f), 20.0f,
+                PetsRoom.kPlayerEnterPetsRoomEvent, PetsRoom.kPlayerExitPetsRoomEvent).AddComponent<PetsRoom>();
+            petsRoom.GemFeederTexts = new string[] { "Bring a pet to me and I will feed it the gems you found." };
+            Area(petsRoom.gameObject, "GemFeeder", start + new Vector3(0.0f, 0.0f, 22.0f), 4.0f,
+                VanityManager.kVanityManager_SwitchMode_GemFeeder, VanityManager.kVanityManager_SwitchMode_Off);
+            string[] pets = { "eagle_red", "eagle_green", "eagle_yellow" };
+            for (int i = 0; i < pets.Length; i++)
+            {
+                GameObject stand = Child(petsRoom.gameObject, "PetStand_" + pets[i], start + new Vector3(6.0f * i - 6.0f, 0.0f, 12.0f));
+                GameObject model = (GameObject)Object.Instantiate(Resources.Load(PetData.GetPetData(pets[i]).mClosetAssetPath), stand.transform);
+                GameObject talk = Child(stand, "Talk", stand.transform.position + new Vector3(0.0f, 1.0f, 0.0f));
+                talk.layer = LayerMask.NameToLayer("Selectable");
+                talk.AddComponent<BoxCollider>().size = new Vector3(2.0f, 2.0f, 2.0f);
+                NPCPet npc = talk.AddComponent<NPCPet>();
+                npc.Controller = model.GetComponent<PetInPetRoom>();
+                npc.PetID = pets[i];
+                npc.TriggerRadius = 5.0f;
+                npc.EnableSpeechIconEvent = PetsRoom.kPlayerEnterPetsRoomEvent;
+                npc.DisableSpeechIconEvent = PetsRoom.kPlayerExitPetsRoomEvent;
+                npc.SpeechIconSprite = Child(talk, "SpeechIcon", talk.transform.position).AddComponent<UISprite>();
+                npc.UnownedTextData.Texts = new string[] { "Take me with you, hero!" };
+                npc.OwnedTextData.Texts = new string[] { "Ready when you are." };
+            }
+
+            VanityManager manager = Child(levelRoot, "VanityManager", start).AddComponent<VanityManager>();
+            manager.VanityCloset = closet;
+            manager.Encyclopedia = encyclopedia;
+            manager.ExitTeleporter = exitPad;
+            manager.PetsRoom = petsRoom;
+        }
+
+        static GameObject Child(GameObject parent, string name, Vector3 position)
+        {
+            GameObject go = new GameObject(name);
+            go.transform.parent = parent.transform;
+            go.transform.position = position;
+            return go;
+        }
+
+        // A square area the hero walks into: entering raises one event, leaving another.
+        static GameObject Area(GameObject parent, string name, Vector3 centre, float size, string onEnter, string onExit)
+        {
+            GameObject go = Child(parent, name, centre);
+            go.layer = LayerMask.NameToLayer("TriggerSwitch");
+            BoxCollider area = go.AddComponent<BoxCollider>();
+            area.isTrigger = true;
+            area.size = new Vector3(size, 4.0f, size);
+            TriggerSwitch trigger = go.AddComponent<TriggerSwitch>();
+            trigger.mEventOnEnter = onEnter;
+            trigger.mEventOnExit = onExit;
+            trigger.TriggerOnExit = true;
+            trigger.mTriggerLayerMask = LayerMask.GetMask("PlayerCharacter");
+            return go;
         }
 
         // Every sound of SoundNames, in its order, as the scene's bank holds them (each clip named after its sound).

@@ -767,17 +767,17 @@ public class CharacterStatsWindow : WindowBase, IEventListener
 				break;
 			}
 			// Ownership is decided once per row of three and reused for the row's other two items.
-			// The row also counts as owned when any of the model's three equipped slots reports
-			// equipped, so mPlayerModel must already exist before this method runs.
+			// The row also counts as owned when the model wears one of its items, so mPlayerModel
+			// must already exist before this method runs.
 			if(i%3 == 0)
 			{
 				rowHasAtLeastOneOwnedVanity = PlayerEntitlement.GetPlayerEntitlement().IsVanityOwned(vanities[i].mVanityId)
 						|| PlayerEntitlement.GetPlayerEntitlement().IsVanityOwned(vanities[i + 1].mVanityId)
 						|| PlayerEntitlement.GetPlayerEntitlement().IsVanityOwned(vanities[i + 2].mVanityId);
 						
-				rowHasAtLeastOneOwnedVanity |= mPlayerModel.IsVanityEquipped(mPlayerModel.GetEquippedVanities()[0])
-						|| mPlayerModel.IsVanityEquipped(mPlayerModel.GetEquippedVanities()[1])
-						|| mPlayerModel.IsVanityEquipped(mPlayerModel.GetEquippedVanities()[2]);
+				rowHasAtLeastOneOwnedVanity |= mPlayerModel.IsVanityEquipped(vanities[i].mVanityId)
+						|| mPlayerModel.IsVanityEquipped(vanities[i + 1].mVanityId)
+						|| mPlayerModel.IsVanityEquipped(vanities[i + 2].mVanityId);
 			}
 			
 			int slotSelected;//first-come-first-serve: if you own at least one vanity in the page, the page fills up from the beginning with "owned" slots, followed by "notOwned" vanities slots, then the empty slots.

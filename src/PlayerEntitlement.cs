@@ -672,6 +672,7 @@ public class PlayerEntitlement
             mOwnedGemShards[index] += 100;
         }
 
+        mOwnedPets.Clear();
         int numOwnedPets = serializeData.GetIntParam();
         for (int index = 0; index < numOwnedPets; ++index)
         {
@@ -958,6 +959,7 @@ public class PlayerEntitlement
             mOwnedGemShards[index] = serializeData.GetIntParam();
         }
 
+        mOwnedPets.Clear();
         int numOwnedPets = serializeData.GetIntParam();
         for (int index = 0; index < numOwnedPets; ++index)
         {
@@ -1269,6 +1271,7 @@ public class PlayerEntitlement
         {
             mOwnedGemShards[index] = serializeData.GetIntParam();
         }
+        mOwnedPets.Clear();
         int numOwnedPets = serializeData.GetIntParam();
         for (int index = 0; index < numOwnedPets; ++index)
         {
@@ -2917,8 +2920,7 @@ public class PlayerEntitlement
         {
             mOwnedGemShards[index] = serializeData.GetIntParam();
         }
-        // Owned pets are appended without clearing the list first, so the list should be empty
-        // before this load runs.
+        mOwnedPets.Clear();
         int numOwnedPets = serializeData.GetIntParam();
         for (int index = 0; index < numOwnedPets; ++index)
         {

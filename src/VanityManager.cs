@@ -59,6 +59,8 @@ public class VanityManager : MonoBehaviour, IEventListener
 
    void Start()
    {
+      mTeleportFXScript = ExitTeleporter.AddComponent<TeleportCircle>();
+
       //Register event listener
       EventManager.GetInstance().AddListener(kVanityManager_SwitchMode_Off, this);
       EventManager.GetInstance().AddListener(kVanityManager_SwitchMode_VanityCloset, this);
