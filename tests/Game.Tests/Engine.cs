@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -11,6 +12,8 @@ namespace Game.Tests
     // Starts every test from an empty scene, with the repo's Resources and a fresh persistent-data folder.
     public abstract class Engine : IDisposable
     {
+        const BindingFlags kPrivate = BindingFlags.Instance | BindingFlags.NonPublic;
+
         protected readonly string mDataPath;
 
         protected Engine()
@@ -19,6 +22,16 @@ namespace Game.Tests
             EngineLoop.Reset();
             mDataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
             EngineLoop.Configure(Path.Combine(RepoRoot(), "Resources"), mDataPath);
+            // The game's singletons outlive a test as they outlive a scene: each test starts as on a new device, with a
+            // new player's profile, no window open, off the map screen and out of the demo.
+            GameSingletons game = GameSingletons.GetInstance();
+            if (game != null)
+            {
+                typeof(GameSingletons).GetField("mPlayerEntitlement", kPrivate).SetValue(game, new PlayerEntitlement());
+                typeof(GameSingletons).GetField("mUIManager", kPrivate).SetValue(game, new UIManager());
+                typeof(GameSingletons).GetField("mIsInMapScreen", kPrivate).SetValue(game, false);
+                typeof(GameSingletons).GetField("mDemoMode", kPrivate).SetValue(game, false);
+            }
         }
 
         public void Dispose()

@@ -8,8 +8,6 @@ namespace Game.Tests
     {
         // From the README's start: the toy's hero plays Palace1 to its end area, the tally's close returns to the map,
         // and the map's Vanity Closet marker and its Start load the hub; then the loading screen's close button.
-        // (The game's profile outlives a test, as the game outlives a scene: the tests count coins and gems from
-        // where they find them.)
         Host.Player EnterVanityCloset(string toy)
         {
             Host.Player player = new Host.Player(Path.Combine(RepoRoot(), "Resources"), mDataPath);
@@ -61,7 +59,6 @@ namespace Game.Tests
         {
             Host.Player player = EnterVanityCloset("rama");
             Hero().AddCoins(250);
-            int coins = Hero().GetNumCoins();
             WalkTo(player, "VanityCloset", 4.0f);
             Assert.Equal("Fire", GameObject.Find("ItemShowcase/SetName").GetComponent<UILabel>().text);
 
@@ -78,7 +75,7 @@ namespace Game.Tests
             player.Do("tap Pedestal1/Price/buy_button");
             Assert.Contains("100 gold?", GameObject.Find("BuyWindow/Message").GetComponent<UILabel>().text);
             player.Do("tap BuyWindow/BuyButton");
-            Assert.Equal(coins - 100, Hero().GetNumCoins());
+            Assert.Equal(150, Hero().GetNumCoins());
             Assert.True(PlayerEntitlement.GetPlayerEntitlement().IsVanityOwned("rama_fire_helmet"));
             Assert.Equal("rama_fire_helmet", Hero().GetEquippedVanities()[0]);
             Assert.Equal(1, ToyManager.GetInstance().GetCurrentToyTag().getVanityItemInSlot(0));
@@ -97,9 +94,7 @@ namespace Game.Tests
         {
             Host.Player player = EnterVanityCloset("rama");
             Hero().AddCoins(700);
-            int coins = Hero().GetNumCoins();
             PlayerEntitlement.GetPlayerEntitlement().AddGemShard(Pickup.eType.kGemShardDamage, 8);
-            int gems = PlayerEntitlement.GetPlayerEntitlement().GetGemShardCount(Pickup.eType.kGemShardDamage);
 
             // The red eagle: up to its stand, a touch on it, its speech, its price.
             Touch(player, GameObject.Find("PetStand_eagle_red").transform.position + new Vector3(0.0f, 0.0f, 3.0f), 4.0f);
@@ -108,7 +103,7 @@ namespace Game.Tests
             player.Do("tap SpeechWindow/CloseButton");
             player.Do("tap PetPurchaseDialogue/SpeechDialogue/ReleaseButton");
             player.Do("tap PetPurchaseDialogue/MessageDialogueWindow/ReleaseButton");
-            Assert.Equal(coins - 500, Hero().GetNumCoins());
+            Assert.Equal(200, Hero().GetNumCoins());
             Assert.Equal(1, PlayerEntitlement.GetPlayerEntitlement().GetEquippedPetSaveID());
             Assert.Equal("eagle_red", Hero().GetPet().GetPetData().mID);
 
@@ -123,11 +118,11 @@ namespace Game.Tests
                 Host.Player.Frames(1);
             }
             Assert.Equal(5, PlayerEntitlement.GetPlayerEntitlement().GetPetExperience(1));
-            Assert.Equal(gems - 5, PlayerEntitlement.GetPlayerEntitlement().GetGemShardCount(Pickup.eType.kGemShardDamage));
+            Assert.Equal(3, PlayerEntitlement.GetPlayerEntitlement().GetGemShardCount(Pickup.eType.kGemShardDamage));
             Assert.Equal("Evolve", GameObject.Find("FeedButton/Text").GetComponent<UILabel>().text);
             Assert.False(Hero().GetPet().transform.Find("eagle_crest").gameObject.activeSelf);
             player.Do("tap DetailWindow/MessageDialogueWindow/BuyButton");
-            Assert.Equal(coins - 600, Hero().GetNumCoins());
+            Assert.Equal(100, Hero().GetNumCoins());
             Assert.Equal("Feed", GameObject.Find("FeedButton/Text").GetComponent<UILabel>().text);
             Assert.True(Hero().GetPet().transform.Find("eagle_crest").gameObject.activeSelf);
             player.Do("tap PetInfo/CloseButton");
@@ -179,6 +174,8 @@ namespace Game.Tests
             player.Do("tap NextPage");
             Host.Player.Wait(1.0f);
             Assert.True(pedestals[0].transform.localScale.x > 0.5f);
+            player.Do("tap CharacterStatsWindow/CloseButton");
+            Assert.False(GameManager.GetInstance().IsGamePaused());
         }
 
         // The profile read back (as leaving the demo does) saves the owned pets once, however often it is read.
