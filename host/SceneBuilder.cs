@@ -89,10 +89,10 @@ namespace Host
         }
 
         // The vanity hub: VanityManager and what the scene hands it (the closet with its camera box, statues and cameras,
-        // the encyclopedia's ScrollViewer, the pets room), and the areas the hero walks into. The hero starts on the exit
-        // pad (leaving it raises Enter, coming back Leave); the closet and the encyclopedia stand left and right of the
-        // hub's centre, where their windows' close teleports him; the pets room lies behind, with a pet on each stand
-        // and the gem feeder's area.
+        // the encyclopedia's ScrollViewer, the pets room), and the areas the hero walks into, off the ways between the
+        // others. The hero starts on the exit pad (leaving it raises Enter, coming back Leave); the closet and the
+        // encyclopedia stand either side of the hub's centre ahead, where their windows' close teleports him; the pets
+        // room lies behind on the closet's side, a pet on each stand along its near side, the gem feeder at its back.
         static void BuildVanityCloset(GameObject levelRoot, Vector3 start)
         {
             GameObject centre = Child(levelRoot, "HubCentre", start + new Vector3(0.0f, 0.0f, -6.0f));
@@ -120,15 +120,15 @@ namespace Host
                 VanityManager.kVanityManager_SwitchMode_Encyclopedia, VanityManager.kVanityManager_SwitchMode_Off).AddComponent<ScrollViewer>();
             encyclopedia.ExitTeleport = areaExit;
 
-            PetsRoom petsRoom = Area(levelRoot, "PetsRoom", start + new Vector3(0.0f, 0.0f, 16.0f), 20.0f,
+            PetsRoom petsRoom = Area(levelRoot, "PetsRoom", start + new Vector3(-10.0f, 0.0f, 10.0f), 12.0f,
                 PetsRoom.kPlayerEnterPetsRoomEvent, PetsRoom.kPlayerExitPetsRoomEvent).AddComponent<PetsRoom>();
             petsRoom.GemFeederTexts = new string[] { "Bring a pet to me and I will feed it the gems you found." };
-            Area(petsRoom.gameObject, "GemFeeder", start + new Vector3(0.0f, 0.0f, 22.0f), 4.0f,
+            Area(petsRoom.gameObject, "GemFeeder", start + new Vector3(-10.0f, 0.0f, 14.0f), 4.0f,
                 VanityManager.kVanityManager_SwitchMode_GemFeeder, VanityManager.kVanityManager_SwitchMode_Off);
             string[] pets = { "eagle_red", "eagle_green", "eagle_yellow" };
             for (int i = 0; i < pets.Length; i++)
             {
-                GameObject stand = Child(petsRoom.gameObject, "PetStand_" + pets[i], start + new Vector3(6.0f * i - 6.0f, 0.0f, 12.0f));
+                GameObject stand = Child(petsRoom.gameObject, "PetStand_" + pets[i], start + new Vector3(4.0f * i - 14.0f, 0.0f, 6.0f));
                 GameObject model = (GameObject)Object.Instantiate(Resources.Load(PetData.GetPetData(pets[i]).mClosetAssetPath), stand.transform);
                 GameObject talk = Child(stand, "Talk", stand.transform.position + new Vector3(0.0f, 1.0f, 0.0f));
                 talk.layer = LayerMask.NameToLayer("Selectable");
