@@ -35,6 +35,7 @@ namespace Host
         static readonly Vector3 kDaisPosition = new Vector3(-8.0f, 0.0f, -6.0f);
         static readonly Vector3 kReturnPosition = new Vector3(8.0f, 0.0f, 0.0f);
         static readonly Vector3 kEventAreaSize = new Vector3(2.0f, 4.0f, 2.0f);
+        const float kAreaHeight = 4.0f;
 
         // Hands the engine the builder, then loads the first scene.
         public void Start()
@@ -93,9 +94,17 @@ namespace Host
                 return;
             }
             BuildPlayField(startPosition.transform.position);
+            LevelData levelData = LevelData.GetLevelDataFromLevelID(sceneName);
+            if (levelData == null || levelData.mType != LevelData.LevelType.Bonus)
+            {
+                // Stands in for the level's exit (the hubs are left by their teleporters): walking into it raises the
+                // event that opens the tally screen.
+                Area(null, "LevelEnd", startPosition.transform.position + kEndAreaPosition, kEndAreaSize,
+                    UIManager.kEvent_ShowTallyScreen, null);
+            }
             if (sceneName == GameSingletons.kVanityClosetLevelID)
             {
-                levelRoot.AddComponent<VanityCloset>();
+                BuildVanityCloset(levelRoot, startPosition.transform.position);
                 BuildEncyclopediaUIRoot();
             }
             if (sceneName == GameSingletons.kTabletLibraryLevelID)
@@ -135,34 +144,109 @@ namespace Host
             Child(stone, "thumb2").AddComponent<UISprite>();
             Child(stone, "fx").AddComponent<ParticleSystem>();
 
-            GameObject returnSpot = EventArea("ReturnSpot", start + kReturnPosition, kEventAreaSize, "event_sunchamber_close_scroll");
+            GameObject returnSpot = Area(null, "ReturnSpot", start + kReturnPosition, kEventAreaSize, "event_sunchamber_close_scroll", null);
             Teleporter teleport = Child(chamber, "ReturnTeleport").AddComponent<Teleporter>();
             teleport.TeleportLocation = returnSpot;
             chamber.AddComponent<SunChamberManager>().ReturnTeleport = teleport;
-            EventArea("Dais", start + kDaisPosition, kEventAreaSize, "event_sunchamber_open_scroll");
+            Area(null, "Dais", start + kDaisPosition, kEventAreaSize, "event_sunchamber_open_scroll", null);
+        }
+
+        // The vanity hub: VanityManager and what the scene hands it (the closet with its camera box, statues and cameras,
+        // the encyclopedia's ScrollViewer, the pets room), and the areas the hero walks into, off the ways between the
+        // others. The hero starts on the exit pad (leaving it raises Enter, coming back Leave); the closet and the
+        // encyclopedia stand either side of the hub's centre ahead, where their windows' close teleports him; the pets
+        // room lies behind on the closet's side, a pet on each stand along its near side, the gem feeder at its back.
+        static void BuildVanityCloset(GameObject levelRoot, Vector3 start)
+        {
+            GameObject centre = Child(levelRoot, "HubCentre", start + new Vector3(0.0f, 0.0f, -6.0f));
+            GameObject exitPad = Area(levelRoot, "ExitTeleporter", start, Square(4.0f), VanityManager.kVanityManager_Leave,
+                VanityManager.kVanityManager_Enter);
+            Teleporter areaExit = Child(levelRoot, "AreaExit", centre.transform.position).AddComponent<Teleporter>();
+            areaExit.TeleportLocation = centre;
+
+            VanityCloset closet = Area(levelRoot, "VanityCloset", start + new Vector3(-8.0f, 0.0f, -6.0f), Square(6.0f),
+                VanityManager.kVanityManager_SwitchMode_VanityCloset, VanityManager.kVanityManager_SwitchMode_Off).AddComponent<VanityCloset>();
+            closet.ExitTeleport = areaExit;
+            closet.VanityCameraBox = Child(closet.gameObject, "VanityCameraBox", start);
+            closet.VanityCameraBox.AddComponent<CameraBoxSimpleFixed>();
+            closet.UI3DRootGO = Child(closet.gameObject, "UI3DRoot", start);
+            closet.PlayerCamera = Child(closet.gameObject, "PlayerCamera", start).AddComponent<Camera>();
+            closet.StatueRotate = Child(closet.gameObject, "StatueRotate", closet.transform.position).transform;
+            closet.Statues = new GameObject[VanityCloset.kNumStatues];
+            for (int i = 0; i < closet.Statues.Length; i++)
+            {
+                closet.Statues[i] = Child(closet.StatueRotate.gameObject, "Statue" + (i + 1),
+                    closet.transform.position + Quaternion.Euler(0.0f, 120.0f * i, 0.0f) * new Vector3(0.0f, 0.0f, -2.0f));
+            }
+
+            ScrollViewer encyclopedia = Area(levelRoot, "Encyclopedia", start + new Vector3(8.0f, 0.0f, -6.0f), Square(6.0f),
+                VanityManager.kVanityManager_SwitchMode_Encyclopedia, VanityManager.kVanityManager_SwitchMode_Off).AddComponent<ScrollViewer>();
+            encyclopedia.ExitTeleport = areaExit;
+
+            PetsRoom petsRoom = Area(levelRoot, "PetsRoom", start + new Vector3(-10.0f, 0.0f, 10.0f), Square(12.0f),
+                PetsRoom.kPlayerEnterPetsRoomEvent, PetsRoom.kPlayerExitPetsRoomEvent).AddComponent<PetsRoom>();
+            petsRoom.GemFeederTexts = new string[] { "Bring a pet to me and I will feed it the gems you found." };
+            Area(petsRoom.gameObject, "GemFeeder", start + new Vector3(-10.0f, 0.0f, 14.0f), Square(4.0f),
+                VanityManager.kVanityManager_SwitchMode_GemFeeder, VanityManager.kVanityManager_SwitchMode_Off);
+            string[] pets = { "eagle_red", "eagle_green", "eagle_yellow" };
+            for (int i = 0; i < pets.Length; i++)
+            {
+                GameObject stand = Child(petsRoom.gameObject, "PetStand_" + pets[i], start + new Vector3(4.0f * i - 14.0f, 0.0f, 6.0f));
+                GameObject model = (GameObject)Object.Instantiate(Resources.Load(PetData.GetPetData(pets[i]).mClosetAssetPath), stand.transform);
+                GameObject talk = Child(stand, "Talk", stand.transform.position + new Vector3(0.0f, 1.0f, 0.0f));
+                talk.layer = LayerMask.NameToLayer("Selectable");
+                talk.AddComponent<BoxCollider>().size = new Vector3(2.0f, 2.0f, 2.0f);
+                NPCPet npc = talk.AddComponent<NPCPet>();
+                npc.Controller = model.GetComponent<PetInPetRoom>();
+                npc.PetID = pets[i];
+                npc.TriggerRadius = 5.0f;
+                npc.EnableSpeechIconEvent = PetsRoom.kPlayerEnterPetsRoomEvent;
+                npc.DisableSpeechIconEvent = PetsRoom.kPlayerExitPetsRoomEvent;
+                npc.SpeechIconSprite = Child(talk, "SpeechIcon", talk.transform.position).AddComponent<UISprite>();
+                npc.UnownedTextData.Texts = new string[] { "Take me with you, hero!" };
+                npc.OwnedTextData.Texts = new string[] { "Ready when you are." };
+            }
+
+            VanityManager manager = Child(levelRoot, "VanityManager", start).AddComponent<VanityManager>();
+            manager.VanityCloset = closet;
+            manager.Encyclopedia = encyclopedia;
+            manager.ExitTeleporter = exitPad;
+            manager.PetsRoom = petsRoom;
+        }
+
+        static GameObject Child(GameObject parent, string name, Vector3 position)
+        {
+            GameObject go = new GameObject(name);
+            go.transform.parent = parent != null ? parent.transform : null;
+            go.transform.position = position;
+            return go;
         }
 
         static GameObject Child(GameObject parent, string name)
         {
-            GameObject child = new GameObject(name);
-            child.transform.SetParent(parent.transform, false);
-            return child;
+            return Child(parent, name, parent.transform.position);
         }
 
-        // A trigger area that raises an event when the hero first walks into it (once: the hero's two colliders would
-        // raise it twice).
-        public static GameObject EventArea(string name, Vector3 position, Vector3 size, string eventOnEnter)
+        static Vector3 Square(float size)
         {
-            GameObject go = new GameObject(name);
+            return new Vector3(size, kAreaHeight, size);
+        }
+
+        // A trigger area the hero walks into: entering raises onEnter; leaving raises onExit or, without one, the area
+        // raises its event once (the hero's two colliders would raise it twice).
+        public static GameObject Area(GameObject parent, string name, Vector3 centre, Vector3 size, string onEnter, string onExit)
+        {
+            GameObject go = Child(parent, name, centre);
             go.layer = LayerMask.NameToLayer("TriggerSwitch");
-            go.transform.position = position;
             BoxCollider area = go.AddComponent<BoxCollider>();
             area.isTrigger = true;
             area.size = size;
             TriggerSwitch trigger = go.AddComponent<TriggerSwitch>();
-            trigger.mEventOnEnter = eventOnEnter;
+            trigger.mEventOnEnter = onEnter;
+            trigger.mEventOnExit = onExit;
+            trigger.TriggerOnExit = onExit != null;
+            trigger.mTriggerOnlyOnce = onExit == null;
             trigger.mTriggerLayerMask = LayerMask.GetMask("PlayerCharacter");
-            trigger.mTriggerOnlyOnce = true;
             return go;
         }
 
@@ -184,7 +268,7 @@ namespace Host
             bank.mSfxSourcePrefab = Resources.Load<GameObject>(kSfxSourcePrefab);
         }
 
-        // A level's floor, its camera box and its end area; the scene's geometry and enemies are not built.
+        // A level's floor and its camera box; the scene's geometry and enemies are not built.
         static void BuildPlayField(Vector3 start)
         {
             GameObject ground = new GameObject("Ground");
@@ -201,17 +285,6 @@ namespace Host
             cameraArea.size = new Vector3(kGroundSize, kCameraBoxHeight, kGroundSize);
             cameraBoxGO.AddComponent<CameraBox>();
 
-            // Stands in for the level's exit: walking into it raises the event that opens the tally screen.
-            GameObject end = new GameObject("LevelEnd");
-            end.layer = LayerMask.NameToLayer("TriggerSwitch");
-            end.transform.position = start + kEndAreaPosition;
-            BoxCollider endArea = end.AddComponent<BoxCollider>();
-            endArea.isTrigger = true;
-            endArea.size = kEndAreaSize;
-            TriggerSwitch endSwitch = end.AddComponent<TriggerSwitch>();
-            endSwitch.mEventOnEnter = UIManager.kEvent_ShowTallyScreen;
-            endSwitch.mTriggerLayerMask = LayerMask.GetMask("PlayerCharacter");
-            endSwitch.mTriggerOnlyOnce = true;
         }
     }
 }

@@ -672,6 +672,7 @@ public class PlayerEntitlement
             mOwnedGemShards[index] += 100;
         }
 
+        mOwnedPets.Clear();
         int numOwnedPets = serializeData.GetIntParam();
         for (int index = 0; index < numOwnedPets; ++index)
         {
@@ -958,6 +959,7 @@ public class PlayerEntitlement
             mOwnedGemShards[index] = serializeData.GetIntParam();
         }
 
+        mOwnedPets.Clear();
         int numOwnedPets = serializeData.GetIntParam();
         for (int index = 0; index < numOwnedPets; ++index)
         {
@@ -1266,6 +1268,7 @@ public class PlayerEntitlement
         {
             mOwnedGemShards[index] = serializeData.GetIntParam();
         }
+        mOwnedPets.Clear();
         int numOwnedPets = serializeData.GetIntParam();
         for (int index = 0; index < numOwnedPets; ++index)
         {
@@ -2914,8 +2917,7 @@ public class PlayerEntitlement
         {
             mOwnedGemShards[index] = serializeData.GetIntParam();
         }
-        // Owned pets are appended without clearing the list first, so the list should be empty
-        // before this load runs.
+        mOwnedPets.Clear();
         int numOwnedPets = serializeData.GetIntParam();
         for (int index = 0; index < numOwnedPets; ++index)
         {

@@ -169,10 +169,10 @@ namespace Game.Tests
             Host.Player player = StartPastIntro();
             Enter("Palace1");
             // The level's trigger areas on the hero's way.
-            Host.SceneBuilder.EventArea("Courtyard", new Vector3(0, 0, -1.5f), new Vector3(8, 4, 1), "event_palace1_courtyard");
-            Host.SceneBuilder.EventArea("GateLocked", new Vector3(0, 0, -3), new Vector3(8, 4, 1), "event_palace1_gate_locked");
-            Host.SceneBuilder.EventArea("GateOpen", new Vector3(0, 0, -4.5f), new Vector3(8, 4, 1), "event_palace1_gate_open");
-            Host.SceneBuilder.EventArea("ThroneRoom", new Vector3(0, 0, -6), new Vector3(8, 4, 1), "event_palace1_throne_room");
+            Host.SceneBuilder.Area(null, "Courtyard", new Vector3(0, 0, -1.5f), new Vector3(8, 4, 1), "event_palace1_courtyard", null);
+            Host.SceneBuilder.Area(null, "GateLocked", new Vector3(0, 0, -3), new Vector3(8, 4, 1), "event_palace1_gate_locked", null);
+            Host.SceneBuilder.Area(null, "GateOpen", new Vector3(0, 0, -4.5f), new Vector3(8, 4, 1), "event_palace1_gate_open", null);
+            Host.SceneBuilder.Area(null, "ThroneRoom", new Vector3(0, 0, -6), new Vector3(8, 4, 1), "event_palace1_throne_room", null);
 
             player.Do("touch 512 330");
             Host.Player.Wait(3.0f);
