@@ -187,8 +187,7 @@ public class Container : MonoBehaviour, IEventListener
 		if (bFirstFrame == true)
 		{
 			GameObject prefab = Resources.Load("Prefabs/Effects/large_fire_explosion") as GameObject;
-			GameObject temp = (GameObject)(GameObject.Instantiate(prefab));
-			Utils.spawnOneShotPrefab(temp, transform.position, 4.0f);
+			Utils.spawnOneShotPrefab(prefab, transform.position, 4.0f);
 		}
 	
 		// Rises 0.1 units per frame, tied to frame rate. Exact equality works because MoveTowards
@@ -404,16 +403,19 @@ public class Container : MonoBehaviour, IEventListener
 			GameObject prefab = Resources.Load("Prefabs/Effects/large_fire_explosion") as GameObject;
 			GameObject temp = (GameObject)(GameObject.Instantiate(prefab));
 			Utils.spawnOneShotPrefab(temp, transform.position, 4.0f);
+			GameObject.Destroy(temp);
 			
 			prefab = Resources.Load("Prefabs/Effects/lava_steam") as GameObject;
 			temp = (GameObject)(GameObject.Instantiate(prefab));
 			temp.transform.localScale *= 2.0f;
 			Utils.spawnOneShotPrefab(temp, transform.position, 4.0f);
+			GameObject.Destroy(temp);
 			
 			prefab = Resources.Load("Prefabs/Effects/fire_jet_explosion_mid_air") as GameObject;
 			temp = (GameObject)(GameObject.Instantiate(prefab));
 			temp.transform.localScale *= 3.0f;
 			Utils.spawnOneShotPrefab(temp, transform.position, 4.0f);
+			GameObject.Destroy(temp);
 			// With mDestroyImmediately set, only the effects remain and the chest is gone this
 			// frame.
 			if (mDestroyImmediately)

@@ -82,10 +82,8 @@ public class RewardWindow : WindowBase
 
         coinPrefab = Resources.Load("Prefabs/UI/RewardScreenCoin") as GameObject;
         chestPrefab = Resources.Load("Level/FireDungeon/Props/reward_chest") as GameObject;
-        // The names of these two effect prefabs are crossed: openingFXPrefab loads the "item"
-        // effect and itemFXPrefab loads the "opening" effect.
-        openingFXPrefab = Resources.Load("Prefabs/Effects/reward_chest_item") as GameObject;
-        itemFXPrefab = Resources.Load("Prefabs/Effects/reward_chest_opening") as GameObject;
+        openingFXPrefab = Resources.Load("Prefabs/Effects/reward_chest_opening") as GameObject;
+        itemFXPrefab = Resources.Load("Prefabs/Effects/reward_chest_item") as GameObject;
         glowFXPrefab = Resources.Load("Prefabs/Effects/reward_glow") as GameObject;
 
         GameObject itemGO;
@@ -303,7 +301,7 @@ public class RewardWindow : WindowBase
         // displayed; mTimer starts at 0, so the first coin comes on the first frame.
         if (mTimer <= 0.0f && VanityInfo.IsNotRealVanity(mLootData.lootID))
         {            
-            ThrowCoins(1, mItem3DProxy2.transform.localPosition);           
+            ThrowCoins(1, mItem3DProxy2.transform.position);           
             mTimer = 0.75f;
         }
 
