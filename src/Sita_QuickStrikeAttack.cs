@@ -358,7 +358,6 @@ class Sita_QuickStrikeAttack : AttackScript, System.Collections.Generic.ICompare
     {
         mNavMeshAgent.areaMask = GameSingletons.GetInstance().GetWalkableMask();
         mNavMeshAgent.speed = mWeapon.mAttackInfo.mProjectileSpeed;
-        mfOrigAcceleration = mNavMeshAgent.acceleration;
         mNavMeshAgent.acceleration = 1000.0f;
 
         UnityEngine.NavMeshPath path = new UnityEngine.NavMeshPath();
