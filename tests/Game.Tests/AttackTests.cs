@@ -166,5 +166,88 @@ namespace Game.Tests
             Attack(3, false, 3.0f);
             Attack(4, false, 6.0f);
         }
+
+        static string Label(string name)
+        {
+            return GameObject.Find(name).GetComponent<UILabel>().text;
+        }
+
+        [Fact]
+        public void AHealthPotionInItsHudSlotHealsTheHurtHeroFully()
+        {
+            Play("rama");
+            // An enemy's blow of 44 (less his armor of 4) where he stands.
+            AttackInfo blow = new AttackInfo();
+            blow.mID = "blow";
+            blow.mDamage = 44;
+            GameObject hit = new GameObject("blow");
+            hit.layer = ObjectLayer.kEnemyProjectile;
+            hit.transform.position = mHero.GetComponent<Collider>().bounds.center;
+            hit.AddComponent<BoxCollider>().isTrigger = true;
+            hit.AddComponent<HitBox>().SetDataFromWeapon(new Weapon(blow, Weapon.eType.kMelee));
+            Host.Player.Wait(0.1f);
+            UnityEngine.Object.Destroy(hit);
+            Host.Player.Wait(1.0f);
+            Assert.Equal("60 / 100", Label("Player1Health Bar/HealthText"));
+
+            // A potion he carries, in the first potion slot.
+            mHero.EntitleConsumable(Consumable.eType.kHealthPotion);
+            mHero.AddToAvailableConsumableSlot(Consumable.eType.kHealthPotion);
+            Host.Player.Tap("Player1Potion1Button");
+            Assert.Equal("100 / 100", Label("Player1Health Bar/HealthText"));
+            Assert.Equal(0, mHero.GetConsumableCount(Consumable.eType.kHealthPotion));
+            // Drunk (1 s) and charged again (10 s), the empty slot is cleared.
+            Host.Player.Wait(12.0f);
+            Assert.Equal(Consumable.eType.kNone, mHero.GetConsumablesInSlots()[0]);
+        }
+
+        // Each basic melee asura Rama shoots down drops two experience orbs of 10, which fly to him once they have
+        // bounced (2 s): at 100 (ramalevelupdata: experiencelevel 1, 100) he reaches level 2, with its health (basehealth
+        // 2, 120), full.
+        [Fact]
+        public void ExperienceFromTheEnemiesHeKillsRaisesTheHerosLevel()
+        {
+            Play("rama");
+            mHero.SetInvincible(true);
+            for (int kill = 1; kill <= 5; kill++)
+            {
+                mPlayer.Do("spawn Basic Melee Asura 0 -15");
+                LogicCore enemy = Array.Find(UnityEngine.Object.FindObjectsOfType<LogicCore>(), core => core.miHealth > 0);
+                Touch(enemy.GetComponent<Collider>().bounds.center);
+                for (float t = 0.0f; t < 10.0f && enemy.miHealth > 0; t += 0.1f)
+                {
+                    Host.Player.Wait(0.1f);
+                }
+                Host.Player.Wait(5.0f);
+                Assert.Equal(kill * 20, mHero.GetExperience());
+                Assert.Equal(kill < 5 ? 1 : 2, mHero.GetLevel());
+            }
+            Assert.Equal("2", Label("Player1LevelRoot/LevelText"));
+            Assert.Equal("120 / 120", Label("Player1Health Bar/HealthText"));
+        }
+
+        // Rama's second special (rama_attack_2) is locked: its button offers it for its price (ramalevelupdata:
+        // attackgranted 2, 2, 100), and with the 100 gold of twenty dropped coins he buys it.
+        [Fact]
+        public void ALockedAttackIsOfferedForItsGoldPriceAndBoughtWithEnoughGold()
+        {
+            Play("rama");
+            Pickup.SpawnPickup(20, Resources.Load<GameObject>("Prefabs/Items/PickupGoldCoin"), mHero.transform.position, Quaternion.identity);
+            Host.Player.Wait(3.0f);
+            Assert.Equal(100, mHero.GetNumCoins());
+
+            Host.Player.Tap("Player1Attack2Button");
+            Assert.Equal("100", Label("AttackWindow/CoinText"));
+            Assert.Equal("100", Label("Attack0/NotOwned/GoldPriceLabel"));
+            Host.Player.Tap("Attack0/NotOwned/BuyButton");
+            Assert.Equal("100", Label("AttackPurchaseDialogue/PriceText"));
+            Host.Player.Tap("AttackPurchaseDialogue/BuyButton");
+
+            Assert.Equal(0, mHero.GetNumCoins());
+            Assert.True(mHero.IsAttackOwned("rama_attack_2"));
+            Assert.NotNull(GameObject.Find("Attack0/Owned"));
+            Assert.Null(GameObject.Find("Attack0/NotOwned"));
+            Assert.Equal("rama_attack_2", mHero.GetWeaponsInSlots()[1].attackID);
+        }
     }
 }

@@ -32,8 +32,6 @@ namespace Game.Tests
             Host.Player.Tap("LoadingScreenWindow/CloseButton");
             Host.Player.Wait(1.0f);
             mHero = PlayerManager.GetInstance().GetLocalPlayerBase();
-            // The hero prefab has no hit effect yet, and PlayerBase.setDamage spawns one before the damage lands.
-            mHero.mHitFx = Resources.Load<GameObject>("Prefabs/Effects/hit_spark");
             return player;
         }
 

@@ -67,8 +67,7 @@ namespace Game.Tests
         {
             Host.Player player = PlayPalace1("place hanuman");
             PlayerBase hanuman = PlayerManager.GetInstance().GetLocalPlayerBase();
-            // The hit effect the hero prefabs don't name yet (a blank placeholder), then an enemy's blow beyond his health.
-            hanuman.mHitFx = Resources.Load<GameObject>("Prefabs/Effects/hit");
+            // An enemy's blow beyond his health.
             AttackInfo blow = new AttackInfo();
             blow.mID = "blow";
             blow.mDamage = 1000;
