@@ -1,5 +1,5 @@
 // The start: `look`, what the screen shows, in plain text (the renderer's plain stand-in): the UI's buttons and
-// labels and, in a level, the hero, the enemies, the NPCs and the pickups.
+// labels and, in a level, the hero, the enemies, the NPCs, the pickups and the heroes' shots.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -43,6 +43,31 @@ namespace Host
             foreach (Pickup pickup in UnityEngine.Object.FindObjectsOfType<Pickup>())
             {
                 Console.Out.WriteLine("pickup " + pickup.name + " (" + pickup.meType + ")" + At(pickup));
+            }
+            Shots();
+        }
+
+        // The heroes' shots on the field (projectiles on the PlayerProjectile layer), counted by name.
+        static void Shots()
+        {
+            SortedDictionary<string, int> shots = new SortedDictionary<string, int>();
+            foreach (Projectile shot in UnityEngine.Object.FindObjectsOfType<Projectile>())
+            {
+                if (shot.gameObject.layer == ObjectLayer.kPlayerProjectile)
+                {
+                    string name = shot.name.Replace("(Clone)", "");
+                    int count;
+                    shots[name] = shots.TryGetValue(name, out count) ? count + 1 : 1;
+                }
+            }
+            List<string> counted = new List<string>();
+            foreach (KeyValuePair<string, int> shot in shots)
+            {
+                counted.Add(shot.Value + " " + shot.Key);
+            }
+            if (counted.Count > 0)
+            {
+                Console.Out.WriteLine("shots " + string.Join(", ", counted));
             }
         }
 
