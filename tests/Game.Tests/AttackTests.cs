@@ -60,9 +60,10 @@ namespace Game.Tests
             return Array.Find(UnityEngine.Object.FindObjectsOfType<LogicCore>(), near);
         }
 
-        // The attack button of the slot (0 for the default attack: a touch on the target), a touch on the target where
-        // the attack waits for one; the target's health falls, then the hero stands idle again. He is invincible, as
-        // the invincible potion makes him, so that the monster's blows don't cut his attack short.
+        // The attack button of the slot (0 for the basic attack: a touch on the target, then one beside the hero to end
+        // it), a touch on the target where the attack waits for one; the target's health falls, then the hero stands
+        // idle again. He is invincible, as the invincible potion makes him, so the monster's blows don't cut his attack
+        // short.
         void Attack(int slot, bool touchTarget, float seconds)
         {
             LogicCore target = Target();
