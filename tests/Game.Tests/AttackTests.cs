@@ -16,17 +16,7 @@ namespace Game.Tests
         // targets.
         void Play(string toy)
         {
-            mPlayer = new Host.Player(Path.Combine(RepoRoot(), "Resources"), mDataPath);
-            mPlayer.Start();
-            mPlayer.Do("place " + toy);
-            Host.Player.Wait(12.0f);
-            Host.Player.Tap("SinglePlayerButton");
-            Host.Player.Wait(3.0f);
-            Host.Player.Tap("Palace1");
-            Host.Player.Tap("LevelInfoCard/StartButton");
-            Host.Player.Wait(8.0f);
-            Host.Player.Tap("LoadingScreenWindow/CloseButton");
-            Host.Player.Wait(1.0f);
+            mPlayer = PlayLevel("place " + toy, "Palace1");
             mHero = PlayerManager.GetInstance().GetLocalPlayerBase();
             Touch(mHero.transform.position + Vector3.forward);
             Host.Player.Wait(0.5f);

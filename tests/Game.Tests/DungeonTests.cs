@@ -11,8 +11,7 @@ namespace Game.Tests
         // it); the dungeon's objects are placed as its scene places them.
         Host.Player EnterFireDungeon(string toy)
         {
-            Host.Player player = new Host.Player(Path.Combine(RepoRoot(), "Resources"), mDataPath);
-            player.Start();
+            Host.Player player = StartGame();
             Action<string> build = EngineLoop.sceneBuilder;
             EngineLoop.sceneBuilder = name =>
             {
@@ -31,11 +30,7 @@ namespace Game.Tests
             marker.name = "FireDungeon";
             marker.GetComponent<MapScreenLevel>().LevelID = "FireDungeon";
             Host.Player.Frames(1);
-            Host.Player.Tap("FireDungeon");
-            Host.Player.Tap("LevelInfoCard/StartButton");
-            Host.Player.Wait(8.0f);
-            Host.Player.Tap("LoadingScreenWindow/CloseButton");
-            Host.Player.Wait(1.0f);
+            EnterLevel("FireDungeon");
             Assert.Equal("FireDungeon", Application.loadedLevelName);
             return player;
         }

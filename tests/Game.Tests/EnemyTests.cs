@@ -20,17 +20,7 @@ namespace Game.Tests
         // Rama in Palace1, as the README's example starts a level.
         Host.Player PlayPalace1()
         {
-            Host.Player player = new Host.Player(Path.Combine(RepoRoot(), "Resources"), mDataPath);
-            player.Start();
-            player.Do("place rama");
-            Host.Player.Wait(12.0f);
-            Host.Player.Tap("SinglePlayerButton");
-            Host.Player.Wait(3.0f);
-            Host.Player.Tap("Palace1");
-            Host.Player.Tap("LevelInfoCard/StartButton");
-            Host.Player.Wait(8.0f);
-            Host.Player.Tap("LoadingScreenWindow/CloseButton");
-            Host.Player.Wait(1.0f);
+            Host.Player player = PlayLevel("place rama", "Palace1");
             mHero = PlayerManager.GetInstance().GetLocalPlayerBase();
             return player;
         }

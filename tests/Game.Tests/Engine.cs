@@ -54,6 +54,42 @@ namespace Game.Tests
             }
         }
 
+        // The game as the host starts it, with the repo's Resources and this test's data folder.
+        protected Host.Player StartGame()
+        {
+            Host.Player player = new Host.Player(Path.Combine(RepoRoot(), "Resources"), mDataPath);
+            player.Start();
+            return player;
+        }
+
+        // From the README's start: the station's line (a toy placed, or "station off" for the digital heroes), past
+        // the title screen's intro to the map, then the level's marker (EnterLevel).
+        protected Host.Player PlayLevel(string station, string marker)
+        {
+            Host.Player player = StartGame();
+            player.Do(station);
+            Host.Player.Wait(12.0f);
+            Host.Player.Tap("SinglePlayerButton");
+            Host.Player.Wait(3.0f);
+            if (station == "station off")
+            {
+                Host.Player.Tap("DigitalButton");
+                Host.Player.Wait(3.0f);
+            }
+            EnterLevel(marker);
+            return player;
+        }
+
+        // The map's marker of a level, its Start, then the loading screen's close button once the level stands.
+        protected static void EnterLevel(string marker)
+        {
+            Host.Player.Tap(marker);
+            Host.Player.Tap("LevelInfoCard/StartButton");
+            Host.Player.Wait(8.0f);
+            Host.Player.Tap("LoadingScreenWindow/CloseButton");
+            Host.Player.Wait(1.0f);
+        }
+
         public static string RepoRoot()
         {
             string dir = AppContext.BaseDirectory;

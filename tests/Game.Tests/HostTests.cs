@@ -8,8 +8,7 @@ namespace Game.Tests
     {
         Host.Player StartPastIntro()
         {
-            Host.Player player = new Host.Player(Path.Combine(RepoRoot(), "Resources"), mDataPath);
-            player.Start();
+            Host.Player player = StartGame();
             Host.Player.Wait(12.0f);
             return player;
         }

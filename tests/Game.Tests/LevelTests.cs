@@ -1,4 +1,3 @@
-using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -6,29 +5,10 @@ namespace Game.Tests
 {
     public class LevelTests : Engine
     {
-        // Rama on the base station, Single Player, the Palace1 marker on the map, its Start, then the loading
-        // screen's close button once the level stands.
-        Host.Player PlayPalace1()
-        {
-            Host.Player player = new Host.Player(Path.Combine(RepoRoot(), "Resources"), mDataPath);
-            player.Start();
-            player.Do("place rama");
-            Host.Player.Wait(12.0f);
-            Host.Player.Tap("SinglePlayerButton");
-            Host.Player.Wait(3.0f);
-            Assert.Null(GameObject.Find("Chapter2/VanityCloset"));
-            Host.Player.Tap("Palace1");
-            Host.Player.Tap("LevelInfoCard/StartButton");
-            Host.Player.Wait(8.0f);
-            Host.Player.Tap("LoadingScreenWindow/CloseButton");
-            Host.Player.Wait(1.0f);
-            return player;
-        }
-
         [Fact]
         public void FromTheMapTheHeroEntersALevelAndWalksWhereTheGroundIsTouched()
         {
-            Host.Player player = PlayPalace1();
+            Host.Player player = PlayLevel("place rama", "Palace1");
             PlayerBase hero = PlayerManager.GetInstance().GetLocalPlayerBase();
             Assert.Equal("Palace1", Application.loadedLevelName);
             Assert.Equal(ToyManager.eToy.Rama, hero.ToyType);
@@ -43,10 +23,11 @@ namespace Game.Tests
         [Fact]
         public void WalkingIntoTheEndAreaTalliesTheLevelAndUnlocksTheVanityCloset()
         {
-            Host.Player player = PlayPalace1();
+            Host.Player player = PlayLevel("place rama", "Palace1");
             player.Do("touch 512 330");
             Host.Player.Wait(3.0f);
             Assert.Null(GameObject.Find("TallyScreenWindow"));
+            Assert.Equal(0, PlayerEntitlement.GetPlayerEntitlement().GetLevelMaxProgress());
             player.Do("touch 512 330");
             Host.Player.Wait(6.0f);
 

@@ -32,11 +32,6 @@ namespace Game.Tests
             Assert.Null(FileManager.Load("saves", "none.dat"));
         }
 
-        void StartGame()
-        {
-            new Host.Player(Path.Combine(RepoRoot(), "Resources"), mDataPath).Start();
-        }
-
         [Theory]
         [InlineData(7)]
         [InlineData(8)]

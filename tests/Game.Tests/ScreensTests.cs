@@ -10,23 +10,18 @@ namespace Game.Tests
     {
         Host.Player StartPastIntro()
         {
-            Host.Player player = new Host.Player(Path.Combine(RepoRoot(), "Resources"), mDataPath);
-            player.Start();
+            Host.Player player = StartGame();
             player.Do("place rama");
             Host.Player.Wait(12.0f);
             return player;
         }
 
-        // From the title screen to the map, then the level's marker, its Start and the loading screen's close button.
+        // From the title screen to the map, then the level's marker (EnterLevel).
         static void Enter(string marker)
         {
             Host.Player.Tap("SinglePlayerButton");
             Host.Player.Wait(3.0f);
-            Host.Player.Tap(marker);
-            Host.Player.Tap("LevelInfoCard/StartButton");
-            Host.Player.Wait(8.0f);
-            Host.Player.Tap("LoadingScreenWindow/CloseButton");
-            Host.Player.Wait(1.0f);
+            EnterLevel(marker);
         }
 
         // Touches the play field where an object of the scene shows.

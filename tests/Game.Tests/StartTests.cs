@@ -10,8 +10,7 @@ namespace Game.Tests
         [Fact]
         public void BootReachesTheTitleScreensReadyState()
         {
-            Host.Player player = new Host.Player(Path.Combine(RepoRoot(), "Resources"), mDataPath);
-            player.Start();
+            Host.Player player = StartGame();
             Assert.NotNull(GameObject.Find("SkipIntroButton"));
 
             Host.Player.Wait(12.0f);
@@ -25,8 +24,7 @@ namespace Game.Tests
         [Fact]
         public void FreeTrialPlaysTodaysToyInTheTrialLevel()
         {
-            Host.Player player = new Host.Player(Path.Combine(RepoRoot(), "Resources"), mDataPath);
-            player.Start();
+            Host.Player player = StartGame();
             player.Do("station off");
             Host.Player.Wait(12.0f);
             Host.Player.Tap("FreeTrialButton");

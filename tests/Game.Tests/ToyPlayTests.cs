@@ -6,29 +6,6 @@ namespace Game.Tests
 {
     public class ToyPlayTests : Engine
     {
-        // A toy on the base station (or the station off: digital heroes), Single Player, the Palace1 marker on the map,
-        // its Start, then the loading screen's close button once the level stands.
-        Host.Player PlayPalace1(string station)
-        {
-            Host.Player player = new Host.Player(Path.Combine(RepoRoot(), "Resources"), mDataPath);
-            player.Start();
-            player.Do(station);
-            Host.Player.Wait(12.0f);
-            Host.Player.Tap("SinglePlayerButton");
-            Host.Player.Wait(3.0f);
-            if (station == "station off")
-            {
-                Host.Player.Tap("DigitalButton");
-                Host.Player.Wait(3.0f);
-            }
-            Host.Player.Tap("Palace1");
-            Host.Player.Tap("LevelInfoCard/StartButton");
-            Host.Player.Wait(8.0f);
-            Host.Player.Tap("LoadingScreenWindow/CloseButton");
-            Host.Player.Wait(1.0f);
-            return player;
-        }
-
         // What an enemy drops and a level scene places: a trigger the hero walks into.
         static T PlaceAtHero<T>(string name) where T : MonoBehaviour
         {
@@ -41,7 +18,7 @@ namespace Game.Tests
         [Fact]
         public void ExperienceEarnedInALevelIsWrittenBackToTheToy()
         {
-            PlayPalace1("place hanuman");
+            PlayLevel("place hanuman", "Palace1");
             Pickup mana = PlaceAtHero<Pickup>("mana");
             mana.meType = Pickup.eType.kExperience;
             mana.miValue = 40;
@@ -65,7 +42,7 @@ namespace Game.Tests
         [Fact]
         public void AToyKilledInALevelStaysDeadUntilTheReviveTriggerRevivesIt()
         {
-            Host.Player player = PlayPalace1("place hanuman");
+            Host.Player player = PlayLevel("place hanuman", "Palace1");
             PlayerBase hanuman = PlayerManager.GetInstance().GetLocalPlayerBase();
             // An enemy's blow beyond his health.
             AttackInfo blow = new AttackInfo();
@@ -102,7 +79,7 @@ namespace Game.Tests
         [Fact]
         public void OnThePedestalScreenANewHeroIsPreviewedAndHerPurchaseAnsweredUnpaid()
         {
-            Host.Player player = PlayPalace1("station off");
+            Host.Player player = PlayLevel("station off", "Palace1");
             for (int i = 0; i < 4; i++)
             {
                 Host.Player.Tap("NextToyButton");

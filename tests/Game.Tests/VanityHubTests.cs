@@ -10,28 +10,14 @@ namespace Game.Tests
         // and the map's Vanity Closet marker and its Start load the hub; then the loading screen's close button.
         Host.Player EnterVanityCloset(string toy)
         {
-            Host.Player player = new Host.Player(Path.Combine(RepoRoot(), "Resources"), mDataPath);
-            player.Start();
-            player.Do("place " + toy);
-            Host.Player.Wait(12.0f);
-            Host.Player.Tap("SinglePlayerButton");
-            Host.Player.Wait(3.0f);
-            Host.Player.Tap("Palace1");
-            Host.Player.Tap("LevelInfoCard/StartButton");
-            Host.Player.Wait(8.0f);
-            Host.Player.Tap("LoadingScreenWindow/CloseButton");
-            Host.Player.Wait(1.0f);
+            Host.Player player = PlayLevel("place " + toy, "Palace1");
             player.Do("touch 512 330");
             Host.Player.Wait(3.0f);
             player.Do("touch 512 330");
             Host.Player.Wait(6.0f);
             Host.Player.Tap("TallyScreenWindow/MainCard/CloseButton");
             Host.Player.Wait(3.0f);
-            Host.Player.Tap("Chapter2/VanityCloset");
-            Host.Player.Tap("LevelInfoCard/StartButton");
-            Host.Player.Wait(8.0f);
-            Host.Player.Tap("LoadingScreenWindow/CloseButton");
-            Host.Player.Wait(1.0f);
+            EnterLevel("Chapter2/VanityCloset");
             Assert.Equal("VanityCloset", Application.loadedLevelName);
             return player;
         }
@@ -130,11 +116,7 @@ namespace Game.Tests
             // Out through the exit pad to the map, and into Palace1: the eagle keeps by the walking hero.
             WalkTo(player, "ExitTeleporter", 8.0f);
             Assert.NotNull(GameObject.Find("MapScreenWindow/Chapter1/Palace1"));
-            Host.Player.Tap("Palace1");
-            Host.Player.Tap("LevelInfoCard/StartButton");
-            Host.Player.Wait(8.0f);
-            Host.Player.Tap("LoadingScreenWindow/CloseButton");
-            Host.Player.Wait(1.0f);
+            EnterLevel("Palace1");
             Assert.Equal("eagle_red", Hero().GetPet().GetPetData().mID);
             player.Do("touch 512 330");
             Host.Player.Wait(4.0f);
@@ -182,7 +164,7 @@ namespace Game.Tests
         [Fact]
         public void OwnedPetsReadTwiceFromTheProfileAreSavedOnce()
         {
-            new Host.Player(Path.Combine(RepoRoot(), "Resources"), mDataPath).Start();
+            StartGame();
             PlayerEntitlement profile = PlayerEntitlement.GetPlayerEntitlement();
             profile.EntitlePet(3);
             profile.SaveEntitlementsToFile();
