@@ -229,9 +229,7 @@ public class FloorHazardGate : Triggerable
 		if (Visual != null)
 		{
 			mfTimer = Mathf.Max(0.0f, mfTimer);
-			// Divides by OpeningDuration, not ClosingDuration, so the shrink only reaches the
-			// start scale smoothly when the two are equal.
-			float t = mfTimer / OpeningDuration;
+			float t = mfTimer / ClosingDuration;
 			t = Utils.SineEaseIn(0.0f, 1.0f, t, 1.0f);
 			
 			Vector3 scale = Vector3.Lerp(VisualStartScale, VisualEndScale, t);

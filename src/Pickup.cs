@@ -267,10 +267,10 @@ public class Pickup : MonoBehaviour
          "mahiravana_bone_helmet", "mahiravana_bone_outfit", "mahiravana_bone_weapon",
          "mahiravana_darkness_helmet", "mahiravana_darkness_outfit", "mahiravana_darkness_weapon",
          "mahiravana_metal_helmet", "mahiravana_metal_outfit", "mahiravana_metal_weapon",
-         "mahiravana_basic_gold_helmet", "mahiravana_basic_gold_outfit", "mahiravana_basic_gold_weapon",
-         "mahiravana_basic_ruby_helmet", "mahiravana_basic_ruby_outfit", "mahiravana_basic_ruby_weapon",
-         "mahiravana_basic_emerald_helmet", "mahiravana_basic_emerald_outfit", "mahiravana_basic_emerald_weapon",
-         "mahiravana_basic_amethyst_helmet", "mahiravana_basic_amethyst_outfit", "mahiravana_basic_amethyst_weapon",
+         "mahiravana_basic_gold_helmet", "mahiravana_basic_gold_weapon", "mahiravana_basic_gold_outfit",
+         "mahiravana_basic_ruby_helmet", "mahiravana_basic_ruby_weapon", "mahiravana_basic_ruby_outfit",
+         "mahiravana_basic_emerald_helmet", "mahiravana_basic_emerald_weapon", "mahiravana_basic_emerald_outfit",
+         "mahiravana_basic_amethyst_helmet", "mahiravana_basic_amethyst_weapon", "mahiravana_basic_amethyst_outfit",
          "rama_fire_helmet", "rama_fire_bow", "rama_fire_outfit",
          "rama_poison_helmet", "rama_poison_bow", "rama_poison_outfit",
          "rama_lightning_helmet", "rama_lightning_bow", "rama_lightning_outfit",
@@ -465,7 +465,7 @@ public class Pickup : MonoBehaviour
 
     #region Monobehavior Functions
 
-    void Start()
+    protected virtual void Start()
     {
         // I feel like this shouldn't be this complicated...but Unity is being a
         // real herp derp forcing all OneShotPrefabs to be a root GameObject
@@ -798,6 +798,8 @@ public class Pickup : MonoBehaviour
 
                         "You have found the " + GlobalData.noteTextColor + name + GlobalData.endTextColor + "!" + '\n' + "Equip it in the " + GlobalData.noteTextColor + "Armory Cave" + GlobalData.endTextColor + "!",
                         mEventOnPickup);
+                // The window shows its own copy of the item.
+                UnityEngine.Object.Destroy(pickupEquipGO);
             }
 
             if (bSharedPickup)
@@ -863,11 +865,11 @@ public class PickupGateKey : Pickup
 
     #region Monobehavior Functions
 
-    void Start()
+    protected override void Start()
     {
-        // This Start takes the place of the base Start, so no trail is spawned, no bounce floor is
-        // set and no original scale is stored for a key. The closest gate is taken from the spawn
-        // position.
+        // The base setup first (trail, bounce floor, original scale); the closest gate is taken
+        // from the spawn position.
+        base.Start();
         LockedGate closeGate = GameManager.GetInstance().GetClosestGateFromPos(this.transform.position);
         Destination = closeGate.gameObject;
     }

@@ -17,7 +17,10 @@ public class UIGather : MonoBehaviour {
 			return;
 		foreach(GameObject window in this.Windows){
 			if (window == null)
+			{
 				Debug.Log (window);
+				continue;
+			}
 			GameObject clone = GameObject.Instantiate(window) as GameObject;
 			clone.name = window.name;
 			// false keeps the local transform, placing the clone relative to this parent.
