@@ -377,6 +377,11 @@ public class UICamera : MonoBehaviour
     internal static Vector3 ScreenToWorld(GameObject go, Vector2 screenPos)
     {
         UIRoot root = NGUITools.FindInParents<UIRoot>(go);
+        if (root == null && go.layer == LayerMask.NameToLayer("NGUI"))
+        {
+            // Outside the UI, an object on the UI's layer is placed by the UI's camera.
+            root = Object.FindObjectOfType<UIRoot>();
+        }
         float adjustment = (root != null) ? root.PixelSizeAdjustment() : 1f;
         Vector3 local = new Vector3((screenPos.x - Screen.width * 0.5f) * adjustment,
                                     (screenPos.y - Screen.height * 0.5f) * adjustment, 0f);

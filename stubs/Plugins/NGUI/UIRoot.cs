@@ -9,6 +9,13 @@ public class UIRoot : MonoBehaviour
     /// </summary>
     public int manualHeight = 720;
 
+    // As NGUI's root does, scales the UI so that its height spans 2 world units: UI objects moved in world space
+    // (the HUD's pickup trails) move at the speeds the game gives them.
+    void Awake()
+    {
+        transform.localScale = Vector3.one * (2f / manualHeight);
+    }
+
     /// <summary>
     /// UI units per screen pixel for the root above the given object, or 1 when there is none.
     /// </summary>
