@@ -1,5 +1,4 @@
 using System.Globalization;
-using System.IO;
 using UnityEngine;
 
 namespace Game.Tests
@@ -13,17 +12,7 @@ namespace Game.Tests
 
         protected void PlayPalace1()
         {
-            mPlayer = new Host.Player(Path.Combine(RepoRoot(), "Resources"), mDataPath);
-            mPlayer.Start();
-            mPlayer.Do("place rama");
-            Host.Player.Wait(12.0f);
-            Host.Player.Tap("SinglePlayerButton");
-            Host.Player.Wait(3.0f);
-            Host.Player.Tap("Palace1");
-            Host.Player.Tap("LevelInfoCard/StartButton");
-            Host.Player.Wait(8.0f);
-            Host.Player.Tap("LoadingScreenWindow/CloseButton");
-            Host.Player.Wait(1.0f);
+            mPlayer = PlayLevel("place rama", "Palace1");
             mHero = PlayerManager.GetInstance().GetLocalPlayerBase();
         }
 
