@@ -72,16 +72,11 @@ namespace Game.Tests
                 (mFinished.ContainsKey(core) ? string.Join(", ", mFinished[core]) : "nothing"));
         }
 
-        // The hero's arrows do not fly yet (hero prefab): a hit box of the hero's own weapon on the PlayerProjectile
-        // layer, where an arrow would meet the enemy, stands for one.
-        static void HitWithHerosArrow(LogicCore enemy)
+        // A touch where the object shows on the screen: on the ground the hero walks there, on an enemy he attacks it.
+        static void Touch(Host.Player player, Vector3 at)
         {
-            GameObject arrow = new GameObject("arrow");
-            arrow.layer = LayerMask.NameToLayer("PlayerProjectile");
-            arrow.transform.position = enemy.GetComponent<Collider>().bounds.center;
-            arrow.AddComponent<BoxCollider>().isTrigger = true;
-            arrow.AddComponent<HitBox>().SetDataFromWeapon(Weapon.GetWeaponReadOnly("rama_default_attack"));
-            UnityEngine.Object.Destroy(arrow, 0.1f);
+            Vector3 screen = Camera.main.WorldToScreenPoint(at);
+            player.Do("touch " + screen.x + " " + screen.y);
         }
 
         static int Pickups(Pickup.eType type)
@@ -179,18 +174,21 @@ namespace Game.Tests
             Assert.True(Finished(enemy, attack));
             Assert.True(mHero.GetCurrentHealthPercentage() < 100);
 
-            HitWithHerosArrow(enemy);
-            Run(0.1f);
-            Assert.Equal(enemy.miMaxHealth - 10, enemy.miHealth);
-            Assert.Equal("Task_HitReactBehavior", sCurTask.GetValue(enemy).GetType().Name);
-            Run(1.0f);
-            AssertFinished(enemy, "Task_HitReactBehavior");
-
-            while (enemy.miHealth > 0)
+            // A first touch walks; the next, on the enemy, sets the hero's arrows on it until it dies.
+            Touch(player, mHero.transform.position + Vector3.forward);
+            Run(0.5f);
+            Touch(player, enemy.GetComponent<Collider>().bounds.center);
+            for (float t = 0.0f; enemy.miHealth == enemy.miMaxHealth && t < 3.0f; t += Host.Player.kFrameSeconds)
             {
-                HitWithHerosArrow(enemy);
+                Run(Host.Player.kFrameSeconds);
+            }
+            Assert.InRange(enemy.miHealth, 1, enemy.miMaxHealth - 1);
+            Assert.Equal("Task_HitReactBehavior", sCurTask.GetValue(enemy).GetType().Name);
+            for (float t = 0.0f; enemy.miHealth > 0 && t < 20.0f; t += 0.5f)
+            {
                 Run(0.5f);
             }
+            AssertFinished(enemy, "Task_HitReactBehavior");
             Assert.Equal("Task_Death", sCurTask.GetValue(enemy).GetType().Name);
             Run(1.2f);
             Assert.True(enemy == null);
