@@ -171,8 +171,7 @@ namespace UnityEngine
                 {
                     value = Activator.CreateInstance(type);
                 }
-                else if (depth > 0 && type.IsClass && type.IsDefined(typeof(SerializableAttribute), false) &&
-                    !type.IsAbstract && !type.IsGenericType && !typeof(Object).IsAssignableFrom(type) &&
+                else if (depth > 0 && Object.IsSerializedClass(type) && !type.IsAbstract && !type.IsGenericType &&
                     type.GetConstructor(Type.EmptyTypes) != null)
                 {
                     value = Activator.CreateInstance(type);

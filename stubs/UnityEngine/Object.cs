@@ -339,7 +339,7 @@ namespace UnityEngine
                 {
                     object value = f.GetValue(copy);
                     if (value == null || value is string || value is Array || value is Object || value is Delegate ||
-                        value.GetType().IsValueType || IsSerializedClass(value.GetType()))
+                        value.GetType().IsValueType || IsList(value.GetType()) || IsSerializedClass(value.GetType()))
                     {
                         continue;
                     }
@@ -349,12 +349,17 @@ namespace UnityEngine
             }
         }
 
-        // A List or one of the game's own [Serializable] classes (the framework's collections are marked so too, but
-        // Unity serializes none but List).
-        static bool IsSerializedClass(Type type)
+        // One of the game's own [Serializable] classes, whose objects are serialized data (the framework's collections
+        // are marked so too, but Unity serializes none of them but List).
+        internal static bool IsSerializedClass(Type type)
         {
-            return (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) ||
-                (type.IsDefined(typeof(SerializableAttribute), false) && !(type.Namespace ?? "").StartsWith("System"));
+            return type.IsClass && type.IsDefined(typeof(SerializableAttribute), false) &&
+                !typeof(Object).IsAssignableFrom(type) && !(type.Namespace ?? "").StartsWith("System");
+        }
+
+        static bool IsList(Type type)
+        {
+            return type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>);
         }
 
         static void RepointFields(object target, Dictionary<object, object> map)
@@ -406,7 +411,7 @@ namespace UnityEngine
                 return copy;
             }
             Type type = value.GetType();
-            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+            if (IsList(type))
             {
                 IList list = (IList)value;
                 IList copy = (IList)Activator.CreateInstance(type);
@@ -416,8 +421,7 @@ namespace UnityEngine
                 }
                 return copy;
             }
-            if (type.IsClass && type.IsDefined(typeof(SerializableAttribute), false) && !(value is Object) &&
-                type.Assembly != typeof(object).Assembly)
+            if (IsSerializedClass(type))
             {
                 object copy = sMemberwiseClone.Invoke(value, null);
                 map[value] = copy;
