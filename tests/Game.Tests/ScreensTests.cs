@@ -180,10 +180,26 @@ namespace Game.Tests
         {
             StartPastIntro();
             Host.Player.Tap("EpisodesButton");
+            Host.Player.Wait(1.0f);
             EpisodePlayer episodes = GameObject.Find("VideosPanel").GetComponent<EpisodePlayer>();
             Assert.Equal(5, episodes.VideoDatas.Length);
             Assert.Equal("sugriva_gameplay", episodes.VideoDatas[2].YoutubeVideoID);
             Assert.NotNull(GameObject.Find("Episode5/Download"));
+
+            // Sharing a video asks the OS to start its share intent, with the video's link in the message.
+            TextWriter console = Console.Out;
+            StringWriter log = new StringWriter();
+            Console.SetOut(log);
+            try
+            {
+                Host.Player.Tap("Episode3/Share");
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            Assert.Contains("startActivity(android.content.Intent { setAction(\"ACTION_SEND\")", log.ToString());
+            Assert.Contains("watch?v=sugriva_gameplay", log.ToString());
 
             // The stand-in has no network: the game says so rather than open its web view.
             Host.Player.Tap("Episode3");
