@@ -51,6 +51,13 @@ public class VanityPedestal : MonoBehaviour
 	// MonoBehaviour methods
 	//
 
+	// The original scale is taken when the pedestal is made: the stats window starts on its stats tab, and until the
+	// vanity tab is first shown (which starts its pedestals) the window already scales the pages it hides toward zero.
+	public void Awake()
+	{
+		mOriginalScale = transform.localScale;
+	}
+
 	public void Start()
 	{
 		ButtonScript buttonScript = gameObject.GetComponent<ButtonScript>();
@@ -60,7 +67,6 @@ public class VanityPedestal : MonoBehaviour
 
       mSelectedFXPrefab = Resources.Load("Prefabs/Effects/select_glow") as GameObject;
       mEquippedFXPrefab = Resources.Load("Prefabs/Effects/equip_glow") as GameObject;
-		mOriginalScale = transform.localScale;
 	}
 
    /// <summary>

@@ -136,7 +136,10 @@ namespace Game.Tests
             Assert.Equal((Hero().GetBaseDamage() + 6).ToString(), GameObject.Find("DamageLabel/ValueLabel").GetComponent<UILabel>().text);
             Assert.Equal("+6", GameObject.Find("DamageLabel/VanityValueLabel").GetComponent<UILabel>().text);
 
-            // Sita's 21 outfits on 27 pedestals, the set she owns one of first, then the others in their order.
+            // The window opens on its stats tab; its vanity tab shows Sita's 21 outfits on 27 pedestals, the set she owns
+            // one of first, then the others in their order.
+            Assert.Null(GameObject.Find("VanityTab"));
+            player.Do("tap VanityButton");
             VanityPedestal[] pedestals = GameObject.Find("VanityTab/Pedestals").GetComponentsInChildren<VanityPedestal>();
             Assert.Equal(27, pedestals.Length);
             string[] first = { "sita_sun_helmet", "sita_sun_bow", "sita_sun_outfit", "sita_fire_helmet" };
