@@ -1,5 +1,5 @@
 // The start: `look`, what the screen shows, in plain text (the renderer's plain stand-in): the UI's buttons and
-// labels and, in a level, the hero, the enemies, the NPCs, the pickups and the heroes' shots.
+// labels and, in a level, the hero, his pet, the enemies, the NPCs, the pickups and the heroes' shots.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -33,7 +33,7 @@ namespace Host
                 Mathf.RoundToInt(hero.GetCurrentHealthPercentage() * max / 100f) + "/" + max + OnScreen(hero));
             foreach (EnemyBase enemy in UnityEngine.Object.FindObjectsOfType<EnemyBase>())
             {
-                Console.Out.WriteLine("enemy " + enemy.name + At(enemy) + " health " + enemy.miHealth + "/" + enemy.miMaxHealth +
+                Console.Out.WriteLine((enemy.GetComponent<Pet>() != null ? "pet " : "enemy ") + enemy.name + At(enemy) + " health " + enemy.miHealth + "/" + enemy.miMaxHealth +
                     OnScreen(enemy));
             }
             foreach (NPC npc in UnityEngine.Object.FindObjectsOfType<NPC>())
@@ -107,7 +107,8 @@ namespace Host
         }
 
         // Appends an active object's line and its children's, when it or something below it can be tapped or shows a
-        // text; returns whether it appended anything. A tappable object shows in brackets, named as `tap` takes it.
+        // text on the screen; returns whether it appended anything. A tappable object shows in brackets, named as
+        // `tap` takes it; one whose place is off the screen (a HUD slid out, another page) is left out.
         static bool Describe(Transform t, int depth, StringBuilder text)
         {
             if (!t.gameObject.activeSelf)
@@ -117,11 +118,12 @@ namespace Host
             int start = text.Length;
             string line = new string(' ', 2 * depth);
             GameObject go = t.gameObject;
+            bool onScreen = Player.OnScreen(go);
             bool tappable = (go.GetComponent<Collider>() != null || go.GetComponent<ButtonScript>() != null ||
-                go.GetComponent<UIButton>() != null) && UICamera.IsHittable(go);
+                go.GetComponent<UIButton>() != null) && UICamera.IsHittable(go) && onScreen;
             line += tappable ? "[" + TapName(t) + "]" : t.name;
             UILabel label = go.GetComponent<UILabel>();
-            bool shows = label != null && label.enabled && label.text.Length > 0;
+            bool shows = label != null && label.enabled && label.text.Length > 0 && onScreen;
             if (shows)
             {
                 line += " \"" + label.text.Replace("\n", "\\n") + "\"";
@@ -140,11 +142,11 @@ namespace Host
             return true;
         }
 
-        // The shortest "Parent/.../Name" that GameObject.Find answers with this object.
+        // The shortest "Parent/.../Name" that `tap` takes to this object (the first of that name on the screen).
         static string TapName(Transform t)
         {
             string name = t.name;
-            for (Transform parent = t.parent; GameObject.Find(name) != t.gameObject && parent != null; parent = parent.parent)
+            for (Transform parent = t.parent; Player.Shown(name) != t.gameObject && parent != null; parent = parent.parent)
             {
                 name = parent.name + "/" + name;
             }

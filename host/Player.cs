@@ -104,7 +104,7 @@ namespace Host
                 {
                     Do(line);
                 }
-                catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException)
+                catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException || e is OverflowException)
                 {
                     Console.Out.WriteLine("host: " + e.Message);
                 }
@@ -212,12 +212,40 @@ namespace Host
 
         static GameObject Named(string name)
         {
-            GameObject target = GameObject.Find(name);
+            GameObject target = Shown(name);
             if (target == null)
             {
-                throw new ArgumentException("no active object named " + name);
+                throw new ArgumentException(GameObject.Find(name) != null ? name + " is off the screen" : "no active object named " + name);
             }
             return target;
+        }
+
+        // The first of the active objects that GameObject.Find matches with name ("Name", "Parent/Child" or
+        // "/Root/Child") whose place is on the screen, as a touch can reach it; null when there is none.
+        public static GameObject Shown(string name)
+        {
+            string[] parts = name.TrimStart('/').Split('/');
+            foreach (Transform t in UnityEngine.Object.FindObjectsOfType<Transform>())
+            {
+                Transform above = t;
+                int i = parts.Length - 1;
+                for (; i >= 0 && above != null && above.name == parts[i]; i--)
+                {
+                    above = above.parent;
+                }
+                if (i < 0 && (!name.StartsWith("/") || above == null) && OnScreen(t.gameObject))
+                {
+                    return t.gameObject;
+                }
+            }
+            return null;
+        }
+
+        // Whether the object's place (where a touch on it lands) is on the screen; one outside the UI is.
+        public static bool OnScreen(GameObject go)
+        {
+            Vector2 at = UICamera.ScreenPointOf(go);
+            return at.x >= 0f && at.x <= Screen.width && at.y >= 0f && at.y <= Screen.height;
         }
 
         // The play field: the game's full-screen touch catcher.

@@ -153,9 +153,10 @@ namespace Game.Tests
             OwnEveryAttack();
             Attack(0, true, 4.0f);
             Attack(1, false, 3.0f);
-            Attack(2, true, 3.0f);
             Attack(3, false, 3.0f);
             Attack(4, false, 6.0f);
+            // The quick strike last: it carries her ahead, into the level's end area, which slides the HUD out.
+            Attack(2, true, 3.0f);
         }
 
         static string Label(string name)

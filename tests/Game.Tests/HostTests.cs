@@ -33,6 +33,14 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheHudSlidOffTheTitleScreenTakesNoTap()
+        {
+            Host.Player player = StartPastIntro();
+            ArgumentException refused = Assert.Throws<ArgumentException>(() => player.Do("tap Player1IconButton"));
+            Assert.Equal("Player1IconButton is off the screen", refused.Message);
+        }
+
+        [Fact]
         public void DraggingAcrossTheToyShopTurnsTheStatuesForACoin()
         {
             Host.Player player = StartPastIntro();

@@ -372,7 +372,9 @@ public class UICamera : MonoBehaviour
 
     /// <summary>
     /// The world point under a screen position in the UI that holds go. The UI root sits at the
-    /// screen's centre and counts pixelSizeAdjustment UI units per pixel.
+    /// screen's centre and counts pixelSizeAdjustment UI units per pixel; each UI under the root
+    /// (its child: the camera _MainUI, or the title screen's UI, moved with a camera of its own)
+    /// shows centred on the screen wherever it stands.
     /// </summary>
     internal static Vector3 ScreenToWorld(GameObject go, Vector2 screenPos)
     {
@@ -385,7 +387,7 @@ public class UICamera : MonoBehaviour
         float adjustment = (root != null) ? root.PixelSizeAdjustment() : 1f;
         Vector3 local = new Vector3((screenPos.x - Screen.width * 0.5f) * adjustment,
                                     (screenPos.y - Screen.height * 0.5f) * adjustment, 0f);
-        return (root != null) ? root.transform.TransformPoint(local) : local;
+        return (root != null) ? root.transform.TransformPoint(local + CameraPosition(root, go)) : local;
     }
 
     /// <summary>
@@ -418,7 +420,19 @@ public class UICamera : MonoBehaviour
             return centre;
         }
         float adjustment = root.PixelSizeAdjustment();
-        Vector3 local = root.transform.InverseTransformPoint(world);
+        Vector3 local = root.transform.InverseTransformPoint(world) - CameraPosition(root, go);
         return new Vector2(centre.x + local.x / adjustment, centre.y + local.y / adjustment);
+    }
+
+    // Where the root's child that holds go (the camera drawing it) stands in the root; zero for the
+    // root itself or an object outside it.
+    private static Vector3 CameraPosition(UIRoot root, GameObject go)
+    {
+        Transform t = go.transform;
+        while (t.parent != null && t.parent != root.transform)
+        {
+            t = t.parent;
+        }
+        return (t.parent != null) ? t.localPosition : Vector3.zero;
     }
 }
