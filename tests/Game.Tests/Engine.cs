@@ -90,6 +90,21 @@ namespace Game.Tests
             Host.Player.Wait(1.0f);
         }
 
+        // An enemy's blow of the damage (less the hero's armor) where the hero stands, for one frame.
+        protected static void Blow(PlayerBase hero, int damage)
+        {
+            AttackInfo blow = new AttackInfo();
+            blow.mID = "blow";
+            blow.mDamage = damage;
+            GameObject hit = new GameObject("blow");
+            hit.layer = ObjectLayer.kEnemyProjectile;
+            hit.transform.position = hero.GetComponent<Collider>().bounds.center;
+            hit.AddComponent<BoxCollider>().isTrigger = true;
+            hit.AddComponent<HitBox>().SetDataFromWeapon(new Weapon(blow, Weapon.eType.kMelee));
+            Host.Player.Wait(0.1f);
+            UnityEngine.Object.Destroy(hit);
+        }
+
         public static string RepoRoot()
         {
             string dir = AppContext.BaseDirectory;

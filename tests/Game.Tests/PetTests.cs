@@ -51,16 +51,7 @@ namespace Game.Tests
         {
             PlayWithPet(2);
             // An enemy's blow of 44 (less his armor of 4) where he stands.
-            AttackInfo blow = new AttackInfo();
-            blow.mID = "blow";
-            blow.mDamage = 44;
-            GameObject hit = new GameObject("blow");
-            hit.layer = ObjectLayer.kEnemyProjectile;
-            hit.transform.position = mHero.GetComponent<Collider>().bounds.center;
-            hit.AddComponent<BoxCollider>().isTrigger = true;
-            hit.AddComponent<HitBox>().SetDataFromWeapon(new Weapon(blow, Weapon.eType.kMelee));
-            Host.Player.Wait(0.1f);
-            UnityEngine.Object.Destroy(hit);
+            Blow(mHero, 44);
             Assert.Equal("60 / 100", Label("Player1Health Bar/HealthText"));
             Host.Player.Wait(3.0f);
             Assert.Equal("90 / 100", Label("Player1Health Bar/HealthText"));
