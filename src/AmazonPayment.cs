@@ -141,6 +141,12 @@ public class AmazonPayment
 			GameObject.Destroy (mWebView);
 			mWebView = null;
 			mCurrentUrl = null;
+
+			//Fadein BG
+			BackgroundMusic.GetInstance().fadein(2f);
+
+			//Enable nGUI
+			Utils.GetNGUICamera ().enabled = true;
 		}
 	}
 }

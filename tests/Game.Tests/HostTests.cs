@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
@@ -41,7 +42,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void DraggingAcrossTheToyShopTurnsTheStatuesForACoin()
+        public void DraggingAcrossTheToyShopTurnsTheStatuesForACoinAndAnAmazonPaymentOfflineGivesTheScreenBack()
         {
             Host.Player player = StartPastIntro();
             player.Do("tap ToyShopButton");
@@ -50,6 +51,13 @@ namespace Game.Tests
             // 0.1 degree a pixel: 3700 pixels held down turn the statues once around.
             player.Do("drag ToyShopWindow 3700");
             Assert.Equal(coins + 1, PlayerEntitlement.GetPlayerEntitlement().GetCoins());
+
+            // The payment page cannot load offline: its web view closes on an error, and the UI camera is back on.
+            player.Do("tap BuyButton");
+            player.Do("tap AmazonPayment/BuyButton");
+            Host.Player.Wait(0.5f);
+            Assert.Contains("internet connection", GameObject.Find("MessageDialogueWindow/MessageLabel").GetComponent<UILabel>().text);
+            Assert.True(Utils.GetNGUICamera().enabled);
         }
     }
 }
