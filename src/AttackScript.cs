@@ -239,8 +239,8 @@ public class AttackScript {
         if(!enemyDead()) // Is the enemy valid and alive.
         {
             Collider enemyCollider = mCurEnemy.GetComponent<Collider>();
-            // Assumes a live enemy has a Collider; a disabled one makes it out of reach.
-            if(!enemyCollider.enabled)
+            // A live enemy may lack a Collider; a disabled one makes it out of reach.
+            if(enemyCollider != null && !enemyCollider.enabled)
             {
                 return false;
             }
