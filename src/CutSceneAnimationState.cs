@@ -42,6 +42,11 @@ public class CutSceneAnimationState: MonoBehaviour, IEventListener
 		}
     }	
 	
+    void OnDestroy()
+    {
+		RemoveEvents();
+    }
+
     public void OnEvent(string eventString, string userData)
     {
 		foreach(AnimationStateData state in States)
