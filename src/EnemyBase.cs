@@ -276,6 +276,11 @@ public class EnemyBase : Triggerable, IRemoteDeathSync, ITargetableByPlayer
 	{
 		gameObject.SetActive (toggle);
 
+        if (mNetworkView == null)
+        {
+            mNetworkView = gameObject.GetComponent<NetworkView>();
+        }
+
         bool bPreConnect = false;
         if (Network.peerType == NetworkPeerType.Client)
         {
@@ -407,7 +412,7 @@ public class EnemyBase : Triggerable, IRemoteDeathSync, ITargetableByPlayer
 	{
 		DestroyPling();
 		
-		if(Network.peerType == NetworkPeerType.Server)
+		if(Network.peerType == NetworkPeerType.Server && mNetworkView != null)
 		{
 			GetClientServer().NPCServerDestroy(mNetworkView.viewID);
 		}
