@@ -701,7 +701,10 @@ public class EnemyTower : EnemyBase, IEventListener, IRemoteSync
 		{
 			EventManager.GetInstance().RemoveListener(mIntroEventName, this);
 			ReadyTower();
-			ReadyForceField();
+			if (mForceField != null)
+			{
+				ReadyForceField();
+			}
 		}
         mTowerSpawner.SetTaskStateFromStream(mParamPacket);
     }
