@@ -84,10 +84,17 @@ public class EpisodePlayer : MonoBehaviour
         {
             if (lVideoData.mDownloader != null)
             {
-                // Downloads are polled here rather than awaited. On completion the bytes are saved
+                // Downloads are polled here rather than awaited. On successful completion the bytes are saved
                 // under the video ID and the spinner becomes a check mark.
                 if (lVideoData.mDownloader.isDone)
                 {
+                    if (!string.IsNullOrEmpty(lVideoData.mDownloader.error))
+                    {
+                        lVideoData.mDownloader = null;
+                        lVideoData.mDownloadingSprite.spriteName = "";
+                        lVideoData.mDownloadingSprite.transform.localEulerAngles = Vector3.zero;
+                        continue;
+                    }
                     if (!Directory.Exists(mVideosPath))
                     {
                         Directory.CreateDirectory(mVideosPath);
@@ -112,6 +119,11 @@ public class EpisodePlayer : MonoBehaviour
     void OnVideoClickCallback(bool isDown, object userData)
     {
         UIManager.GetInstance().PlayGenericButtonClick();
+        if ((userData as VideoData).mDownloaded)
+        {
+            Handheld.PlayFullScreenMovie(mVideosPath + (userData as VideoData).YoutubeVideoID + ".mp4");
+            return;
+        }
         StartCoroutine(checkInternetConnection((bool isConnected) =>
         {
             if (isConnected)
@@ -231,6 +243,7 @@ public class EpisodePlayer : MonoBehaviour
     {
         if(mWebView != null)
         {
+            OnWebViewClose(mWebView);
             mWebView.Hide(false, UniWebViewTransitionEdge.None, 0.4f, null);
             Destroy(mWebView);
             mWebView = null;

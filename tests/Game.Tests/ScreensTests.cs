@@ -201,6 +201,12 @@ namespace Game.Tests
             Assert.Contains("startActivity(android.content.Intent { setAction(\"ACTION_SEND\")", log.ToString());
             Assert.Contains("watch?v=sugriva_gameplay", log.ToString());
 
+            // A download that fails saves nothing, and the video stays to be downloaded.
+            Host.Player.Tap("Episode1/Download");
+            Host.Player.Wait(0.5f);
+            Assert.False(episodes.VideoDatas[0].mDownloaded);
+            Assert.False(File.Exists(Application.persistentDataPath + "/videos/" + episodes.VideoDatas[0].YoutubeVideoID + ".mp4"));
+
             // The stand-in has no network: the game says so rather than open its web view.
             Host.Player.Tap("Episode3");
             Host.Player.Wait(0.5f);
