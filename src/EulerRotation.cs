@@ -10,8 +10,7 @@ public class EulerRotation : MonoBehaviour
 	// Update is called once per frame
 	void Update () 
 	{
-		Vector3 euler = transform.localEulerAngles;
-		euler += DegreesPerSecond * Time.deltaTime;
-		transform.localEulerAngles = euler;
+		Vector3 euler = DegreesPerSecond * Time.deltaTime;
+		transform.Rotate(euler, Space.Self);
 	}
 }
