@@ -118,6 +118,7 @@ public class EventManager : MonoBehaviour {
     public void RemoveGlobalListener(IEventListener el)
     {
         EventData removed = new EventData(el);
+        mGlobalListeners = new List<EventData>(mGlobalListeners);
         mGlobalListeners.RemoveAll(ed => ed.isEqual(removed));
     }
 
