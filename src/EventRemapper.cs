@@ -32,6 +32,11 @@ public class EventRemapper : MonoBehaviour, IEventListener {
         RegisterEvents();
 	}
 
+    void OnDestroy()
+    {
+        RemoveEvents();
+    }
+
     /// <summary>
     /// ConvertToRuntimeData to RuntimeData format, which is
     /// a lookup key of event name, with the event count as the
