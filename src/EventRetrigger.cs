@@ -27,22 +27,24 @@ public class EventRetrigger : MonoBehaviour, IEventListener {
 	}
 
     /// <summary>
-    /// OnDisable can run before Start; then removals are queued for events never added, and
+    /// OnDestroy can run before Start; then removals are queued for events never added, and
     /// flushing drops them.
     /// </summary>
-    void OnDisable()
+    void OnDestroy()
     {
         RemoveEvents();
+    }
+
+    void OnDisable()
+    {
         disabled = true;
     }
 
     void OnEnable()
     {
-        // The flag keeps the first OnEnable, which runs before Start, from registering a second
-        // time.
+        // Listeners stay registered while disabled; the flag gates OnEvent instead.
         if (disabled)
         {
-            RegisterEvents();
             disabled = false;
         }
     }
