@@ -31,6 +31,7 @@ public class FloorHazardSpikes : Triggerable, IEventListener
 	public string AttackInfoID = null;
 
 	bool mEnabled = false;
+	bool mShutdown = false;
 	float mfTimer = 0.0f;
 	Weapon mWeapon = null;
 	HitBox mHitBox = null;
@@ -181,6 +182,10 @@ public class FloorHazardSpikes : Triggerable, IEventListener
 
 	public override void OnTriggerSwitchEnter()
 	{
+		if (mShutdown)
+		{
+			return;
+		}
 		EnableSpikes();
 	}
 	
@@ -234,6 +239,7 @@ public class FloorHazardSpikes : Triggerable, IEventListener
 	{
 		if (eventString == ShutdownEvent)
 		{
+			mShutdown = true;
 			DisableSpikes();
 
 			if (StartUpEffect != null)
