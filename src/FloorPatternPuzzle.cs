@@ -112,8 +112,8 @@ public class FloorPatternPuzzle : MonoBehaviour
 	{
 		if (bFirstFrame)
 		{
-			// Short pause before resetting a wrong pattern; no LockEvent is sent, so pieces
-			// stepped on meanwhile still count.
+			// Short pause before resetting a wrong pattern; no LockEvent is sent, but pieces
+			// stepped on meanwhile are ignored until the reset clears the counters.
 			mfTimer = 0.5f;
 		}
 
@@ -139,6 +139,11 @@ public class FloorPatternPuzzle : MonoBehaviour
 
 	public void pieceWasActivated(int id)
 	{
+		if (miNumPiecesActivated >= SolvedCount)
+		{
+			return;
+		}
+
 		if (miNumPiecesActivated == 0)
 		{
 			miFirstPieceID = id;
