@@ -676,7 +676,7 @@ public class GameSingletons : IEventListener
     {
         string unityLevelID = Application.loadedLevelName;
         string gameLevelID = LevelData.DebugGetLevelIDBySceneName(unityLevelID);
-        SwitchLevel(gameLevelID, mLevel.StartPosition.name, false);
+        SwitchLevel(gameLevelID, GetCurrentLevel().StartPosition.name, false);
     }
 
     public void SwitchLevel(string levelID, string startPosName = null, bool waitForServerResponse = false)
