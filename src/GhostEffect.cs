@@ -32,6 +32,7 @@ public class GhostEffect : MonoBehaviour
 	private Renderer[] mRenderers = null;
 	
 	bool mbResetAnimParam = false;
+	int miAnimParamSetFrame = -1;
 	
 	// Use this for initialization
 	void Start () 
@@ -63,7 +64,7 @@ public class GhostEffect : MonoBehaviour
 		
 		// The animator parameter is set and then zeroed on a later Update, so it only acts as a
 		// one-shot trigger.
-		if(mbResetAnimParam)
+		if(mbResetAnimParam && Time.frameCount > miAnimParamSetFrame)
 		{
 			AnimComponent.SetInteger(miAnimParam, 0);	
 			mbResetAnimParam = false;
@@ -229,6 +230,7 @@ public class GhostEffect : MonoBehaviour
 			}
 			AnimComponent.SetInteger(miAnimParam, val);
 			mbResetAnimParam = true;
+			miAnimParamSetFrame = Time.frameCount;
 		}
 	}
 }
