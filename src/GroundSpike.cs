@@ -76,7 +76,7 @@ public class GroundSpike : MonoBehaviour
 				if(sproutObj != null)
 				{
 					Projectile proj = sproutObj.GetComponentInChildren<Projectile>();
-					proj.setOwner(transform);
+					proj.setOwner(owner);
 					proj.CopyWeaponData(attackId, statsAggregate);
 					if(proj is PlayerProjectile)
 					{
