@@ -20,7 +20,7 @@ public class Hanuman : PlayerBase
 	{
 		base.Start();
 		
-		// The indices matter: getSuperAttackWeapon returns slot 4, and slots 5 to 7 hold the
+		// The indices matter: getSuperAttackWeapon returns slot 3, and slots 5 to 7 hold the
 		// summons.
 		mAttacks = new Weapon[8];
 		
@@ -161,7 +161,7 @@ public class Hanuman : PlayerBase
 	
 	public override Weapon getSuperAttackWeapon()
 	{
-		return mAttacks[4];
+		return mAttacks[3];
 	}
 	
 	/// <summary>
