@@ -43,6 +43,7 @@ class Hanuman_BearSummonAttack : AttackScript
         miUpdateFnReturnValue = kUFRV_InAction;
         mStateMachine.changeState(kState_Spin);
         mbSpinning = false;
+        mbSetNavMesh = false;
         // A zero duration in the attack data falls back to one second, so the spin cannot end on
         // its first active frame.
         mfTimer = mWeapon.mAttackInfo.mAttackDuration == 0.0f ? 1.0f : mWeapon.mAttackInfo.mAttackDuration;
