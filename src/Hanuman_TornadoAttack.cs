@@ -43,6 +43,7 @@ class Hanuman_TornadoAttack : AttackScript
         miUpdateFnReturnValue = kUFRV_InAction;
         mStateMachine.changeState(kState_Spin);
         mbSpinning = false;
+        mbSetNavMesh = false;
         // A zero attack duration falls back to one second.
         mfTimer = mWeapon.mAttackInfo.mAttackDuration == 0.0f ? 1.0f : mWeapon.mAttackInfo.mAttackDuration;
     }
