@@ -41,7 +41,10 @@ public class HordeManager : MonoBehaviour
 	void OnDestroy()
 	{
 		mSpawners.Clear();
-		sHordeManager = null;
+		if (sHordeManager == this)
+		{
+			sHordeManager = null;
+		}
 	}
 
 	void Update()
