@@ -15,7 +15,7 @@ public class Jatayu : PlayerBase
     protected override void Start()
 	{
         base.Start();
-        // Slot indices are fixed: getSuperAttackWeapon returns slot 2, and slots 5 and 6 hold the
+        // Slot indices are fixed: getSuperAttackWeapon returns slot 4, and slots 5 and 6 hold the
         // summons, so a resize or reorder must keep those in step.
         mAttacks = new Weapon[7];
 
@@ -188,7 +188,7 @@ public class Jatayu : PlayerBase
     
     public override Weapon getSuperAttackWeapon()
     {
-        return mAttacks[2];
+        return mAttacks[4];
     }
 
     /// <summary>
