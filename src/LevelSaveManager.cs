@@ -70,7 +70,8 @@ public class LevelSaveManager
 
 	public void OnLevelLoadFinished(string levelName)
 	{
-		// Throws KeyNotFoundException for a level that has nothing saved.
-		LevelSaveData levelSaveData = mSavesPerLevel[levelName];
+		// Stays null for a level that has nothing saved.
+		LevelSaveData levelSaveData;
+		mSavesPerLevel.TryGetValue(levelName, out levelSaveData);
 	}
 }
