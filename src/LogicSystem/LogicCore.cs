@@ -1176,13 +1176,14 @@ namespace LogicSystem
                     bool slotSuccess = false;
                     // An idle state with an attack id only runs while its weapon can fire.
                     // Otherwise the enemy stays on the default idle below.
-                    bool doesEntryHaveProjectile = (mCurIdleBehavior.mIdleStates[miCurBehaviorEntry].mAttackInfoId != null &&
+                    bool validEntry = miCurBehaviorEntry >= 0;
+                    bool doesEntryHaveProjectile = validEntry && (mCurIdleBehavior.mIdleStates[miCurBehaviorEntry].mAttackInfoId != null &&
                                                    mIdleWeapons[miCurBehaviorEntry] != null);
                     if (doesEntryHaveProjectile)
                     {
                         slotSuccess = mIdleWeapons[miCurBehaviorEntry].canFire();
                     }
-                    if (!doesEntryHaveProjectile || slotSuccess)
+                    if (validEntry && (!doesEntryHaveProjectile || slotSuccess))
                     {
                         EnemyLogicTypes.IdleState state = behavior.mIdleStates[miCurBehaviorEntry];
                         // An idle state with no target types of its own borrows the attack
@@ -1563,6 +1564,7 @@ namespace LogicSystem
                 {
                     miDir = -miDir;
                     miCurWaypoint += 2 * miDir;
+                    miCurWaypoint = Mathf.Clamp(miCurWaypoint, 0, numWaypoints - 1);
                 }
             }
             else if (type == EnemyLogicTypes.SequenceType.Loop)
@@ -1637,6 +1639,7 @@ namespace LogicSystem
                 {
                     miBehaviorEntryDir = -miBehaviorEntryDir;
                     miCurBehaviorEntry += 2 * miBehaviorEntryDir;
+                    miCurBehaviorEntry = Mathf.Clamp(miCurBehaviorEntry, 0, behavior.mIdleStates.Count - 1);
                 }
             }
             else if (behavior.meSequenceType == EnemyLogicTypes.SequenceType.Event)
@@ -3455,7 +3458,7 @@ namespace LogicSystem
             {
                 foreach (Weapon weapon in mIdleWeapons)
                 {
-                    if (weapon.mAttackInfo.mName == attackId)
+                    if (weapon != null && weapon.mAttackInfo.mName == attackId)
                     {
                         if (bApplyBaseDamageMultiplier)
                         {
