@@ -180,7 +180,7 @@ namespace LogicSystem
 		void stateMoveTowardsTarget(bool bFirstFrame)
 		{
 			bool timeout = false;
-			if (bFirstFrame && isValidTarget(GetTargetTransform().gameObject))
+			if (bFirstFrame && isValidTarget(GetTargetTransform() != null ? GetTargetTransform().gameObject : null))
 			{
 				// Speed varies by up to 5% either way so several enemies do not move in lockstep.
 				// A base of 4 gives 3.8 to 4.2.
@@ -197,7 +197,7 @@ namespace LogicSystem
 			}
 
 			// Within 1 unit of the destination counts as arrived.
-			if (mLogicCore.navigationDone(1.0f) || !isValidTarget(GetTargetTransform().gameObject))
+			if (mLogicCore.navigationDone(1.0f) || !isValidTarget(GetTargetTransform() != null ? GetTargetTransform().gameObject : null))
 			{
 				stop(); // switch state to something else
 				return;
