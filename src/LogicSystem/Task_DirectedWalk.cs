@@ -115,7 +115,7 @@ namespace LogicSystem {
 			updateTargetPositionToTrack();
 
 			if (mbTrackTarget == true) {
-				mLogicCore.updateTargetHeadLookAt(mNoNavTargetPos);
+				mLogicCore.updateTargetHeadLookAt(mNavMeshAgent != null ? mTargetPosition : mNoNavTargetPos);
 				mTargetPosition.y = mStartPosition.y;
 			}
 
