@@ -191,13 +191,13 @@ public class Task_IdleBehavior : Task
         {
             miCurBehaviorEntry += miBehaviorEntryDir;
             // PingPong reverses at either end and steps back past the edge, e.g. with 3 entries:
-            // 0,1,2,1,0,1. With a single entry the index moves out of range and the lookup below
-            // throws.
+            // 0,1,2,1,0,1. With a single entry the index is clamped back to that entry.
             if (miCurBehaviorEntry >= behavior.mIdleStates.Count ||
                 miCurBehaviorEntry < 0)
             {
                 miBehaviorEntryDir *= -1;
                 miCurBehaviorEntry += (2 * miBehaviorEntryDir);
+                miCurBehaviorEntry = Mathf.Clamp(miCurBehaviorEntry, 0, behavior.mIdleStates.Count - 1);
             }
         }
         mCurIdleStateInfo = behavior.mIdleStates[miCurBehaviorEntry];
