@@ -63,7 +63,7 @@ namespace LogicSystem
 
 				mfTime = 0.0f;
 				// Time to cover the XZ distance at the idle movement speed, e.g. 10 units at speed
-				// 4 gives 2.5 seconds. A zero distance makes this zero and t below becomes 0/0.
+				// 4 gives 2.5 seconds. A zero distance makes this zero and t below is then taken as 1.
 				mfDuration = Utils.distanceXZ(mTargetPos, mStartPos) / mCurIdleStateInfo.mfMovementSpeed;
 
 				mLogicCore.copyWeaponData(mCurWeapon);
@@ -75,7 +75,7 @@ namespace LogicSystem
 			// Clamping stops the time at the duration so t never passes 1 and the eased lerp lands
 			// exactly on the target.
 			mfTime = UnityEngine.Mathf.Clamp(mfTime, 0.0f, mfDuration);
-			float t = mfTime/mfDuration;
+			float t = mfDuration > 0.0f ? mfTime/mfDuration : 1.0f;
 
 			t = Utils.SineEaseInOut(0.0f, 1.0f, t, 1.0f);
 
