@@ -15,7 +15,7 @@ namespace LogicSystem
         {
         }
 
-        public void initialize(UnityEngine.Transform transform, UnityEngine.Animator anim, UnityEngine.NavMeshAgent navAgent, LogicCore logicCore, int id)
+        public override void initialize(UnityEngine.Transform transform, UnityEngine.Animator anim, UnityEngine.NavMeshAgent navAgent, LogicCore logicCore, int id)
         {
             base.initialize(transform, anim, navAgent, logicCore, id);
 
