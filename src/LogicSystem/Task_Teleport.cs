@@ -118,13 +118,12 @@ namespace LogicSystem
                         if (NavMesh.SamplePosition(warpwPos, out navMeshHit, 5f, mask) == true)
                         {
                             NavMeshPath navMeshPath = new NavMeshPath();
-                            NavMesh.CalculatePath(mTransform.position, warpwPos, mask, navMeshPath);
+                            NavMesh.CalculatePath(mTransform.position, navMeshHit.position, mask, navMeshPath);
 
                             if (navMeshPath.status == NavMeshPathStatus.PathComplete)
                             {
-                                // The agent warps to the sampled point as picked, not to the
-                                // snapped NavMesh position.
-                                mNavMeshAgent.Warp(warpwPos);
+                                // The agent warps to the snapped NavMesh position.
+                                mNavMeshAgent.Warp(navMeshHit.position);
                                 bWarped = true;
                                 break;
                             }
