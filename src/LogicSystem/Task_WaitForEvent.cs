@@ -63,8 +63,8 @@ namespace LogicSystem
             if (bFirstFrame)
             {
                 string eventString = mCurIdleStateInfo.mWaveEndEvent;
-                // The listener is added on the first frame of waiting and removed in OnEvent;
-                // other exits leave it registered.
+                // The listener is added on the first frame of waiting and removed when the task
+                // stops.
                 EventManager.GetInstance().AddListener(eventString, this);
 
                 int animationState = EnemyLogicTypes.getRandomAnimationState(mCurIdleStateInfo.miAnimationStates);
@@ -121,6 +121,7 @@ namespace LogicSystem
 
         public override void stop(EnemyLogicTypes.MessageConditionals message)
         {
+            EventManager.GetInstance().RemoveListener(mCurIdleStateInfo.mWaveEndEvent, this);
             base.stop(message);
             mAnimComponent.SetInteger(AnimationStates.sAnimationState, 0);
             changeState(kState_Done);
