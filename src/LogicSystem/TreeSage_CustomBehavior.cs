@@ -85,6 +85,10 @@ namespace LogicSystem
 			{
 				float angle = Utils.angleBetweenPointsXZ(transform.position, targetTransform.position);
 				angle -= transform.localEulerAngles.y; // convert to local angle.
+				if (angle < 0f)
+				{
+					angle += 360f;
+				}
 
 				if (angle > 90f && angle <= 135f) // back right
 				{
