@@ -87,8 +87,9 @@ public class MessageDialogueWindow : WindowBase
 		// The callback fires only once; with none given, the UIManager closes the top window.
 		if( mCloseCallback != null )
 		{
-			mCloseCallback();
+			UIManager.OnWindowClose callback = mCloseCallback;
 			mCloseCallback = null;
+			callback();
 		}
 		else
 		{
