@@ -140,6 +140,7 @@ public class NPCPet : MonoBehaviour, IEventListener
 			this.mClicked = true;
 			PetData petData = PetData.GetPetData(this.PetID);
 			bool flag = PlayerEntitlement.GetPlayerEntitlement().IsPetOwned(petData.mSaveID);
+			this.mCurrentNPCTextData = flag ? this.OwnedTextData : this.UnownedTextData;
 			if (!flag)
 			{
 				// Purchase uses a custom close handler so ownership is rechecked after the window
