@@ -30,6 +30,7 @@ public class Orbit : MonoBehaviour
 	
 	private bool mbReverse;
 	private PlayerProjectile mProjectile;
+	private Vector3 mFixedCenter;
 	
 	void Start()
 	{
@@ -37,6 +38,7 @@ public class Orbit : MonoBehaviour
 		{
 			mEpicenter = transform;
 		}
+		mFixedCenter = transform.position;
 	}
 	
 	void Update()
@@ -77,7 +79,7 @@ public class Orbit : MonoBehaviour
 			}
 			else
 			{
-				center = mEpicenter.position + mCenterOffset;
+				center = ( mEpicenter == transform ? mFixedCenter : mEpicenter.position ) + mCenterOffset;
 			}
 			
 			// compute angle
