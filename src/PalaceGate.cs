@@ -29,7 +29,7 @@ public class PalaceGate : MonoBehaviour, IEventListener
 		AddEvents();
 		
 		// Default every stage to being advanced by the event
-		if ( StageTriggers == null && Stages != null )
+		if ( ( StageTriggers == null || StageTriggers.Length == 0 ) && Stages != null )
 		{
 			// StageTriggers is indexed by stage, so it needs one entry per stage.
 			StageTriggers = new TriggerType[ Stages.Length ];
