@@ -136,12 +136,14 @@ public class PalaceSwitchPuzzle : MonoBehaviour
 					mCurrentHealth   	-= damage;
 					if ( mCurrentHealth <= 0 )
 					{
+						mCurrentStageIndex = Stages.Length - 1;
+						SyncStage();
 						mStateMachine.changeState( kState_Finished );
 					}
 					
 					// Health per stage step. Health 100 with 5 stages gives 25 per step, so 60
 					// damage allows stage 60/25 = 2 under integer division.
-					int stepDiff 		= EnabledByHealth / ( Stages.Length - 1 );
+					int stepDiff 		= Mathf.Max( 1, EnabledByHealth / Mathf.Max( 1, Stages.Length - 1 ) );
 					mMaxStageIndex 		= ( EnabledByHealth - mCurrentHealth ) / stepDiff;
 					mMaxStageIndex 		= Mathf.Min( mMaxStageIndex, Stages.Length - 1 );
 				}
