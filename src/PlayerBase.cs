@@ -1900,7 +1900,9 @@ public class PlayerBase : MonoBehaviour {
         SyncLevel();
 
         for (int i = 0; i < sd.attacksInSlot.Length; i++) {
-            EntitleAttack(sd.attacksInSlot[i]);
+            if (!string.IsNullOrEmpty(sd.attacksInSlot[i])) {
+                EntitleAttack(sd.attacksInSlot[i]);
+            }
         }
         
         foreach (Consumable.eType type in sd.consumableCounts.Keys) {
