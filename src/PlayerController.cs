@@ -245,7 +245,7 @@ public class PlayerController : MonoBehaviour
             }
             
             // Server does the trigger logic for the spectator
-            if (mSpectatorCameraGuid == PlayerManager.GetInstance().GetLocalNetworkGUID())
+            if (mSpectatorCameraGuid == GetNetworkGUID())
             {
                 CameraBoxSelector.SetPosition(pos);
             }
