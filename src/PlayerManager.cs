@@ -311,6 +311,7 @@ public class PlayerManager {
             // same controller object keeps its place and no reference to it goes stale.
             mPlayerControllers.Add(guid, pc);
             mPlayerControllers.Remove(kLocalNetworkGUID);
+            pc.SetNetWorkGUID(guid);
         }
         else if (mLocalNetworkGUID != guid) {
             Utils.Assert(false, "Replacing local network guid \"localhost\" a second time");
