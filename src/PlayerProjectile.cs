@@ -368,15 +368,19 @@ public class PlayerProjectile : Projectile {
                     shockwaveSize = mWeapon.mAttackInfo.mShockwaveSize;
                 }
                     
-                int dmg = mWeapon.GetDamage();
+                int dmg = mWeapon != null ? mWeapon.GetDamage() : miShockwaveDamage;
                 s.launch(pos, mfShockwaveStartSize, shockwaveSize, mfShockwaveDuration, mfShockwaveSpin, dmg);
-                s.CopyWeaponData(mWeaponID, mWeapon.mAggregateStatsData);
+                if (mWeapon != null) {
+                    s.CopyWeaponData(mWeaponID, mWeapon.mAggregateStatsData);
+                }
                 s.setOwner(mOwner);
             }
             else {
                 Projectile p = temp.GetComponent<Projectile>();
                 if (p != null) {
-                    p.CopyWeaponData(mWeaponID, mWeapon.mAggregateStatsData);
+                    if (mWeapon != null) {
+                        p.CopyWeaponData(mWeaponID, mWeapon.mAggregateStatsData);
+                    }
                     p.setOwner(mOwner);
                 }
             }
@@ -403,7 +407,9 @@ public class PlayerProjectile : Projectile {
         pp.setTarget(target);
         pp.launch(start, end, mfRainDownProjectileSpeed * Random.Range(0.8f, 1.0f), miRainDownProjectileDamage, false);
 
-        pp.CopyWeaponData(mWeaponID, mWeapon.mAggregateStatsData);
+        if (mWeapon != null) {
+            pp.CopyWeaponData(mWeaponID, mWeapon.mAggregateStatsData);
+        }
 
         return go;
     }
