@@ -384,6 +384,16 @@ public class RewardWindow : WindowBase
 
         mChest.AddComponent<RewardChestTap>();
         Attach3D(mChest);
+
+        // Restart the sequence and clear whatever an earlier opening left behind.
+        mNumberOfTaps = 0;
+        if (mChestItem != null)
+        {
+            Object.Destroy(mChestItem);
+        }
+        mCloseButton.gameObject.SetActive(false);
+        mItemInfoPanel.gameObject.SetActive(false);
+        mStateMachine.changeState(kState_Spawning);
     }
 
     void Attach3D(GameObject go)
