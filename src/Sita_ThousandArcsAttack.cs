@@ -108,7 +108,10 @@ class Sita_ThousandArcsAttack : AttackScript
             }
 
             mWeapon.recharge();
-            mHitBoxController.disableAllHitBoxes();
+            if (mHitBoxController != null)
+            {
+                mHitBoxController.disableAllHitBoxes();
+            }
             mStateMachine.changeState(kStateWaitForAnimToEnd);
         }
     }
