@@ -548,14 +548,14 @@ public class SoundBank : MonoBehaviour
 	{
 		AudioSource source = null;
 		
-		// Unlike the 3D version, unknown names are not checked here and produce -1 ids.
+		// As in the 3D version, an unknown min name plays nothing and an unknown max name plays the min sound alone.
 		int minSoundIdInt = getSoundIdFromName(minSoundId);
 		int maxSoundIdInt = getSoundIdFromName(maxSoundId);
 		
 		
-		if(mCurSoundBank != null)
+		if(mCurSoundBank != null && minSoundIdInt >= 0)
 		{
-			int randomSoundId = Random.Range(minSoundIdInt, maxSoundIdInt+1);
+			int randomSoundId = Random.Range(minSoundIdInt, (maxSoundIdInt >= 0 ? maxSoundIdInt : minSoundIdInt)+1);
 			source = mCurSoundBank.playSoundInternal(pos, randomSoundId, volume, maxDistance, true, bLooping, false);
 		}
 		
