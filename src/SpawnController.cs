@@ -155,6 +155,8 @@ public class SpawnController : MonoBehaviour, IEventListener, ISpawnController
 					EventManager.GetInstance().TriggerEvent(mManualWaitEventName, null);
 					this.enabled = false;
 				}
+				else
+					mStateMachine.changeState(kState_ManualMode);
 			}
 			else
 			{
