@@ -515,6 +515,10 @@ public class SpawnPullDownController : MonoBehaviour, IEventListener, ISpawnCont
 		{
 			Destroy();
 		}
+		else if (mbManualMode && mbDestroyed)
+		{
+			onManualMode(false);
+		}
     }
 	
 	private void onManualMode(bool bFirstFrame)
