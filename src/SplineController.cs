@@ -150,6 +150,10 @@ public class SplineController : MonoBehaviour, IEventListener
     public void Reset()
     {
         RemoveEvents();
+        // Removals are only queued, and the flush drops every matching entry, so it runs before
+        // the listeners are added again.
+        EventManager.GetInstance().FlushRemovedListeners();
+        RegisterEvents();
         mStateMachine.changeState((int)eState.Reset);
         mCurrentIdx = 1;
         mCurrentTime = 0;
