@@ -46,10 +46,10 @@ public class Swirl : MonoBehaviour
         mfTimer = TimeOut;
         mCenter = transform.position;
         mfSpawnTimer = 0;
-        // Per-second radius change; a zero duration divides by zero. Example: start 1, end 3,
+        // Per-second radius change; a zero duration keeps the radius constant. Example: start 1, end 3,
         // duration 2 gives 1 per second.
-        mDeltaRadius.x = (XEndRadius - XStartRadius) / XRadiusDuration;
-        mDeltaRadius.z = (ZEndRadius - ZStartRadius) / ZRadiusDuration;
+        mDeltaRadius.x = XRadiusDuration != 0f ? (XEndRadius - XStartRadius) / XRadiusDuration : 0f;
+        mDeltaRadius.z = ZRadiusDuration != 0f ? (ZEndRadius - ZStartRadius) / ZRadiusDuration : 0f;
     }
 
 	void Update()
