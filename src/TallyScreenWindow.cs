@@ -38,7 +38,7 @@ public class TallyScreenWindow : WindowBase
 
 			// MainStars[0] is the only height reference, so every main star slot is treated as
 			// sitting at that height.
-			if (StarGO.transform.position.y < MainStars[0].transform.position.y)
+			if (Velocity.y < 0 && StarGO.transform.position.y < MainStars[0].transform.position.y)
 			{
 				// The sound plays only on the frame the flying star is still active. The star is
 				// hidden right after, so the sound does not repeat on later frames.
@@ -596,7 +596,7 @@ public class TallyScreenWindow : WindowBase
 		mStateMachine.changeState(kState_FlyIn);
 		mStateMachine.runStates();
 
-		PlayerEntitlement.GetPlayerEntitlement().SetLevelProgress(LevelData.GetLevelDataFromLevelID(currentLevelID).miUnlocksTo);
+		if (levelData != null) PlayerEntitlement.GetPlayerEntitlement().SetLevelProgress(levelData.miUnlocksTo);
  
 		//add stat
 		PlayerEntitlement.GetPlayerEntitlement().AddTallyCount("tally_counter_complete");
