@@ -278,7 +278,8 @@ public class Task_AttackEnemy : Task
 		if (!enemyDead())
 		{
 			// A disabled collider means the enemy cannot be hit right now, whatever the distance.
-			if (mCurEnemy.GetComponent<Collider>().enabled == false)
+			Collider enemyCollider = mCurEnemy.GetComponent<Collider>();
+			if (enemyCollider != null && enemyCollider.enabled == false)
 			{
 				return false;
 			}
