@@ -61,7 +61,18 @@ public class Task_GotoLocation : Task
         }
         else
         {
-            changeState((int)eState.kNavigate);
+            if (mNavMeshAgent != null)
+            {
+                changeState((int)eState.kNavigate);
+            }
+            else if (mCharacterController != null)
+            {
+                changeState((int)eState.kMove);
+            }
+            else
+            {
+                stop(true);
+            }
         }
     }
 
@@ -87,9 +98,20 @@ public class Task_GotoLocation : Task
         }
         else
         {
-            // Without an animation reset this goes straight to kNavigate, so it needs a non-null
-            // NavMeshAgent even when only a CharacterController was given.
-            changeState((int)eState.kNavigate);
+            // Without an animation reset this goes straight to kNavigate when a NavMeshAgent
+            // exists, else kMove with a CharacterController, else stops.
+            if (mNavMeshAgent != null)
+            {
+                changeState((int)eState.kNavigate);
+            }
+            else if (mCharacterController != null)
+            {
+                changeState((int)eState.kMove);
+            }
+            else
+            {
+                stop(true);
+            }
         }
     }
 
@@ -143,24 +165,21 @@ public class Task_GotoLocation : Task
 
     private void stateWaitForIdle(bool bFirstFrame)
     {
-        if (mAnimComponent != null)
+        // This state ends once layer 0 reports the idle state, or at once when there is no
+        // Animator.
+        if (mAnimComponent == null || mAnimComponent.GetCurrentAnimatorStateInfo(0).fullPathHash == AnimationStates.sIdle)
         {
-            // This state ends only once layer 0 reports the idle state; with no Animator it never
-            // changes state, so the task never finishes.
-            if (mAnimComponent.GetCurrentAnimatorStateInfo(0).fullPathHash == AnimationStates.sIdle)
+            if (mNavMeshAgent != null)
             {
-                if (mNavMeshAgent != null)
-                {
-                    changeState((int)eState.kNavigate);       
-                }
-                else if (mCharacterController != null)
-                {
-                    changeState((int)eState.kMove);
-                }
-                else
-                {
-                    stop(true);
-                }
+                changeState((int)eState.kNavigate);       
+            }
+            else if (mCharacterController != null)
+            {
+                changeState((int)eState.kMove);
+            }
+            else
+            {
+                stop(true);
             }
         }
     }
