@@ -39,9 +39,8 @@ public class TextPlingController : MonoBehaviour
 			mPlingGO.transform.parent = parentT;
 			mPlingGO.transform.localPosition = offsets;
 
-			// The label is searched for under this object, not under the spawned pling, so the
-			// prefab must be placed somewhere below it.
-			mLabelGO = Utils.findChildRecurse(gameObject, "Label");
+			// The label is searched for under the spawned pling, wherever it is parented.
+			mLabelGO = Utils.findChildRecurse(mPlingGO, "Label");
 			// Turned 180 degrees because LookAt points the object's forward axis at the camera,
 			// which would otherwise show the text's back.
 			mLabelGO.transform.localEulerAngles = new Vector3(0, 180, 0);
