@@ -841,7 +841,7 @@ public class ToyManager {
                     string toyName = GetStringFromToyType(mCurrentToyType);
                     // The stored name is all lower case and must be non-empty; the first letter is
                     // capitalised to match the encyclopedia key. Enabled types with no string
-                    // entry, such as Ravana, make Substring throw here.
+                    // entry would make Substring throw here.
                     toyName = toyName.Substring(0, 1).ToUpper() + toyName.Substring(1);
                     PlayerEntitlement.GetPlayerEntitlement().EntitleEncyclopediaData(EncyclopediaData.NameToDataTable[toyName].FirstPage);
                     ResetToyTimeInGame();
@@ -1038,9 +1038,12 @@ public class ToyManager {
 
                     PlayerEntitlement.GetPlayerEntitlement().FirstTimeToyUsed(mCurrentToyType);
 
-                    // Only seven types have sound bank names here; a tag of any other type makes
-                    // this lookup throw, before the dead-toy check below runs.
-                    SoundBankData.LoadSoundBank(ToyToStringMap[mCurrentToyType]);
+                    // Only seven types have sound bank names here; a tag of any other type loads
+                    // no sound bank.
+                    if (ToyToStringMap.ContainsKey(mCurrentToyType))
+                    {
+                        SoundBankData.LoadSoundBank(ToyToStringMap[mCurrentToyType]);
+                    }
 
                     if (IsDeadToy(tag.Id) && mbEnableUI)
                     {
@@ -1051,7 +1054,7 @@ public class ToyManager {
 
             case DalnoviaWrapper.eMessage.TagRemoved:
                 {
-                    if (mCurrentToyTag != null)
+                    if (mCurrentToyTag != null && ToyToStringMap.ContainsKey(mCurrentToyType))
                     {
                         SoundBankData.UnloadSoundBank(ToyToStringMap[mCurrentToyType]);
                     }
@@ -1612,7 +1615,7 @@ public class ToyManager {
             case eToy.Anjana: return false;
             case eToy.Lakshmana: return false;
             case eToy.Indrajit: return false;
-            case eToy.Ravana: return true;
+            case eToy.Ravana: return false;
             default: return false;
         }
     }
