@@ -90,14 +90,12 @@ public class TranslateObjects : Triggerable, IEventListener
 			}
 		}
 
-		if(mbPauseMovement && td.mbSetBackOnPlayerDeath)
-		{
-			return;
-		}
-
 		// mfDuration must be above zero; a finished move triggers EventToSendOnFinish even if the
 		// name is empty.
-		td.mfInterpTime += Time.deltaTime * 1/td.mfDuration;
+		if(!mbPauseMovement || !td.mbSetBackOnPlayerDeath)
+		{
+			td.mfInterpTime += Time.deltaTime * 1/td.mfDuration;
+		}
 
 		if(td.mfInterpTime >= 1f)
 		{
