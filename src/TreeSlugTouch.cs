@@ -46,9 +46,13 @@ public class TreeSlugTouch : MonoBehaviour
 		{
 			if (other.tag == "TreeSlugCore")
 			{				
+				TreeSlugTouch TouchScript = other.GetComponent<TreeSlugTouch>();
+				if (TouchScript != null && TouchScript.mbSendDieNowEvent && TouchScript.mfTimer > 0)
+				{
+					return;
+				}
 				dieNow(true);
 
-				TreeSlugTouch TouchScript = other.GetComponent<TreeSlugTouch>();
 				if (TouchScript != null)
 				{
 					TouchScript.dieNow(false);
