@@ -51,6 +51,7 @@ public class UIManager : IEventListener
     private bool mUpdateHideHud;
 
     private List<bool> mToyRemovedHiddenWindows = new List<bool>();
+    private List<WindowBase> mToyRemovedWindows = new List<WindowBase>();
 
     //-------------------------------------------------
     public static UIManager GetInstance()
@@ -164,6 +165,7 @@ public class UIManager : IEventListener
             // code hid as "already hidden" and so never show it again.
             HideAllButHUDInternal(false);
             mToyRemovedHiddenWindows.Clear();
+            mToyRemovedWindows.Clear();
             foreach (WindowBase w in mWindowStack)
             {
                 // The HUD and the demo banner stay visible and take no slot in the saved list, so
@@ -178,15 +180,15 @@ public class UIManager : IEventListener
                         wasHidden = true;
                     }
                     w.Hide();
-                    // One flag per non-HUD window, in stack order from the top down; restoring
-                    // must walk the stack in the same order and with the same contents.
+                    // One flag per non-HUD window, stored beside the window it belongs to, so
+                    // restoring can look each window up by identity.
                     mToyRemovedHiddenWindows.Add(wasHidden);
+                    mToyRemovedWindows.Add(w);
                 }
             }
         }
         else
         {
-            int index = 0;
             foreach (WindowBase w in mWindowStack)
             {
                 // An empty list means nothing is hidden, so restoring does nothing; this also
@@ -199,20 +201,20 @@ public class UIManager : IEventListener
                 }
                 else
                 {
-                    // Indexes by position, which assumes the stack has not changed between hide
-                    // and restore; if windows were pushed or popped in between, flags may land on
-                    // the wrong window or the index may run past the list.
-                    bool wasHidden = mToyRemovedHiddenWindows[index];
+                    // Looks up the flag saved for this window; a window pushed after the hide has
+                    // no saved flag and is left as it is.
+                    int index = mToyRemovedWindows.IndexOf(w);
+                    bool wasHidden = index < 0 || mToyRemovedHiddenWindows[index];
                     // A window that was already hidden before the hide stays hidden, so it keeps
                     // its earlier state.
                     if (wasHidden == false)
                     {
                         w.Show();
                     }
-                    index++;
                 }
             }
             mToyRemovedHiddenWindows.Clear();
+            mToyRemovedWindows.Clear();
         }
 
     }
@@ -455,9 +457,8 @@ public class UIManager : IEventListener
                 w = mWindowStack.Peek();
                 w.Show();
             }
-            // If ClosePreviousWindow was false, w is still the closed window, so input follows
-            // that window's setting and not the new top's.
-            if (w.DisableGameInput() == true)
+            // Input follows the new top window's setting.
+            if (mWindowStack.Peek().DisableGameInput() == true)
             {
                 GameManager.GetInstance().EnableInput(false);
             }
