@@ -897,10 +897,10 @@ public class Utils
         Vector3 p1p2 = p2 - p1;
         Vector3 p1q = q - p1;
 
-        // This is the straight distance from p1 to q over the segment length, not a projection.
-        // For p1 (0,0,0), p2 (2,0,0) and q (1,1,0) it gives about 0.707 rather than 0.5. The value
-        // is never negative, so only the upper clamp can change it.
-        returnVal = p1q.magnitude / p1p2.magnitude;
+        // This is the projection of q onto the segment as a fraction of the segment length.
+        // For p1 (0,0,0), p2 (2,0,0) and q (1,1,0) it gives 0.5. Points before p1 give a
+        // negative value, so both clamps can change it.
+        returnVal = Vector3.Dot(p1q, p1p2) / p1p2.sqrMagnitude;
         if ( clampOnLine == true )
         {
             returnVal = Mathf.Min(returnVal, 1.0f);
@@ -1344,12 +1344,12 @@ public class Utils
         string answer = string.Empty;
         TimeSpan t = TimeSpan.FromSeconds( timeSeconds );
 
-        // Each unit is shown only when the total strictly exceeds one of it. 90 s gives "1 min 30
-        // s " and exactly 60 s gives "0 s ". Output keeps a trailing space, and negative input
+        // Each unit is shown only when the total reaches at least one of it. 90 s gives "1 min 30
+        // s " and exactly 60 s gives "1 min 0 s ". Output keeps a trailing space, and negative input
         // gives an empty string.
-        if ( t.TotalSeconds > 60.0 )
+        if ( t.TotalSeconds >= 60.0 )
         {
-            if ( t.TotalDays > 1.0 )
+            if ( t.TotalDays >= 1.0 )
             {
                 // Days, Hours and Minutes are the components, not totals. 1.5 days reads "1 day 12
                 // hours ...".
@@ -1363,7 +1363,7 @@ public class Utils
                 }
             }
 
-            if ( t.TotalHours > 1.0 )
+            if ( t.TotalHours >= 1.0 )
             {
                 if ( t.Hours > 1 )
                 {
@@ -1375,7 +1375,7 @@ public class Utils
                 }
             }
 
-            if ( t.TotalMinutes > 1.0 )
+            if ( t.TotalMinutes >= 1.0 )
             {
                 if ( t.Minutes > 1 )
                 {
@@ -1420,7 +1420,7 @@ public class Utils
     {
         float answer = 0;
         Plane[] cameraPlanes = GeometryUtility.CalculateFrustumPlanes(cam);
-        Vector3 position = go.transform.localPosition + offset;
+        Vector3 position = go.transform.position + offset;
         // An index outside the six planes returns 0, which cannot be told apart from a point lying
         // on a plane.
         if (planeIx < cameraPlanes.Length)
@@ -1434,9 +1434,7 @@ public class Utils
     public static void distanceFromObjectToCameraLeftRightPlanes(Camera cam, GameObject go, Vector3 offset, out float leftDist, out float rightDist)
     {
         Plane[] cameraPlanes = GeometryUtility.CalculateFrustumPlanes(cam);
-        // localPosition matches the world position only for objects without a parent, while the
-        // planes are in world space.
-        Vector3 position = go.transform.localPosition + offset;
+        Vector3 position = go.transform.position + offset;
         // CalculateFrustumPlanes returns left, right, bottom, top, near, far in that order, with
         // normals pointing inward, so a positive distance is inside that plane.
         leftDist = cameraPlanes[0].GetDistanceToPoint(position);
