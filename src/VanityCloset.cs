@@ -93,7 +93,7 @@ public class VanityCloset : MonoBehaviour, IEventListener
 		}
 
       GameManager.GetInstance().GetGameInput().Hide();
-      UIManager.GetInstance().GetHUDWindow().EnableHUD(true);
+      UIManager.GetInstance().GetHUDWindow().EnableHUD(false);
       UIManager.GetInstance().ShowVanityClosetWindow(FadeWindow);
       EventManager.GetInstance().AddListener("Runtime_ToyManager_ToyRemoved", this);
       EventManager.GetInstance().AddListener("Runtime_ToyManager_ToyPlaced", this);
