@@ -210,7 +210,7 @@ public class VanityManager : MonoBehaviour, IEventListener
    }
 
    /// <summary>
-   /// Only the mode listeners are removed; the Enter and Leave listeners stay registered.
+   /// The mode, Enter and Leave listeners are all removed.
    /// </summary>
    void DestroyVanityManager()
    {
@@ -218,5 +218,7 @@ public class VanityManager : MonoBehaviour, IEventListener
       EventManager.GetInstance().RemoveListener(kVanityManager_SwitchMode_VanityCloset, this);
       EventManager.GetInstance().RemoveListener(kVanityManager_SwitchMode_Encyclopedia, this);
       EventManager.GetInstance().RemoveListener(kVanityManager_SwitchMode_GemFeeder, this);
+      EventManager.GetInstance().RemoveListener(kVanityManager_Enter, this);
+      EventManager.GetInstance().RemoveListener(kVanityManager_Leave, this);
    }
 }
