@@ -389,9 +389,8 @@ public class Weapon {
 	
 	public void destroy()
 	{
-		// Leaves the id registered with a null value, so weaponExists still returns true for it
-		// while lookups return null.
-		Weapon.sWeapon[ mAttackInfo.mID ] = null;
+		// The id stays registered: weapons of one kind share it and its read-only data, and a
+		// level switch clears the registry.
 
 		foreach (var pair in mEffectMap) {
 			CompositeEffect effect = pair.Value;
@@ -439,10 +438,9 @@ public class Weapon {
 		if (isPetEagle)
 		{
 			PlayerBase player = PlayerManager.GetInstance().GetLocalPlayerBase();
-			if (player != null)
+			if (player != null && player.GetPet() != null)
 			{
 				Pet pet = player.GetPet();
-				// pet is used without a null check here, unlike in canFire.
 				PetData currentPet = PetData.GetPetData(pet.GetPetData().mID);
 				int experience = PlayerEntitlement.GetPlayerEntitlement().GetPetExperience(currentPet.mSaveID);
 				int level = currentPet.GetLevelForExperience(experience);
@@ -450,6 +448,7 @@ public class Weapon {
 			}
 		}
 
+		// Without a pet, the attack info timer is used.
 		return mAttackInfo.mChargeTimer;
 	}
 	
@@ -527,7 +526,7 @@ public class Weapon {
 		if (meType == eType.kPetEagle_DamageAttack)
 		{
 			PlayerBase player = PlayerManager.GetInstance().GetLocalPlayerBase();
-			if (player != null)
+			if (player != null && player.GetPet() != null)
 			{
 				Pet pet = player.GetPet();
 				PetData currentPet = PetData.GetPetData(pet.GetPetData().mID);
@@ -549,7 +548,7 @@ public class Weapon {
 		if (meType == eType.kPetEagle_HealAttack)
 		{
 			PlayerBase player = PlayerManager.GetInstance().GetLocalPlayerBase();
-			if (player != null)
+			if (player != null && player.GetPet() != null)
 			{
 				Pet pet = player.GetPet();
 				PetData currentPet = PetData.GetPetData(pet.GetPetData().mID);
