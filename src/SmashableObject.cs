@@ -266,6 +266,11 @@ public class SmashableObject : MonoBehaviour, IRemoteDeathSync
 	{
 		gameObject.SetActive(toggle);
 
+		if (mNetworkView == null)
+		{
+			mNetworkView = gameObject.GetComponent<NetworkView>();
+		}
+
 		bool bPreConnection = false;
 		if (Network.peerType == NetworkPeerType.Server)
 		{
