@@ -61,18 +61,7 @@ public class Task_GotoLocation : Task
         }
         else
         {
-            if (mNavMeshAgent != null)
-            {
-                changeState((int)eState.kNavigate);
-            }
-            else if (mCharacterController != null)
-            {
-                changeState((int)eState.kMove);
-            }
-            else
-            {
-                stop(true);
-            }
+            startMoving();
         }
     }
 
@@ -98,20 +87,7 @@ public class Task_GotoLocation : Task
         }
         else
         {
-            // Without an animation reset this goes straight to kNavigate when a NavMeshAgent
-            // exists, else kMove with a CharacterController, else stops.
-            if (mNavMeshAgent != null)
-            {
-                changeState((int)eState.kNavigate);
-            }
-            else if (mCharacterController != null)
-            {
-                changeState((int)eState.kMove);
-            }
-            else
-            {
-                stop(true);
-            }
+            startMoving();
         }
     }
 
@@ -169,18 +145,24 @@ public class Task_GotoLocation : Task
         // Animator.
         if (mAnimComponent == null || mAnimComponent.GetCurrentAnimatorStateInfo(0).fullPathHash == AnimationStates.sIdle)
         {
-            if (mNavMeshAgent != null)
-            {
-                changeState((int)eState.kNavigate);       
-            }
-            else if (mCharacterController != null)
-            {
-                changeState((int)eState.kMove);
-            }
-            else
-            {
-                stop(true);
-            }
+            startMoving();
+        }
+    }
+
+    // Navigates with a NavMeshAgent, else moves with a CharacterController, else stops.
+    private void startMoving()
+    {
+        if (mNavMeshAgent != null)
+        {
+            changeState((int)eState.kNavigate);
+        }
+        else if (mCharacterController != null)
+        {
+            changeState((int)eState.kMove);
+        }
+        else
+        {
+            stop(true);
         }
     }
 
