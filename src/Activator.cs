@@ -187,13 +187,14 @@ public class Activator : Triggerable
 		return count;
 	}
 	/// <summary>
-	/// Returns true when there are no entries.
+	/// Returns true when there are no entries. A target still waiting for its activation delay
+	/// counts as alive.
 	/// </summary>
 	public bool AreAllDead()
 	{
 		foreach (TargetObject entry in mEntries) 
 		{
-			if (entry.mObject != null && entry.mObject.activeSelf)
+			if (entry.mObject != null && (!entry.mbActive || entry.mObject.activeSelf))
 				return false;
 		}
 
