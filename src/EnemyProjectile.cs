@@ -280,12 +280,10 @@ public class EnemyProjectile : Projectile
 
 		gameObject.transform.LookAt(startPos + hitDir);
 
-		float totalDist = Vector3.Distance(startPos, targetPos);
+		// Curved shots neither stop nor die at the straight-line distance, because the curved path
+		// is longer than it.
+		setMove(direction, mfSpeed);
 
-		setMove(direction, mfSpeed, totalDist);
-
-		// Curved shots don't die at the straight-line distance, because the curved path is longer
-		// than it.
 		mbDestroyWhenMaxDistanceReached = false;
 		mbCurvedMotion = true;
 
@@ -522,8 +520,10 @@ public class EnemyProjectile : Projectile
 			shockwave.launch(pos, mfShockwaveStartSize, endSize, mfShockwaveDuration);
 			
 
-			// Uses mWeapon without a null check, unlike the end-size lookup above.
-			shockwave.CopyWeaponData(mWeaponID, mWeapon.mAggregateStatsData);
+			if(mWeapon != null)
+			{
+				shockwave.CopyWeaponData(mWeaponID, mWeapon.mAggregateStatsData);
+			}
 			shockwave.setOwner(mOwner);
 		}
 
