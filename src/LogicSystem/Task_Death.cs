@@ -51,6 +51,7 @@ namespace LogicSystem {
 		}
 
 		public override byte[] GetTaskState() {
+			mParamPacket.Clear();
 			string sTargetId = string.Empty;
 			Transform t = GetTargetTransform();
 			if (t != null) {
