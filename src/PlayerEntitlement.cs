@@ -667,9 +667,6 @@ public class PlayerEntitlement
         for (int index = 0; index < loopCounterIndexLimit; ++index)
         {
             mOwnedGemShards[index] = serializeData.GetIntParam();
-            // Each shard count read from a version 11 file is raised by 100. The raised value is
-            // what SaveToFile12 then writes during an upgrade. Example: a saved 3 becomes 103.
-            mOwnedGemShards[index] += 100;
         }
 
         mOwnedPets.Clear();

@@ -42,7 +42,7 @@ namespace Game.Tests
         [InlineData(13)]
         public void AnOlderProfileIsUpgradedKeepingWhatItsFormatHolds(int version)
         {
-            // The profile as that version's game wrote it: Sita bought and played, two levels done, a pet, coins.
+            // The profile as that version's game wrote it: Sita bought and played, two levels done, a pet, shards, coins.
             StartGame();
             PlayerEntitlement old = PlayerEntitlement.GetPlayerEntitlement();
             old.EntitleDigitalToy(ToyManager.eToy.Sita);
@@ -51,6 +51,7 @@ namespace Game.Tests
             old.SetLevelProgress(2);
             old.EntitlePet(2);
             old.AddPetExperience(2, 50);
+            old.AddGemShard(Pickup.eType.kGemShardHealth, 3);
             old.SetCoins(1234);
             typeof(PlayerEntitlement).GetMethod("SaveToFile" + version, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(old, null);
             File.Delete(PlayerEntitlement.GetSaveFileName(PlayerEntitlement.kVersion));
@@ -66,9 +67,10 @@ namespace Game.Tests
             ToyManager.GetInstance().PlaceDigitalToy(ToyManager.eToy.Sita);
             Assert.Equal(500, ToyManager.GetInstance().GetCurrentToyTag().XP);
             Assert.Equal(2, upgraded.GetLevelMaxProgress());
-            // Pets from version 11 on, coins from 12 on.
+            // Pets and gem shards from version 11 on, coins from 12 on.
             Assert.Equal(version >= 11, upgraded.IsPetOwned(2));
             Assert.Equal(version >= 11 ? 50 : 0, upgraded.GetPetExperience(2));
+            Assert.Equal(version >= 11 ? 3 : 0, upgraded.GetGemShardCount(Pickup.eType.kGemShardHealth));
             Assert.Equal(version >= 12 ? 1234 : 0, upgraded.GetCoins());
         }
     }
