@@ -80,6 +80,7 @@ internal class Sugriva_SpecialAttack3 : AttackScript
 	
 	public override void updateTaskLocation(Vector3 pos)
 	{
+		mCurTargetPosition = pos;
 		if (mStateMachine.currentState() == kState_WaitForInput)
 		{
 			// Only the first location received while waiting starts the charge; later calls only
@@ -87,7 +88,6 @@ internal class Sugriva_SpecialAttack3 : AttackScript
 			startBullDozing();
 		}
 		
-		mCurTargetPosition = pos;
 		mMoveDirection = Utils.direction( mTransform.position, pos );
 	}
 	
