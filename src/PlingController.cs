@@ -68,6 +68,11 @@ public class PlingController: MonoBehaviour, IEventListener {
 		}
 	}
 
+	void OnDestroy() {
+		EventManager.GetInstance().RemoveListener(showEvent, this);
+		EventManager.GetInstance().RemoveListener(hideEvent, this);
+	}
+
   /// <summary>
   /// Show and hide events do not update mStatus.
   /// </summary>
