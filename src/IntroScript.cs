@@ -159,14 +159,11 @@ public class IntroScript : MonoBehaviour {
 
     if (AutoStart)
     {
-      if (AutoStartDelay > 0.0f)
-      {
-        AutoStartDelay -= Time.deltaTime;
+      AutoStartDelay -= Time.deltaTime;
 
-        if (AutoStartDelay <= 0.0f)
-        {
-          autostart();
-        }
+      if (AutoStartDelay <= 0.0f)
+      {
+        autostart();
       }
     }
     else if (mbSendIntroStartEvent)
