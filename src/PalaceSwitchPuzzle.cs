@@ -37,8 +37,7 @@ public class PalaceSwitchPuzzle : MonoBehaviour
 		
 		if(PickupPrefab != null){
 			pickupGO = (GameObject)Instantiate(PickupPrefab);
-			// SyncStage indexes PickupProxies even when no prefab is set, so each stage needs a
-			// proxy.
+			// SyncStage moves the pickup through PickupProxies, so each stage needs a proxy.
 			Utils.Assert( Stages.Length == PickupProxies.Length, "Number of Proxies must equal number of Stages" );
 		}
 		
@@ -162,9 +161,12 @@ public class PalaceSwitchPuzzle : MonoBehaviour
 				
 			}
 			// Moves everything under the previous proxy to the current one, back to front because
-			// reparenting shrinks the child list.
-			for(int i = PickupProxies[mPreviousStageIndex].transform.childCount - 1; i >= 0; i--){
-				PickupProxies[mPreviousStageIndex].transform.GetChild(i).parent = PickupProxies[mCurrentStageIndex].transform;
+			// reparenting shrinks the child list. Without a pickup the proxy array may be empty.
+			if ( PickupProxies.Length > 0 )
+			{
+				for(int i = PickupProxies[mPreviousStageIndex].transform.childCount - 1; i >= 0; i--){
+					PickupProxies[mPreviousStageIndex].transform.GetChild(i).parent = PickupProxies[mCurrentStageIndex].transform;
+				}
 			}
 			
 			// Deactivate all stages
@@ -175,7 +177,10 @@ public class PalaceSwitchPuzzle : MonoBehaviour
 			
 			Stages[mCurrentStageIndex].SetActive(true);
 			Utils.PlayAnimationRecurse( Stages[mCurrentStageIndex] );
-			AttachPickupToStage(PickupProxies[mCurrentStageIndex]);
+			if ( PickupProxies.Length > 0 )
+			{
+				AttachPickupToStage(PickupProxies[mCurrentStageIndex]);
+			}
 			
 			// Recorded so the next sync knows which proxy to move children out of.
 			mPreviousStageIndex = mCurrentStageIndex;
