@@ -798,6 +798,7 @@ public class Pickup : MonoBehaviour
 
                         "You have found the " + GlobalData.noteTextColor + name + GlobalData.endTextColor + "!" + '\n' + "Equip it in the " + GlobalData.noteTextColor + "Armory Cave" + GlobalData.endTextColor + "!",
                         mEventOnPickup);
+                mEventOnPickup = string.Empty;
                 // The window shows its own copy of the item.
                 UnityEngine.Object.Destroy(pickupEquipGO);
             }

@@ -42,13 +42,19 @@ namespace Game.Tests
             Assert.True(experienceBar.fillAmount > experienceFill);
 
             // Mahiravana's gold staff, as a scene stores the pickup: the reward window shows it (one copy of its model)
-            // and the profile owns the staff, not the outfit of its set.
+            // and the profile owns the staff, not the outfit of its set; its pickup event fires once, as the window
+            // closes.
+            int taken = 0;
+            EventManager.GetInstance().AddListener("staff_taken", (eventString, userData) => taken++);
             GameObject staff = new GameObject("staff");
             staff.layer = LayerMask.NameToLayer("Pickup");
             staff.transform.position = new Vector3(15.0f, 0.0f, 10.0f);
-            staff.AddComponent<Pickup>().meType = Pickup.eType.kMahiravanaBasicGoldStaff;
+            Pickup pickup = staff.AddComponent<Pickup>();
+            pickup.meType = Pickup.eType.kMahiravanaBasicGoldStaff;
+            pickup.mEventOnPickup = "staff_taken";
             staff.AddComponent<SphereCollider>().isTrigger = true;
             WalkTo(staff.transform.position, 4.0f);
+            Assert.Equal(0, taken);
             Assert.Contains("Gold Staff", Label("ScrollRewardWindow/Camera/ItemDialogue/SpeechLabel"));
             Assert.Equal(1, Named("mahiravana_basic_gold_weapon_closet"));
             Assert.True(profile.IsVanityOwned("mahiravana_basic_gold_weapon"));
@@ -56,6 +62,7 @@ namespace Game.Tests
             Host.Player.Tap("ScrollRewardWindow/Camera/CloseButton");
             Host.Player.Wait(1.0f);
             Assert.Equal(0, Named("mahiravana_basic_gold_weapon_closet"));
+            Assert.Equal(1, taken);
         }
 
         // The random-buff lady comes two minutes into the level; her orb, taken, gives the hero the buff it shows
