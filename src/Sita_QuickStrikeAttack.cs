@@ -272,6 +272,7 @@ class Sita_QuickStrikeAttack : AttackScript, System.Collections.Generic.ICompare
                 // we attacked everything, so end immediately
                 stop();
                 mStateMachine.changeState(kStateWaitForAnimToEnd);
+                return;
             }
         }
 
