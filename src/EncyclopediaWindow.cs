@@ -686,7 +686,7 @@ public class EncyclopediaWindow : MonoBehaviour, IEventListener
 			{
 				// The page label is only shown when more than one page exists. With 25 entries it
 				// reads "n/3".
-				SelectPageNum.text = (mSelectPage + 1) + "/" + (Data.Count / kNumCharsPerPage + 1);
+				SelectPageNum.text = (mSelectPage + 1) + "/" + ((Data.Count - 1) / kNumCharsPerPage + 1);
 			}
 			else
 			{
@@ -937,8 +937,8 @@ public class EncyclopediaWindow : MonoBehaviour, IEventListener
 			if (mSelectPage < 0)
 			{
 				// With 25 entries, going back from page 0 lands on page 2, the last partly filled
-				// page.
-				mSelectPage = (int)(Data.Count / (float)kNumCharsPerPage);
+				// page; with 20 it lands on page 1.
+				mSelectPage = (int)((Data.Count - 1) / (float)kNumCharsPerPage);
 			}
 
 			RecalculateAllKnownData();
