@@ -1093,8 +1093,9 @@ public class ToyManager {
                     int actualExp = entitlement.GetActualExpCache(tag.Id.getUUIDAsUint());
 
                     // Coins on the figure are zeroed here and the total is held until the write
-                    // finishes. They reach the account only in TagDataWriteEnd, and a read or
-                    // write error drops the held amount.
+                    // finishes. They reach the account only in TagDataWriteEnd; a write error
+                    // puts them back on the tag, and a read error drops the held amount, which the
+                    // figure still holds.
                     if (tag.Coins != 0)
                     {
                         mToyGoldToGlobalGoldTransferAmount = tag.Coins;
@@ -1199,8 +1200,9 @@ public class ToyManager {
 
                     mWriteSuccessCallback = null;
                     mWriteFailedCallback = null;
-                    // A failed write drops the held coins, and the figure's coin count was already
-                    // zeroed in memory.
+                    // The figure still holds the coins, so they go back on the tag, and a later
+                    // write of its dirty pages keeps them there for the next read.
+                    tag.Coins += mToyGoldToGlobalGoldTransferAmount;
                     mToyGoldToGlobalGoldTransferAmount = 0;
                 }
                 break;
