@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -28,7 +29,7 @@ public class BackgroundMusicData
         var musicData = new MusicData();
         var key = data[0].Trim();
           
-        musicData.mVolume = float.Parse(data[1].Trim());
+        musicData.mVolume = float.Parse(data[1].Trim(), CultureInfo.InvariantCulture);
         musicData.mMusicPath = data[2].Trim();
         mLevelMusicLookup.Add(key, musicData);
     }
@@ -39,7 +40,7 @@ public class BackgroundMusicData
         var key = data[0].Trim();
        
 
-        musicData.mVolume = float.Parse(data[1].Trim());
+        musicData.mVolume = float.Parse(data[1].Trim(), CultureInfo.InvariantCulture);
         musicData.mMusicPath = data[2].Trim();
        
         mEventMusicLookup.Add(key, musicData);

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using System.Globalization;
 using System.IO;
 using System.Collections.Generic;
 
@@ -1050,9 +1051,8 @@ public class DataFileParser
             if ( tokens.Length == 3 )
             {
                 CharacterData characterData = mCurParams as CharacterData;
-                // Three floats x,y,z. Single.Parse uses the current culture, so decimal separators
-                // depend on the device locale.
-                characterData.mPortraitOffset = new Vector3( System.Single.Parse( tokens[0] ), System.Single.Parse( tokens[1] ), System.Single.Parse( tokens[2] ) );
+                // Three floats x,y,z, with a dot as the decimal separator whatever the device locale.
+                characterData.mPortraitOffset = new Vector3( System.Single.Parse( tokens[0], CultureInfo.InvariantCulture ), System.Single.Parse( tokens[1], CultureInfo.InvariantCulture ), System.Single.Parse( tokens[2], CultureInfo.InvariantCulture ) );
                 return true;
             }
         }
@@ -1158,7 +1158,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 CharacterData characterData = mCurParams as CharacterData;
-                characterData.mStatsWindowScale = (float)Double.Parse( tokens[ 0 ] );
+                characterData.mStatsWindowScale = (float)Double.Parse( tokens[ 0 ], CultureInfo.InvariantCulture );
                 return true;
             }
         }
@@ -1250,7 +1250,7 @@ public class DataFileParser
             string [] tokens = data.Split(kCommandParamsSeparator);
             if (tokens.Length == 3)
             {
-                characterData.mStoneStatueOffsetPos = new Vector3(float.Parse(tokens[0]), float.Parse(tokens[1]), float.Parse(tokens[2]));
+                characterData.mStoneStatueOffsetPos = new Vector3(float.Parse(tokens[0], CultureInfo.InvariantCulture), float.Parse(tokens[1], CultureInfo.InvariantCulture), float.Parse(tokens[2], CultureInfo.InvariantCulture));
                 return true;
             }
         }
@@ -1268,9 +1268,9 @@ public class DataFileParser
             {
                 // Each angle is stored as 360 minus the given value, which equals the negated
                 // angle. For example, "30,0,90" becomes Euler(330,360,270).
-                float x = 360f - float.Parse(tokens[0]);
-                float y = 360f - float.Parse(tokens[1]);
-                float z = 360f - float.Parse(tokens[2]);
+                float x = 360f - float.Parse(tokens[0], CultureInfo.InvariantCulture);
+                float y = 360f - float.Parse(tokens[1], CultureInfo.InvariantCulture);
+                float z = 360f - float.Parse(tokens[2], CultureInfo.InvariantCulture);
                 characterData.mStoneStatueOffsetRot = Quaternion.Euler(x, y, z);
                 return true;
             }
@@ -1287,7 +1287,7 @@ public class DataFileParser
             string [] tokens = data.Split(kCommandParamsSeparator);
             if (tokens.Length == 1)
             {
-                characterData.mExtraHeight = float.Parse(tokens[0]);
+                characterData.mExtraHeight = float.Parse(tokens[0], CultureInfo.InvariantCulture);
                 return true;
             }
         }
@@ -1677,7 +1677,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 AttackInfo attackData = mCurParams as AttackInfo;
-                attackData.mDamageOverTimeInterval = (float)Single.Parse( tokens[ 0 ] );
+                attackData.mDamageOverTimeInterval = (float)Single.Parse( tokens[ 0 ], CultureInfo.InvariantCulture );
                 return true;
             }
         }
@@ -1694,7 +1694,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 AttackInfo attackData = mCurParams as AttackInfo;
-                attackData.mDamageOverTimeDuration = (float)Single.Parse( tokens[ 0 ] );
+                attackData.mDamageOverTimeDuration = (float)Single.Parse( tokens[ 0 ], CultureInfo.InvariantCulture );
                 return true;
             }
         }
@@ -1711,7 +1711,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 AttackInfo attackData = mCurParams as AttackInfo;
-                attackData.mContagionRadius = (float)Single.Parse( tokens[ 0 ] );
+                attackData.mContagionRadius = (float)Single.Parse( tokens[ 0 ], CultureInfo.InvariantCulture );
                 return true;
             }
         }
@@ -1728,7 +1728,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 AttackInfo attackData = mCurParams as AttackInfo;
-                attackData.mConfusionSpellDuration = (float)Single.Parse( tokens[ 0 ] );
+                attackData.mConfusionSpellDuration = (float)Single.Parse( tokens[ 0 ], CultureInfo.InvariantCulture );
                 return true;
             }
         }
@@ -1764,9 +1764,9 @@ public class DataFileParser
                 AttackInfo attackData = mCurParams as AttackInfo;
                 // The file gives 0–255 channels and Color takes 0–1. For example, "255,128,0"
                 // becomes (1, 0.502, 0).
-                float r = Single.Parse( tokens[ 0 ] ) / 255.0f;
-                float g = Single.Parse( tokens[ 1 ] ) / 255.0f;
-                float b = Single.Parse( tokens[ 2 ] ) / 255.0f;
+                float r = Single.Parse( tokens[ 0 ], CultureInfo.InvariantCulture ) / 255.0f;
+                float g = Single.Parse( tokens[ 1 ], CultureInfo.InvariantCulture ) / 255.0f;
+                float b = Single.Parse( tokens[ 2 ], CultureInfo.InvariantCulture ) / 255.0f;
 
                 attackData.mDamageOverTimeColorTint = new Color( r, g, b );
                 return true;
@@ -1798,7 +1798,7 @@ public class DataFileParser
                 VanityInfo vanityInfo = mCurParams as VanityInfo;
                 // Dictionary.Add: a second damage line in the same vanity block throws; the
                 // exception is logged for that line.
-                vanityInfo.mAdditionalAttributes.Add(StatAttribute.eAttributeType.kDamage, float.Parse(tokens[0]));
+                vanityInfo.mAdditionalAttributes.Add(StatAttribute.eAttributeType.kDamage, float.Parse(tokens[0], CultureInfo.InvariantCulture));
                 return true;
             }
         }
@@ -1939,7 +1939,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 AttackInfo attackInfo = mCurParams as AttackInfo;
-                attackInfo.mDamagePushBackDistance = Single.Parse( tokens[ 0 ] );
+                attackInfo.mDamagePushBackDistance = Single.Parse( tokens[ 0 ], CultureInfo.InvariantCulture );
                 return true;
             }
         }
@@ -1956,7 +1956,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 AttackInfo attackInfo = mCurParams as AttackInfo;
-                attackInfo.mEnemySleepDuration = Single.Parse( tokens[ 0 ] );
+                attackInfo.mEnemySleepDuration = Single.Parse( tokens[ 0 ], CultureInfo.InvariantCulture );
                 return true;
             }
         }
@@ -1973,7 +1973,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 AttackInfo attackInfo = mCurParams as AttackInfo;
-                attackInfo.mEnemyFreezeDuration = Single.Parse( tokens[ 0 ] );
+                attackInfo.mEnemyFreezeDuration = Single.Parse( tokens[ 0 ], CultureInfo.InvariantCulture );
                 return true;
             }
         }
@@ -2000,7 +2000,7 @@ public class DataFileParser
                 
                 if (tokens.Length == 2)
                 {
-                	entry.mfDistance = Single.Parse(tokens[1]);
+                	entry.mfDistance = Single.Parse(tokens[1], CultureInfo.InvariantCulture);
                 }
                 
                 attackInfo.mHitEnergyTable.Add(entry);
@@ -2020,7 +2020,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 AttackInfo attackInfo = mCurParams as AttackInfo;
-                attackInfo.mRange = Single.Parse( tokens[ 0 ] );
+                attackInfo.mRange = Single.Parse( tokens[ 0 ], CultureInfo.InvariantCulture );
                 return true;
             }
         }
@@ -2037,7 +2037,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 AttackInfo attackInfo = mCurParams as AttackInfo;
-                attackInfo.mShockwaveSize = Single.Parse( tokens[ 0 ] );
+                attackInfo.mShockwaveSize = Single.Parse( tokens[ 0 ], CultureInfo.InvariantCulture );
                 return true;
             }
         }
@@ -2054,7 +2054,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 AttackInfo attackInfo = mCurParams as AttackInfo;
-                attackInfo.mMinRange = Single.Parse( tokens[ 0 ] );
+                attackInfo.mMinRange = Single.Parse( tokens[ 0 ], CultureInfo.InvariantCulture );
                 return true;
             }
         }
@@ -2071,7 +2071,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 AttackInfo attackInfo = mCurParams as AttackInfo;
-                attackInfo.mDetectEnemiesRange = Single.Parse( tokens[ 0 ] );
+                attackInfo.mDetectEnemiesRange = Single.Parse( tokens[ 0 ], CultureInfo.InvariantCulture );
                 return true;
             }
         }
@@ -2088,7 +2088,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 AttackInfo attackInfo = mCurParams as AttackInfo;
-                attackInfo.mProjectileFireTime = Single.Parse( tokens[ 0 ] );
+                attackInfo.mProjectileFireTime = Single.Parse( tokens[ 0 ], CultureInfo.InvariantCulture );
                 return true;
             }
         }
@@ -2105,7 +2105,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 AttackInfo attackInfo = mCurParams as AttackInfo;
-                attackInfo.mProjectileSpeed = Single.Parse( tokens[ 0 ] );
+                attackInfo.mProjectileSpeed = Single.Parse( tokens[ 0 ], CultureInfo.InvariantCulture );
                 return true;
             }
         }
@@ -2122,7 +2122,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 AttackInfo attackInfo = mCurParams as AttackInfo;
-                attackInfo.mProjectileChargeTime = Single.Parse( tokens[ 0 ] );
+                attackInfo.mProjectileChargeTime = Single.Parse( tokens[ 0 ], CultureInfo.InvariantCulture );
                 return true;
             }
         }
@@ -2139,7 +2139,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 AttackInfo attackInfo = mCurParams as AttackInfo;
-                attackInfo.mChargeTimer = Single.Parse( tokens[ 0 ] );
+                attackInfo.mChargeTimer = Single.Parse( tokens[ 0 ], CultureInfo.InvariantCulture );
                 return true;
             }
         }
@@ -2149,7 +2149,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 Consumable consumableData = mCurParams as Consumable;
-                consumableData.mChargeTime = float.Parse( tokens[ 0 ] );
+                consumableData.mChargeTime = float.Parse( tokens[ 0 ], CultureInfo.InvariantCulture );
                 return true;
             }
         }
@@ -2161,7 +2161,7 @@ public class DataFileParser
             	PetData petData = mCurParams as PetData;
 
             	int level = int.Parse(tokens[0]);
-                float chargeTime = float.Parse(tokens[1]);
+                float chargeTime = float.Parse(tokens[1], CultureInfo.InvariantCulture);
                 // Per-level pet entries are created on first use, so the level lines can come in
                 // any order and several commands can fill one level.
                 if (!petData.mLevelUpData.ContainsKey(level))
@@ -2226,7 +2226,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 AttackInfo attackInfo = mCurParams as AttackInfo;
-                attackInfo.mOrbitRadius = Single.Parse( tokens[ 0 ] );
+                attackInfo.mOrbitRadius = Single.Parse( tokens[ 0 ], CultureInfo.InvariantCulture );
                 return true;
             }
         }
@@ -2243,7 +2243,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 AttackInfo attackInfo = mCurParams as AttackInfo;
-                attackInfo.mAttackDuration = Single.Parse( tokens[ 0 ] );
+                attackInfo.mAttackDuration = Single.Parse( tokens[ 0 ], CultureInfo.InvariantCulture );
                 return true;
             }
         }
@@ -2260,7 +2260,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 AttackInfo attackInfo = mCurParams as AttackInfo;
-                attackInfo.mMoveSpeedMultiplier = Single.Parse( tokens[ 0 ] );
+                attackInfo.mMoveSpeedMultiplier = Single.Parse( tokens[ 0 ], CultureInfo.InvariantCulture );
                 return true;
             }
         }
@@ -2277,7 +2277,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 AttackInfo attackInfo = mCurParams as AttackInfo;
-                attackInfo.mDamageMultiplier = Single.Parse( tokens[ 0 ] );
+                attackInfo.mDamageMultiplier = Single.Parse( tokens[ 0 ], CultureInfo.InvariantCulture );
                 return true;
             }
         }
@@ -2294,7 +2294,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 AttackInfo attackInfo = mCurParams as AttackInfo;
-                attackInfo.mBaseDamageMultiplier = Single.Parse( tokens[ 0 ] );
+                attackInfo.mBaseDamageMultiplier = Single.Parse( tokens[ 0 ], CultureInfo.InvariantCulture );
                 return true;
             }
         }
@@ -2465,7 +2465,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 AttackInfo attackInfo = mCurParams as AttackInfo;
-                attackInfo.mDashDistance = Single.Parse( tokens[ 0 ] );
+                attackInfo.mDashDistance = Single.Parse( tokens[ 0 ], CultureInfo.InvariantCulture );
                 return true;
             }
         }
@@ -2584,7 +2584,7 @@ public class DataFileParser
                 // Any value other than "on" (case-insensitive, trimmed) gives the off event.
                 clipEvent.mEventType = onOrOff == "on" ? "eventObjectOn" : "eventObjectOff";
                                                                 
-                clipEvent.mfFrame = (float)Single.Parse( tokens[ 2 ] );
+                clipEvent.mfFrame = (float)Single.Parse( tokens[ 2 ], CultureInfo.InvariantCulture );
 
                 clipInfo.mEvents.Add(clipEvent);
 
@@ -2611,7 +2611,7 @@ public class DataFileParser
                 string onOrOff = tokens[1].Trim().ToLower();
                 clipEvent.mEventType = onOrOff == "on" ? "eventHitBoxOn" : "eventHitBoxOff";
                                                                 
-                clipEvent.mfFrame = (float)Single.Parse( tokens[ 2 ] );
+                clipEvent.mfFrame = (float)Single.Parse( tokens[ 2 ], CultureInfo.InvariantCulture );
 
                 clipInfo.mEvents.Add(clipEvent);
 
@@ -2638,11 +2638,11 @@ public class DataFileParser
                 clipEventOn.miParam = 0;
                 clipEventOn.mEventType = "eventInterruptOn";
                                                                 
-                clipEventOn.mfFrame = (float)Single.Parse( tokens[ 0 ] );
+                clipEventOn.mfFrame = (float)Single.Parse( tokens[ 0 ], CultureInfo.InvariantCulture );
                 
                 clipEventOff.miParam = 0;
                 clipEventOff.mEventType = "eventInterruptOff";
-                clipEventOff.mfFrame = (float)Single.Parse( tokens[1] );
+                clipEventOff.mfFrame = (float)Single.Parse( tokens[1], CultureInfo.InvariantCulture );
                 
                 clipInfo.mEvents.Add(clipEventOn);
                 clipInfo.mEvents.Add(clipEventOff);
@@ -2668,13 +2668,13 @@ public class DataFileParser
                 clipEvent.mEventType = "playSound";
                 clipEvent.mStringParam = tokens[ 0 ];
                 clipEvent.miParam = Int32.Parse( tokens[ 1 ] );
-                clipEvent.mfFrame = (float)Single.Parse( tokens[ 2 ] );
+                clipEvent.mfFrame = (float)Single.Parse( tokens[ 2 ], CultureInfo.InvariantCulture );
                 // -1 marks that the optional fourth value was absent.
                 clipEvent.mfParam = -1.0f;
 
                 if ( tokens.Length == 4 )
                 {
-                    clipEvent.mfParam = (float)Single.Parse( tokens[ 3 ] );
+                    clipEvent.mfParam = (float)Single.Parse( tokens[ 3 ], CultureInfo.InvariantCulture );
                 }
 
                 clipInfo.mEvents.Add(clipEvent);
@@ -2702,7 +2702,7 @@ public class DataFileParser
                 clipEvent.miParam = Int32.Parse( tokens[ 0 ] );
                 clipEvent.mStringParam = string.Empty;
                 clipEvent.mEventType = bIsOn ? "eventEffectOn" : "eventEffectOff";
-                clipEvent.mfFrame = (float)Single.Parse( tokens[ 2 ] );
+                clipEvent.mfFrame = (float)Single.Parse( tokens[ 2 ], CultureInfo.InvariantCulture );
                 // Default value for the off-event parameter; an off line with a fourth field
                 // overrides it.
                 clipEvent.mfParam = 0.1f;
@@ -2717,7 +2717,7 @@ public class DataFileParser
 	                }
 	                else
 	                {
-	                	clipEvent.mfParam = (float)Single.Parse(tokens[3]);
+	                	clipEvent.mfParam = (float)Single.Parse(tokens[3], CultureInfo.InvariantCulture);
 	                }
                 }
 
@@ -2754,7 +2754,7 @@ public class DataFileParser
                 {
                     VanityInfo.EffectInfo effect = new VanityInfo.EffectInfo();
                     effect.mName = tokens[i];
-                    effect.mOffset = new Vector3(float.Parse(tokens[i+1]), float.Parse(tokens[i+2]), float.Parse(tokens[i+3]));
+                    effect.mOffset = new Vector3(float.Parse(tokens[i+1], CultureInfo.InvariantCulture), float.Parse(tokens[i+2], CultureInfo.InvariantCulture), float.Parse(tokens[i+3], CultureInfo.InvariantCulture));
                     vanityInfo.mEffectInfo.Add(effect);
                 }
                 return true;
@@ -2825,7 +2825,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 AttackInfo attackInfo = mCurParams as AttackInfo;
-                attackInfo.mHitBoxDelay = float.Parse( tokens[ 0 ] );
+                attackInfo.mHitBoxDelay = float.Parse( tokens[ 0 ], CultureInfo.InvariantCulture );
                 return true;
             }
         }
@@ -2842,7 +2842,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 Consumable consumableData = mCurParams as Consumable;
-                consumableData.mActiveTime = Single.Parse( tokens[ 0 ] );
+                consumableData.mActiveTime = Single.Parse( tokens[ 0 ], CultureInfo.InvariantCulture );
                 return true;
             }
         }
@@ -2853,7 +2853,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 Buff buffData = mCurParams as Buff;
-                buffData.mActiveTime = Single.Parse( tokens[ 0 ] );
+                buffData.mActiveTime = Single.Parse( tokens[ 0 ], CultureInfo.InvariantCulture );
                 return true;
             }
         }
@@ -2898,7 +2898,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 Buff buffData = mCurParams as Buff;
-                buffData.mTransferRadius = Single.Parse( tokens[ 0 ] );
+                buffData.mTransferRadius = Single.Parse( tokens[ 0 ], CultureInfo.InvariantCulture );
                 return true;
             }
         }
@@ -2961,7 +2961,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 Consumable consumableData = mCurParams as Consumable;
-                consumableData.mShopScale = Single.Parse( data );
+                consumableData.mShopScale = Single.Parse( data, CultureInfo.InvariantCulture );
                 return true;
             }
         }
@@ -3078,7 +3078,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 Buff buffData = mCurParams as Buff;
-                buffData.AddAttributeBonus(StatAttribute.eAttributeType.kMaxHealth, Single.Parse( tokens[ 0 ] ) );
+                buffData.AddAttributeBonus(StatAttribute.eAttributeType.kMaxHealth, Single.Parse( tokens[ 0 ], CultureInfo.InvariantCulture ) );
                 return true;
             }
         }
@@ -3115,7 +3115,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 Buff buffData = mCurParams as Buff;
-                buffData.AddAttributeBonus(StatAttribute.eAttributeType.kArmor, Single.Parse( tokens[ 0 ] ) );
+                buffData.AddAttributeBonus(StatAttribute.eAttributeType.kArmor, Single.Parse( tokens[ 0 ], CultureInfo.InvariantCulture ) );
                 return true;
             }
         }
@@ -3152,7 +3152,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 Buff buffData = mCurParams as Buff;
-                buffData.AddAttributeBonus( StatAttribute.eAttributeType.kDamage, Single.Parse( tokens[ 0 ] ) );
+                buffData.AddAttributeBonus( StatAttribute.eAttributeType.kDamage, Single.Parse( tokens[ 0 ], CultureInfo.InvariantCulture ) );
                 return true;
             }
         }
@@ -3189,7 +3189,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 Buff buffData = mCurParams as Buff;
-                buffData.AddAttributeBonus(StatAttribute.eAttributeType.kSpeed, Single.Parse( tokens[ 0 ] ) );
+                buffData.AddAttributeBonus(StatAttribute.eAttributeType.kSpeed, Single.Parse( tokens[ 0 ], CultureInfo.InvariantCulture ) );
                 return true;
             }
         }
@@ -3226,7 +3226,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 Buff buffData = mCurParams as Buff;
-                buffData.AddAttributeBonus(StatAttribute.eAttributeType.kCriticalPercent, Single.Parse( tokens[ 0 ] ) );
+                buffData.AddAttributeBonus(StatAttribute.eAttributeType.kCriticalPercent, Single.Parse( tokens[ 0 ], CultureInfo.InvariantCulture ) );
                 return true;
             }
         }
@@ -3237,7 +3237,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 VanityInfo vanityInfo = mCurParams as VanityInfo;
-                vanityInfo.mAdditionalAttributes.Add(StatAttribute.eAttributeType.kCriticalPercent, Single.Parse( tokens[ 0 ] ) );
+                vanityInfo.mAdditionalAttributes.Add(StatAttribute.eAttributeType.kCriticalPercent, Single.Parse( tokens[ 0 ], CultureInfo.InvariantCulture ) );
                 return true;
             }
         }
@@ -3274,7 +3274,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 Buff buffData = mCurParams as Buff;
-                buffData.AddAttributeBonus(StatAttribute.eAttributeType.kRegen, Single.Parse( tokens[ 0 ] ) );
+                buffData.AddAttributeBonus(StatAttribute.eAttributeType.kRegen, Single.Parse( tokens[ 0 ], CultureInfo.InvariantCulture ) );
                 return true;
             }
         }
@@ -3285,7 +3285,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 VanityInfo vanityInfo = mCurParams as VanityInfo;
-                vanityInfo.mAdditionalAttributes.Add(StatAttribute.eAttributeType.kRegen, Single.Parse( tokens[ 0 ] ) );
+                vanityInfo.mAdditionalAttributes.Add(StatAttribute.eAttributeType.kRegen, Single.Parse( tokens[ 0 ], CultureInfo.InvariantCulture ) );
                 return true;
             }
         }
@@ -3322,7 +3322,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 Buff buffData = mCurParams as Buff;
-                buffData.AddAttributeBonus(StatAttribute.eAttributeType.kCoolDownPercent, Single.Parse( tokens[ 0 ] ) );
+                buffData.AddAttributeBonus(StatAttribute.eAttributeType.kCoolDownPercent, Single.Parse( tokens[ 0 ], CultureInfo.InvariantCulture ) );
                 return true;
             }
         }
@@ -3333,7 +3333,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 VanityInfo vanityInfo = mCurParams as VanityInfo;
-                vanityInfo.mAdditionalAttributes.Add(StatAttribute.eAttributeType.kCoolDownPercent, Single.Parse( tokens[ 0 ] ) );
+                vanityInfo.mAdditionalAttributes.Add(StatAttribute.eAttributeType.kCoolDownPercent, Single.Parse( tokens[ 0 ], CultureInfo.InvariantCulture ) );
                 return true;
             }
         }
@@ -3370,7 +3370,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 Buff buffData = mCurParams as Buff;
-                buffData.AddAttributeBonus(StatAttribute.eAttributeType.kLuck, Single.Parse( tokens[ 0 ] ) );
+                buffData.AddAttributeBonus(StatAttribute.eAttributeType.kLuck, Single.Parse( tokens[ 0 ], CultureInfo.InvariantCulture ) );
                 return true;
             }
         }
@@ -3381,7 +3381,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 VanityInfo vanityInfo = mCurParams as VanityInfo;
-                vanityInfo.mAdditionalAttributes.Add(StatAttribute.eAttributeType.kLuck, Single.Parse( tokens[ 0 ] ) );
+                vanityInfo.mAdditionalAttributes.Add(StatAttribute.eAttributeType.kLuck, Single.Parse( tokens[ 0 ], CultureInfo.InvariantCulture ) );
                 return true;
             }
         }
@@ -3398,7 +3398,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 Buff buffData = mCurParams as Buff;
-                buffData.AddAttributeBonus(StatAttribute.eAttributeType.kMaxHealthPercent, Single.Parse( tokens[ 0 ] ) );
+                buffData.AddAttributeBonus(StatAttribute.eAttributeType.kMaxHealthPercent, Single.Parse( tokens[ 0 ], CultureInfo.InvariantCulture ) );
                 return true;
             }
         }
@@ -3415,7 +3415,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 Buff buffData = mCurParams as Buff;
-                buffData.AddAttributeBonus(StatAttribute.eAttributeType.kDamagePercent, Single.Parse( tokens[ 0 ] ) );
+                buffData.AddAttributeBonus(StatAttribute.eAttributeType.kDamagePercent, Single.Parse( tokens[ 0 ], CultureInfo.InvariantCulture ) );
                 return true;
             }
         }
@@ -3588,7 +3588,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 VanityInfo vanityInfo = mCurParams as VanityInfo;
-                vanityInfo.mClosetScale = System.Single.Parse( tokens[ 0 ] );
+                vanityInfo.mClosetScale = System.Single.Parse( tokens[ 0 ], CultureInfo.InvariantCulture );
                 return true;
             }
         }
@@ -3602,7 +3602,7 @@ public class DataFileParser
             	petData.mClosetScale = new List<float>();
             	for (int i = 0; i < tokens.Length; ++i)
             	{
-            		petData.mClosetScale.Add(float.Parse(tokens[i]));
+            		petData.mClosetScale.Add(float.Parse(tokens[i], CultureInfo.InvariantCulture));
             	}
                 return true;
 			}
@@ -3620,7 +3620,7 @@ public class DataFileParser
             if ( tokens.Length == 3 )
             {
                 VanityInfo vanityInfo = mCurParams as VanityInfo;
-                vanityInfo.mClosetOffset = new Vector3( System.Single.Parse( tokens[ 0 ] ), System.Single.Parse( tokens[ 1 ] ), System.Single.Parse( tokens[ 2 ] ) );
+                vanityInfo.mClosetOffset = new Vector3( System.Single.Parse( tokens[ 0 ], CultureInfo.InvariantCulture ), System.Single.Parse( tokens[ 1 ], CultureInfo.InvariantCulture ), System.Single.Parse( tokens[ 2 ], CultureInfo.InvariantCulture ) );
                 return true;
             }
         }
@@ -3634,7 +3634,7 @@ public class DataFileParser
             	petData.mClosetYOffset = new List<float>();
             	for (int i = 0; i < tokens.Length; ++i)
             	{
-            		petData.mClosetYOffset.Add(float.Parse(tokens[i]));
+            		petData.mClosetYOffset.Add(float.Parse(tokens[i], CultureInfo.InvariantCulture));
             	}
                 return true;
 			}
@@ -3652,7 +3652,7 @@ public class DataFileParser
             if ( tokens.Length == 3 )
             {
                 VanityInfo vanityInfo = mCurParams as VanityInfo;
-                vanityInfo.mClosetRotation = new Vector3( System.Single.Parse( tokens[ 0 ] ), System.Single.Parse( tokens[ 1 ] ), System.Single.Parse( tokens[ 2 ] ) );
+                vanityInfo.mClosetRotation = new Vector3( System.Single.Parse( tokens[ 0 ], CultureInfo.InvariantCulture ), System.Single.Parse( tokens[ 1 ], CultureInfo.InvariantCulture ), System.Single.Parse( tokens[ 2 ], CultureInfo.InvariantCulture ) );
                 return true;
             }
         }
@@ -3662,7 +3662,7 @@ public class DataFileParser
             if (tokens.Length == 3)
             {
         		PetData petData = mCurParams as PetData;
-                petData.mClosetRotation = new Vector3( Single.Parse( tokens[ 0 ] ), Single.Parse( tokens[ 1 ] ), Single.Parse( tokens[ 2 ] ) );
+                petData.mClosetRotation = new Vector3( Single.Parse( tokens[ 0 ], CultureInfo.InvariantCulture ), Single.Parse( tokens[ 1 ], CultureInfo.InvariantCulture ), Single.Parse( tokens[ 2 ], CultureInfo.InvariantCulture ) );
                 return true;
             }
         }
@@ -3672,7 +3672,7 @@ public class DataFileParser
             if (tokens.Length == 3)
             {
                 CharacterData characterData = mCurParams as CharacterData;
-                characterData.mClosetRotation = new Vector3( System.Single.Parse( tokens[ 0 ] ), System.Single.Parse( tokens[ 1 ] ), System.Single.Parse( tokens[ 2 ] ) );
+                characterData.mClosetRotation = new Vector3( System.Single.Parse( tokens[ 0 ], CultureInfo.InvariantCulture ), System.Single.Parse( tokens[ 1 ], CultureInfo.InvariantCulture ), System.Single.Parse( tokens[ 2 ], CultureInfo.InvariantCulture ) );
                 return true;
             }
         }
@@ -3689,7 +3689,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 VanityInfo vanityInfo = mCurParams as VanityInfo;
-                vanityInfo.mRewardScale = System.Single.Parse( tokens[ 0 ] );
+                vanityInfo.mRewardScale = System.Single.Parse( tokens[ 0 ], CultureInfo.InvariantCulture );
                 return true;
             }
         }
@@ -3706,7 +3706,7 @@ public class DataFileParser
             if ( tokens.Length == 3 )
             {
                 VanityInfo vanityInfo = mCurParams as VanityInfo;
-                vanityInfo.mRewardOffset = new Vector3( System.Single.Parse( tokens[ 0 ] ), System.Single.Parse( tokens[ 1 ] ), System.Single.Parse( tokens[ 2 ] ) );
+                vanityInfo.mRewardOffset = new Vector3( System.Single.Parse( tokens[ 0 ], CultureInfo.InvariantCulture ), System.Single.Parse( tokens[ 1 ], CultureInfo.InvariantCulture ), System.Single.Parse( tokens[ 2 ], CultureInfo.InvariantCulture ) );
                 return true;
             }
         }
@@ -3723,7 +3723,7 @@ public class DataFileParser
             if ( tokens.Length == 3 )
             {
                 VanityInfo vanityInfo = mCurParams as VanityInfo;
-                vanityInfo.mRewardRotation = new Vector3( System.Single.Parse( tokens[ 0 ] ), System.Single.Parse( tokens[ 1 ] ), System.Single.Parse( tokens[ 2 ] ) );
+                vanityInfo.mRewardRotation = new Vector3( System.Single.Parse( tokens[ 0 ], CultureInfo.InvariantCulture ), System.Single.Parse( tokens[ 1 ], CultureInfo.InvariantCulture ), System.Single.Parse( tokens[ 2 ], CultureInfo.InvariantCulture ) );
                 return true;
             }
         }
@@ -3740,7 +3740,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 VanityInfo vanityInfo = mCurParams as VanityInfo;
-                vanityInfo.mAdditionalAttributes.Add(StatAttribute.eAttributeType.kMaxHealth, float.Parse(tokens[0]));
+                vanityInfo.mAdditionalAttributes.Add(StatAttribute.eAttributeType.kMaxHealth, float.Parse(tokens[0], CultureInfo.InvariantCulture));
                 return true;
             }
         }
@@ -3757,7 +3757,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 VanityInfo vanityInfo = mCurParams as VanityInfo;
-                vanityInfo.mAdditionalAttributes.Add(StatAttribute.eAttributeType.kArmor, float.Parse(tokens[0]));
+                vanityInfo.mAdditionalAttributes.Add(StatAttribute.eAttributeType.kArmor, float.Parse(tokens[0], CultureInfo.InvariantCulture));
                 return true;
             }
         }
@@ -3780,7 +3780,7 @@ public class DataFileParser
                 lootDrop.lootID = tokens[0];
                 
                 lootDrop.count = int.Parse(tokens[2]);
-                lootDrop.weight = float.Parse(tokens[3]);
+                lootDrop.weight = float.Parse(tokens[3], CultureInfo.InvariantCulture);
                 
                 string type = tokens[1];
 				if(type == "gold")
@@ -4222,7 +4222,7 @@ public class DataFileParser
 
             if ( tokens.Length == 1 )
             {
-                logicInfo.mfDeathTimer = float.Parse(tokens[0]);
+                logicInfo.mfDeathTimer = float.Parse(tokens[0], CultureInfo.InvariantCulture);
                 return true;
             }
         }
@@ -4233,7 +4233,7 @@ public class DataFileParser
 
             if ( tokens.Length == 1 )
             {
-                attackInfo.mDeathTimer = float.Parse(tokens[0]);
+                attackInfo.mDeathTimer = float.Parse(tokens[0], CultureInfo.InvariantCulture);
                 return true;
             }
         }
@@ -4315,9 +4315,9 @@ public class DataFileParser
             if ( tokens.Length == 3 )
             {
                 EnemyLogicTypes.AttackState attackState = mCurParams as EnemyLogicTypes.AttackState;
-                attackState.mfEasyModeMultiplier = Single.Parse( tokens[ 0 ] );
-                attackState.mfNormalModeMultiplier = Single.Parse( tokens[ 1 ] );
-                attackState.mfHardModeMultiplier = Single.Parse( tokens[ 2 ] );
+                attackState.mfEasyModeMultiplier = Single.Parse( tokens[ 0 ], CultureInfo.InvariantCulture );
+                attackState.mfNormalModeMultiplier = Single.Parse( tokens[ 1 ], CultureInfo.InvariantCulture );
+                attackState.mfHardModeMultiplier = Single.Parse( tokens[ 2 ], CultureInfo.InvariantCulture );
 
                 return true;
             }
@@ -4329,9 +4329,9 @@ public class DataFileParser
             if ( tokens.Length == 3 )
             {
                 EnemyLogicTypes.IdleState idleState = mCurParams as EnemyLogicTypes.IdleState;
-                idleState.mfEasyModeMultiplier = Single.Parse( tokens[ 0 ] );
-                idleState.mfNormalModeMultiplier = Single.Parse( tokens[ 1 ] );
-                idleState.mfHardModeMultiplier = Single.Parse( tokens[ 2 ] );
+                idleState.mfEasyModeMultiplier = Single.Parse( tokens[ 0 ], CultureInfo.InvariantCulture );
+                idleState.mfNormalModeMultiplier = Single.Parse( tokens[ 1 ], CultureInfo.InvariantCulture );
+                idleState.mfHardModeMultiplier = Single.Parse( tokens[ 2 ], CultureInfo.InvariantCulture );
 
                 return true;
             }
@@ -4349,7 +4349,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 EnemyLogicTypes.AttackState attackState = mCurParams as EnemyLogicTypes.AttackState;
-                attackState.mfTimeOut = Single.Parse( tokens[ 0 ] );
+                attackState.mfTimeOut = Single.Parse( tokens[ 0 ], CultureInfo.InvariantCulture );
 
                 return true;
             }
@@ -4361,7 +4361,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 EnemyLogicTypes.IdleState idleState = mCurParams as EnemyLogicTypes.IdleState;
-                idleState.mfTimeOut = Single.Parse( tokens[ 0 ] );
+                idleState.mfTimeOut = Single.Parse( tokens[ 0 ], CultureInfo.InvariantCulture );
 
                 return true;
             }
@@ -4379,7 +4379,7 @@ public class DataFileParser
             if ( tokens.Length == 2 )
             {
                 EnemyLogicTypes.AttackState attackState = mCurParams as EnemyLogicTypes.AttackState;
-                attackState.mfTimeOutRange = new float[] { Single.Parse( tokens[ 0 ] ), Single.Parse( tokens[ 1 ] ) };
+                attackState.mfTimeOutRange = new float[] { Single.Parse( tokens[ 0 ], CultureInfo.InvariantCulture ), Single.Parse( tokens[ 1 ], CultureInfo.InvariantCulture ) };
 
                 return true;
             }
@@ -4391,7 +4391,7 @@ public class DataFileParser
             if ( tokens.Length == 2 )
             {
                 EnemyLogicTypes.IdleState idleState = mCurParams as EnemyLogicTypes.IdleState;
-                idleState.mfTimeOutRange = new float[] { Single.Parse( tokens[ 0 ] ), Single.Parse( tokens[ 1 ] ) };
+                idleState.mfTimeOutRange = new float[] { Single.Parse( tokens[ 0 ], CultureInfo.InvariantCulture ), Single.Parse( tokens[ 1 ], CultureInfo.InvariantCulture ) };
 
                 return true;
             }
@@ -4472,7 +4472,7 @@ public class DataFileParser
                 }
                 clipEvent.mStringParam = tokens[1];
 
-                clipEvent.mfFrame = (float)Single.Parse( tokens[ 2 ] );
+                clipEvent.mfFrame = (float)Single.Parse( tokens[ 2 ], CultureInfo.InvariantCulture );
 
                 clipInfo.mEvents.Add(clipEvent);
 
@@ -4529,7 +4529,7 @@ public class DataFileParser
 
                 EnemyLogicTypes.SpawnInfo spawnInfo = new EnemyLogicTypes.SpawnInfo();
                 spawnInfo.miAnimationState = Animator.StringToHash( tokens[0] );
-                spawnInfo.miSpawnTime = float.Parse( tokens[1] );
+                spawnInfo.miSpawnTime = float.Parse( tokens[1], CultureInfo.InvariantCulture );
                 spawnInfo.mSpawnFromChildName = tokens[2];
                 spawnInfo.mWaveEndEvent = tokens[3];
 
@@ -4552,7 +4552,7 @@ public class DataFileParser
                 EnemyLogicTypes.IdleState idleState = mCurParams as EnemyLogicTypes.IdleState;
 
                 idleState.mSendEventName = tokens[0];
-                idleState.mfSendEventTime = float.Parse( tokens[1] );
+                idleState.mfSendEventTime = float.Parse( tokens[1], CultureInfo.InvariantCulture );
                 if (tokens.Length == 3)
                 {
                 	idleState.mSendEventTag = tokens[2];
@@ -4570,7 +4570,7 @@ public class DataFileParser
                 EnemyLogicTypes.AttackState idleState = mCurParams as EnemyLogicTypes.AttackState;
 
                 idleState.mSendEventName = tokens[0];
-                idleState.mfSendEventTime = float.Parse( tokens[1] );
+                idleState.mfSendEventTime = float.Parse( tokens[1], CultureInfo.InvariantCulture );
                 if (tokens.Length == 3)
                 {
                 	idleState.mSendEventTag = tokens[2];
@@ -4630,7 +4630,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 EnemyLogicTypes.IdleState idleState = mCurParams as EnemyLogicTypes.IdleState;
-                idleState.mfMaxDistance = float.Parse(tokens[ 0 ]);
+                idleState.mfMaxDistance = float.Parse(tokens[ 0 ], CultureInfo.InvariantCulture);
                 return true;
             }
         }
@@ -4641,7 +4641,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 EnemyLogicTypes.FleeBehavior fleeBehavior = mCurParams as EnemyLogicTypes.FleeBehavior;
-                fleeBehavior.mfMaxDistance = float.Parse(tokens[ 0 ]);
+                fleeBehavior.mfMaxDistance = float.Parse(tokens[ 0 ], CultureInfo.InvariantCulture);
                 return true;
             }
         }
@@ -4658,7 +4658,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 EnemyLogicTypes.IdleState idleState = mCurParams as EnemyLogicTypes.IdleState;
-                idleState.mfMinDistance = float.Parse(tokens[ 0 ]);
+                idleState.mfMinDistance = float.Parse(tokens[ 0 ], CultureInfo.InvariantCulture);
                 return true;
             }
         }
@@ -4669,7 +4669,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 EnemyLogicTypes.FleeBehavior fleeBehavior = mCurParams as EnemyLogicTypes.FleeBehavior;
-                fleeBehavior.mfMinDistance = float.Parse(tokens[ 0 ]);
+                fleeBehavior.mfMinDistance = float.Parse(tokens[ 0 ], CultureInfo.InvariantCulture);
                 return true;
             }
         }
@@ -4686,7 +4686,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 EnemyLogicTypes.FleeBehavior fleeBehavior = mCurParams as EnemyLogicTypes.FleeBehavior;
-                fleeBehavior.mfHealthDropPercent = float.Parse(tokens[ 0 ]);
+                fleeBehavior.mfHealthDropPercent = float.Parse(tokens[ 0 ], CultureInfo.InvariantCulture);
                 return true;
             }
         }
@@ -4703,7 +4703,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 EnemyLogicTypes.IdleState idleState = mCurParams as EnemyLogicTypes.IdleState;
-                idleState.mfDistanceToStop = float.Parse( tokens[ 0 ] );
+                idleState.mfDistanceToStop = float.Parse( tokens[ 0 ], CultureInfo.InvariantCulture );
                 return true;
             }
         }
@@ -4767,7 +4767,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 EnemyLogicTypes.AttackBehavior attackBehavior = mCurParams as EnemyLogicTypes.AttackBehavior;
-                attackBehavior.mfRadius = float.Parse(tokens[ 0 ]);
+                attackBehavior.mfRadius = float.Parse(tokens[ 0 ], CultureInfo.InvariantCulture);
                 return true;
             }
         }
@@ -4778,7 +4778,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 EnemyLogicTypes.IdleBehavior idleBehavior = mCurParams as EnemyLogicTypes.IdleBehavior;
-                idleBehavior.mfRadius = float.Parse(tokens[ 0 ]);
+                idleBehavior.mfRadius = float.Parse(tokens[ 0 ], CultureInfo.InvariantCulture);
                 return true;
             }
         }
@@ -4793,9 +4793,9 @@ public class DataFileParser
                 {
                     followBehavior.mLeash = new EnemyLogicTypes.Leash();
                 }
-                followBehavior.mLeash.mfMinRadius = float.Parse(tokens[ 0 ]);
-                followBehavior.mLeash.mfMaxRadius = float.Parse(tokens[ 1 ]);
-                followBehavior.mLeash.mfAbortRadius = float.Parse(tokens[ 2 ]);
+                followBehavior.mLeash.mfMinRadius = float.Parse(tokens[ 0 ], CultureInfo.InvariantCulture);
+                followBehavior.mLeash.mfMaxRadius = float.Parse(tokens[ 1 ], CultureInfo.InvariantCulture);
+                followBehavior.mLeash.mfAbortRadius = float.Parse(tokens[ 2 ], CultureInfo.InvariantCulture);
                 return true;
             }
         }
@@ -4815,9 +4815,9 @@ public class DataFileParser
                 {
                     followBehavior.mLeash = new EnemyLogicTypes.Leash();
                 }
-                followBehavior.mLeash.mfOverrideMinRadius = float.Parse(tokens[0]);
-                followBehavior.mLeash.mfOverrideMaxRadius = float.Parse(tokens[1]);
-                followBehavior.mLeash.mfOverrideAbortRadius = float.Parse(tokens[2]);
+                followBehavior.mLeash.mfOverrideMinRadius = float.Parse(tokens[0], CultureInfo.InvariantCulture);
+                followBehavior.mLeash.mfOverrideMaxRadius = float.Parse(tokens[1], CultureInfo.InvariantCulture);
+                followBehavior.mLeash.mfOverrideAbortRadius = float.Parse(tokens[2], CultureInfo.InvariantCulture);
                 return true;
             }
         }
@@ -4833,7 +4833,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 EnemyLogicTypes.AttackBehavior attackBehavior = mCurParams as EnemyLogicTypes.AttackBehavior;
-                attackBehavior.mfAbortRadius = float.Parse(tokens[ 0 ]);
+                attackBehavior.mfAbortRadius = float.Parse(tokens[ 0 ], CultureInfo.InvariantCulture);
                 return true;
             }
         }
@@ -4851,7 +4851,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 EnemyLogicTypes.LogicInfo logicInfo = mCurParams as EnemyLogicTypes.LogicInfo;
-                logicInfo.mAbortMovementSpeed = float.Parse(tokens[ 0 ]);
+                logicInfo.mAbortMovementSpeed = float.Parse(tokens[ 0 ], CultureInfo.InvariantCulture);
                 return true;
             }
         }
@@ -4868,7 +4868,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 EnemyLogicTypes.CoolOffTimer coolOffTimer = mCurParams as EnemyLogicTypes.CoolOffTimer;
-                coolOffTimer.mfDuration = float.Parse( tokens[ 0 ] );
+                coolOffTimer.mfDuration = float.Parse( tokens[ 0 ], CultureInfo.InvariantCulture );
 
                 return true;
             }
@@ -4887,11 +4887,11 @@ public class DataFileParser
             {
                 EnemyLogicTypes.AttackState attackState = mCurParams as EnemyLogicTypes.AttackState;
                 // Track target time is clamped to 0..1.
-                attackState.mfTrackTargetTime = Mathf.Clamp( float.Parse( tokens[ 0 ] ), 0.0f, 1.0f );
+                attackState.mfTrackTargetTime = Mathf.Clamp( float.Parse( tokens[ 0 ], CultureInfo.InvariantCulture ), 0.0f, 1.0f );
 
                 if (tokens.Length == 2)
                 {
-                    attackState.mfTrackTargetSpeed = float.Parse( tokens[ 1 ] );
+                    attackState.mfTrackTargetSpeed = float.Parse( tokens[ 1 ], CultureInfo.InvariantCulture );
                 }
                 return true;
             }
@@ -4902,10 +4902,10 @@ public class DataFileParser
             if ( tokens.Length >= 1 )
             {
                 EnemyLogicTypes.IdleState idleState = mCurParams as EnemyLogicTypes.IdleState;
-                idleState.mfTrackTargetTime = Mathf.Clamp( float.Parse( tokens[ 0 ] ), 0.0f, 1.0f );
+                idleState.mfTrackTargetTime = Mathf.Clamp( float.Parse( tokens[ 0 ], CultureInfo.InvariantCulture ), 0.0f, 1.0f );
                 if (tokens.Length == 2)
                 {
-                    idleState.mfTrackTargetSpeed = float.Parse( tokens[ 1 ] );
+                    idleState.mfTrackTargetSpeed = float.Parse( tokens[ 1 ], CultureInfo.InvariantCulture );
                 }
                 return true;
             }
@@ -4923,7 +4923,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 EnemyLogicTypes.AttackState attackState = mCurParams as EnemyLogicTypes.AttackState;
-                attackState.mfTargetLeadDistance = float.Parse( tokens[ 0 ] );
+                attackState.mfTargetLeadDistance = float.Parse( tokens[ 0 ], CultureInfo.InvariantCulture );
                 return true;
             }
         }
@@ -4934,7 +4934,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 EnemyLogicTypes.IdleState idleState = mCurParams as EnemyLogicTypes.IdleState;
-                idleState.mfTargetLeadDistance = float.Parse( tokens[ 0 ] );
+                idleState.mfTargetLeadDistance = float.Parse( tokens[ 0 ], CultureInfo.InvariantCulture );
                 return true;
             }
         }
@@ -5050,7 +5050,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 EnemyLogicTypes.AttackState attackState = mCurParams as EnemyLogicTypes.AttackState;
-                attackState.mfMovementSpeed = float.Parse( tokens[ 0 ] );
+                attackState.mfMovementSpeed = float.Parse( tokens[ 0 ], CultureInfo.InvariantCulture );
                 return true;
             }
         }
@@ -5061,7 +5061,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 EnemyLogicTypes.IdleState idleState = mCurParams as EnemyLogicTypes.IdleState;
-                idleState.mfMovementSpeed = float.Parse( tokens[ 0 ] );
+                idleState.mfMovementSpeed = float.Parse( tokens[ 0 ], CultureInfo.InvariantCulture );
                 return true;
             }
         }
@@ -5081,7 +5081,7 @@ public class DataFileParser
             // ignored.
             if ( tokens.Length == 1 )
             {
-                attackState.mfWeight = float.Parse( tokens[ 0 ] );
+                attackState.mfWeight = float.Parse( tokens[ 0 ], CultureInfo.InvariantCulture );
             }
 
             return true;
@@ -5192,7 +5192,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 PetData petData = mCurParams as PetData;
-                petData.mFloatHeight = float.Parse( tokens[ 0 ] );
+                petData.mFloatHeight = float.Parse( tokens[ 0 ], CultureInfo.InvariantCulture );
                 return true;
             }
         }
@@ -5293,7 +5293,7 @@ public class DataFileParser
                 string perc = tokens[ 0 ];
                 // A trailing '%' is optional. For example, "50%" and "50" both give 50.
                 perc = perc.TrimEnd('%');
-                System.Collections.Generic.KeyValuePair<float, string> pair = new System.Collections.Generic.KeyValuePair<float, string>( float.Parse( perc ), tokens[ 1 ] );
+                System.Collections.Generic.KeyValuePair<float, string> pair = new System.Collections.Generic.KeyValuePair<float, string>( float.Parse( perc, CultureInfo.InvariantCulture ), tokens[ 1 ] );
                 logicInfo.mHealthTriggerThresholds.Add( pair );
 
                 return true;
@@ -5324,7 +5324,7 @@ public class DataFileParser
                 // returns false in that case.
                 if (tokens.Length > 1)
                 {
-                    logicInfo.mfDeathStateTimeOut = float.Parse(tokens[1]);
+                    logicInfo.mfDeathStateTimeOut = float.Parse(tokens[1], CultureInfo.InvariantCulture);
                 }
 
                 return bRet;
@@ -5474,7 +5474,7 @@ public class DataFileParser
             if ( tokens.Length == 2 )
             {
                 Level.eDifficulty difficulty = Level.parseDifficulty( tokens[ 0 ] );
-                float multiplier = float.Parse( tokens[ 1 ] );
+                float multiplier = float.Parse( tokens[ 1 ], CultureInfo.InvariantCulture );
                 GlobalData globalData = mCurParams as GlobalData;
                 // An unrecognised difficulty is accepted but changes nothing.
                 if ( difficulty == Level.eDifficulty.kEasy )
@@ -5506,7 +5506,7 @@ public class DataFileParser
             if ( tokens.Length == 2 )
             {
                 Level.eDifficulty difficulty = Level.parseDifficulty( tokens[ 0 ] );
-                float multiplier = float.Parse( tokens[ 1 ] );
+                float multiplier = float.Parse( tokens[ 1 ], CultureInfo.InvariantCulture );
                 GlobalData globalData = mCurParams as GlobalData;
                 if ( difficulty == Level.eDifficulty.kEasy )
                 {
@@ -5537,7 +5537,7 @@ public class DataFileParser
             if ( tokens.Length == 2 )
             {
                 Level.eDifficulty difficulty = Level.parseDifficulty( tokens[ 0 ] );
-                float multiplier = float.Parse( tokens[ 1 ] );
+                float multiplier = float.Parse( tokens[ 1 ], CultureInfo.InvariantCulture );
                 GlobalData globalData = mCurParams as GlobalData;
                 if ( difficulty == Level.eDifficulty.kEasy )
                 {
@@ -5671,7 +5671,7 @@ public class DataFileParser
             if ( tokens.Length == 1 )
             {
                 Buff buffData = mCurParams as Buff;
-                buffData.mValue = Single.Parse( tokens[ 0 ] );
+                buffData.mValue = Single.Parse( tokens[ 0 ], CultureInfo.InvariantCulture );
                 return true;
             }
         }
@@ -5719,7 +5719,7 @@ public class DataFileParser
             	petData.mScale = new List<float>();
             	for (int i = 0; i < tokens.Length; ++i)
             	{
-            		petData.mScale.Add(float.Parse(tokens[i]));
+            		petData.mScale.Add(float.Parse(tokens[i], CultureInfo.InvariantCulture));
             	}
                 return true;
 			}
@@ -6130,11 +6130,11 @@ public class DataFileParser
         if ( data.Contains( "h" ) )
         {
             string tempString = data.Replace( "h", string.Empty );
-            float time = float.Parse( tempString ) * 3600.0f;
+            float time = float.Parse( tempString, CultureInfo.InvariantCulture ) * 3600.0f;
             return time;
         }
 
-        return float.Parse( data );
+        return float.Parse( data, CultureInfo.InvariantCulture );
     }
 
     /// <summary>

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -15,12 +16,14 @@ namespace Game.Tests
         [Fact]
         public void CharacterRecordIsRegisteredFromItsDataFile()
         {
+            // On a device whose locale writes decimal commas, the files' decimal points still read as points.
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
             new DataFileParser().parseTextFile("GameData/parser.characters.txt");
 
             CharacterData lakshmana = CharacterData.GetCharacterData(ToyManager.eToy.Lakshmana);
             Assert.Equal("Lakshmana", lakshmana.mName);
             Assert.Equal(ToyManager.eToyClass.Hero, lakshmana.mToyClass);
-            Assert.Equal(new Vector3(1, 2, 3), lakshmana.mPortraitOffset);
+            Assert.Equal(new Vector3(1.5f, 2, 3), lakshmana.mPortraitOffset);
         }
 
         [Fact]
