@@ -1,8 +1,9 @@
 using UnityEngine;
 
 /// <summary>
-/// Runs the activators in order. The next one starts when every target of the current one is
-/// inactive or destroyed, and this object destroys itself after the last.
+/// Runs the activators in order. The next one starts when every target of the current one has
+/// been switched on and is inactive again, or is destroyed, and this object destroys itself after
+/// the last.
 /// </summary>
 public class ActivatorWaves : Triggerable 
 {

@@ -529,8 +529,7 @@ public class PlayerEntitlement
     }
 
     /// <summary>
-    /// After loading, shard counts differ from the file by the +100 applied below. Pets are
-    /// appended to the current list.
+    /// Pet experiences are added to the current table.
     /// </summary>
     private void LoadFromFile11()
     {
