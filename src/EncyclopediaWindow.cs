@@ -938,7 +938,7 @@ public class EncyclopediaWindow : MonoBehaviour, IEventListener
 			{
 				// With 25 entries, going back from page 0 lands on page 2, the last partly filled
 				// page; with 20 it lands on page 1.
-				mSelectPage = (int)((Data.Count - 1) / (float)kNumCharsPerPage);
+				mSelectPage = (Data.Count - 1) / kNumCharsPerPage;
 			}
 
 			RecalculateAllKnownData();
